@@ -1,0 +1,5 @@
+namespace Pelrira.Reports.Maui.Engine.Data;
+
+public static partial class PrintDataStore
+{
+}

@@ -1,0 +1,9 @@
+namespace Pelrira.BarCode.Skia
+{
+    internal enum DxChannelStatus
+    {
+        DxChannelValid,
+        DxChannelUnsupportedChar,
+        DxChannelCannotUnlatch
+    }
+}

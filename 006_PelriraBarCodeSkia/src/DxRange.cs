@@ -1,0 +1,9 @@
+namespace Pelrira.BarCode.Skia
+{
+    internal enum DxRange
+    {
+        DxRangeGood,
+        DxRangeBad,
+        DxRangeEnd
+    }
+}

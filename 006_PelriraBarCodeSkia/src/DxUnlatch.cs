@@ -1,0 +1,8 @@
+namespace Pelrira.BarCode.Skia
+{
+    internal enum DxUnlatch
+    {
+        Explicit,
+        Implicit
+    }
+}
