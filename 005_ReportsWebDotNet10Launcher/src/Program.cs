@@ -194,7 +194,8 @@ namespace ReportsWebDotNet10Launcher
 
         private static string ReadTargetExecutable()
         {
-            string currentExe = Process.GetCurrentProcess().MainModule.FileName;
+            // The launcher's own file; under Mono the process's main module is the runtime, not this exe.
+            string currentExe = Assembly.GetEntryAssembly().Location;
             string sidecar = currentExe + ".target";
             if (!File.Exists(sidecar))
             {

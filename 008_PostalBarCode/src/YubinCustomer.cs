@@ -531,9 +531,10 @@ public class YubinCustomer
 
     public void WriteSVG(string code, float x, float y, float point, string filePath)
     {
-        // The position is taken in the caller's page units and turned into mm for the SVG output.
-        _X = _LICENSE.PageUnitsToCm(_Graphics, x) * 10;
-        _Y = _LICENSE.PageUnitsToCm(_Graphics, y) * 10;
+        // The position is taken in the caller's page units and turned into mm for the SVG output;
+        // an instance made with the file constructor has no caller's surface and takes it in mm.
+        _X = _Graphics == null ? x : _LICENSE.PageUnitsToCm(_Graphics, x) * 10;
+        _Y = _Graphics == null ? y : _LICENSE.PageUnitsToCm(_Graphics, y) * 10;
         _Code = code;
         _Point = point;
         _filePath = filePath;
@@ -564,7 +565,11 @@ public class YubinCustomer
         objXmlWriter.WriteAttributeString("xmlns:xlink", "http://www.w3.org/1999/xlink");
 
         // A scratch surface used only for mm unit conversion, so bar widths match the Graphics
-        // output.
+        // output. The caller's surface and the image DPI (which would turn mm into pixels) are
+        // set aside for this call and put back when it ends or throws.
+        Graphics savedGraphic = _Graphics;
+        float savedDpi = _LICENSE.CustomDpi;
+        _LICENSE.CustomDpi = 0;
         _Graphics = Graphics.FromImage(new Bitmap(2000, 300));
         _Graphics.PageUnit = GraphicsUnit.Millimeter;
 
@@ -640,6 +645,8 @@ public class YubinCustomer
 
             if (tmpNO == -1)
             {
+                _Graphics = savedGraphic;
+                _LICENSE.CustomDpi = savedDpi;
                 throw new InvalidBarCodeCharException(strKigou);
             }
             else
@@ -756,6 +763,8 @@ public class YubinCustomer
         objXmlWriter.WriteEndDocument();
         objXmlWriter.Flush();
         objXmlWriter.Close();
+        _Graphics = savedGraphic;
+        _LICENSE.CustomDpi = savedDpi;
     }
 
     ///
