@@ -8,6 +8,15 @@ internal static class FontManager
 {
 	internal static PelriraFont DefaultFont { get; private set; }
 
+	/// <summary>
+	/// The default font is loaded on first use of DefaultFont. The PelriraFont made inside
+	/// LoadDefaultFont sees DefaultFont still null and takes its "Roboto-Regular" branch.
+	/// </summary>
+	static FontManager()
+	{
+		LoadDefaultFont();
+	}
+
 	internal static void LoadDefaultFont()
 	{
 		// Only the presence of this resource is checked; its bytes are not read, and the font is
@@ -16,8 +25,8 @@ internal static class FontManager
 		Assembly executingAssembly = Assembly.GetExecutingAssembly();
 		using (Stream ? stream = executingAssembly.GetManifestResourceStream(resourceName))
 		{
-			// If the resource is missing, DefaultFont stays null and the PelriraFont constructors
-			// fall back on it.
+			// The resource is embedded from src/fonts/roboto_hinted; were it missing, DefaultFont
+			// would stay null.
 			if (stream != null)
 			{
 				DefaultFont = new PelriraFont("Roboto-Regular", 12);

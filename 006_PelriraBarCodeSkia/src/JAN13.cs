@@ -478,7 +478,7 @@ namespace Pelrira.BarCode.Skia {
 				}
 				if (!pKintou) { moji = cm.CmTo(pG, TEXTMARGIN_X); }
 				// A fixed 1024 x 1024 surface is used here. The saved image is later cropped to
-				// the drawn width, pos.
+				// the drawn width, pos, plus the left margin moji the bars are shifted by.
 				pG = new MauiGraphics(1024, 1024);
 			}
 
@@ -663,7 +663,7 @@ namespace Pelrira.BarCode.Skia {
 
 			if (pImgFilePath != null) {
 				// The width is truncated to whole pixels before the image is cropped and saved.
-				pG.SaveRotateImage(pAngle, pG.Context, (int)pos, pHeight, textHeight, pImgFilePath, _imgFormat, out _imageStream, _backColor, null);
+				pG.SaveRotateImage(pAngle, pG.Context, (int)(pos + moji), pHeight, textHeight, pImgFilePath, _imgFormat, out _imageStream, _backColor, null);
 			} else if (pAngle != 0) {
 				pG.RestoreState();
 			}
@@ -731,7 +731,7 @@ namespace Pelrira.BarCode.Skia {
 				if (!pKintou) { moji = cm.CmTo(pG, TEXTMARGIN_X); }
 				// This surface is replaced after pass 0, so anything drawn before then does not
 				// reach the saved image.
-				pG = new MauiGraphics((int)pWidth, (int)(pHeight + textHeight));
+				pG = new MauiGraphics((int)(pWidth + moji), (int)(pHeight + textHeight));
 			}
 
 			if (!cm.IsNumeric(code)) {
@@ -1000,13 +1000,13 @@ namespace Pelrira.BarCode.Skia {
 						pMinLineWidth = 1;
 					}
 					if (pImgFilePath != null) {
-						pG = new MauiGraphics((int)pWidth, (int)(pHeight + textHeight));
+						pG = new MauiGraphics((int)(pWidth + moji), (int)(pHeight + textHeight));
 					}
 				}
 			}
 			Util.DrawRedText(pG, pX, pY + pHeight - cm.PointTo(pG, 14));
 			if (pImgFilePath != null) {
-				pG.SaveRotateImage(pAngle, pG.Context, pWidth, pHeight, textHeight, pImgFilePath, _imgFormat, out _imageStream, _backColor, null);
+				pG.SaveRotateImage(pAngle, pG.Context, pWidth + moji, pHeight, textHeight, pImgFilePath, _imgFormat, out _imageStream, _backColor, null);
 			} else if (pAngle != 0) {
 				pG.RestoreState();
 			}

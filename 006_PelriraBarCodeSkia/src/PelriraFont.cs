@@ -44,8 +44,7 @@ public class PelriraFont
 			}
 			else
 			{
-				// Reached when no default is loaded and the name is not "Roboto-Regular", so
-				// DefaultFont is null here and this dereference throws.
+				// Not reached while the embedded default loads, as its name is "Roboto-Regular".
 				Name = FontManager.DefaultFont.Name;
 				Size = FontManager.DefaultFont.Size;
 			}

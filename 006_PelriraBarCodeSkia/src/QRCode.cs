@@ -611,6 +611,10 @@ namespace Pelrira.BarCode.Skia
 
             bool[][] qrresult = CalQrcode3(data);
 
+            // The surface and the rotation pivot take the symbol size from the pitch, as in
+            // DataMatrix; DrawDelicate is given no width or height.
+            pWidth = (int)(qrresult.Length * pMinLinePitch);
+            pHeight = (int)(qrresult.Length * pMinLinePitch);
             if ((pImgFilePath != null))
             {
                 pG = new MauiGraphics((int)pWidth, (int)pHeight);

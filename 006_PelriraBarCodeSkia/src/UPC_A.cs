@@ -1029,7 +1029,7 @@ namespace Pelrira.BarCode.Skia
             if (pImgFilePath != null) //グローバルにあるなら
             {
                 pG.SaveRotateImage(pAngle, pG.Context,
-                    (int) Base,
+                    (int) (Base + topMarginPix * 2),
                     pHeight, txtHeight, pImgFilePath, _imgFormat, out _imageStream, _backColor, null);
             }
             else if (pAngle != 0f)
@@ -1140,7 +1140,7 @@ namespace Pelrira.BarCode.Skia
                     topMarginPix = cm.CmTo(pG, TEXTMARGIN_X);
                 }
 
-                pG = new MauiGraphics((int)pWidth, (int)(pHeight + txtHeight));
+                pG = new MauiGraphics((int)pWidth + (int)topMarginPix * 2, (int)(pHeight + txtHeight));
             }
 
             if (!cm.IsNumeric(String_Renamed))
@@ -1554,7 +1554,7 @@ namespace Pelrira.BarCode.Skia
                         // width plus room for the text, so the real pass draws onto a blank
                         // surface.
                         pG = new MauiGraphics(
-                            (int)(pWidth),
+                            (int)pWidth + (int)topMarginPix * 2,
                             (int)(pHeight + txtHeight)
                        );
                     }
@@ -1566,7 +1566,7 @@ namespace Pelrira.BarCode.Skia
             if (pImgFilePath != null) //グローバルにあるなら
             {
                 pG.SaveRotateImage(pAngle, pG.Context,
-                    pWidth,
+                    pWidth + topMarginPix * 2f,
                     pHeight, txtHeight, pImgFilePath, _imgFormat, out _imageStream, _backColor, null);
             }
             else if (pAngle != 0f)

@@ -731,7 +731,7 @@ namespace Pelrira.BarCode.Skia
 
       if(this.pImgFilePath != null)
       {
-        pG.SaveRotateImage(pAngle, pG.Context, (int)x, pHeight, extraHeight, pImgFilePath, this._imgFormat, out _imageStream, _backColor, null);
+        pG.SaveRotateImage(pAngle, pG.Context, (int)(x + markin * 2), pHeight, extraHeight, pImgFilePath, this._imgFormat, out _imageStream, _backColor, null);
       }
       else if (pAngle != 0)
       {
@@ -828,7 +828,7 @@ namespace Pelrira.BarCode.Skia
           markin = cm.CmTo(pG, TEXTMARGIN_X); // 左余白 : 0.5cm
         }
 
-        this.pG = new MauiGraphics((int)(pWidth), (int)(pHeight + extraHeight));
+        this.pG = new MauiGraphics((int)(pWidth) + (int)markin * 2, (int)(pHeight + extraHeight));
       }
 
       if(!cm.IsNumeric(fig))
@@ -1099,7 +1099,7 @@ namespace Pelrira.BarCode.Skia
           {
             // The image canvas is rebuilt after measuring so pass 1 draws on a fresh surface of
             // the requested size.
-            pG = new MauiGraphics((int)(pWidth), (int)(pHeight + extraHeight));
+            pG = new MauiGraphics((int)(pWidth) + (int)markin * 2, (int)(pHeight + extraHeight));
           }
         }
       }
@@ -1107,7 +1107,7 @@ namespace Pelrira.BarCode.Skia
       Util.DrawRedText(pG, pX, pY + pHeight - cm.PointTo(pG, 14));
       if(this.pImgFilePath != null)
       {
-        pG.SaveRotateImage(pAngle, pG.Context, pWidth, pHeight, extraHeight, pImgFilePath, this._imgFormat, out _imageStream, _backColor, null);
+        pG.SaveRotateImage(pAngle, pG.Context, pWidth + markin * 2, pHeight, extraHeight, pImgFilePath, this._imgFormat, out _imageStream, _backColor, null);
       }
       else if(pAngle != 0) // 同じキャンバスに別の角度で描画できるように描画状態を元に戻す
       {

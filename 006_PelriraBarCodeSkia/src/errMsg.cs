@@ -20,6 +20,17 @@ namespace Pelrira.BarCode.Skia
 		/// every caller and thread.
 		/// </summary>
 		public static PelriraC.Language Lang = PelriraC.Language.Japanese;
+
+		/// <summary>
+		/// The character codes of s in hexadecimal for the "(0x..)" part of a message; e.g. "~"
+		/// gives "7E". A null s gives an empty string.
+		/// </summary>
+		internal static string Hex(string s)
+		{
+			string hex = "";
+			foreach (char c in s ?? "") hex += ((int)c).ToString("X2");
+			return hex;
+		}
 	} // class PelriraC
 	/// <summary>
 	/// Thrown when Code39 input holds a character outside the set listed in the message. The
@@ -56,10 +67,10 @@ namespace Pelrira.BarCode.Skia
 		const string msgEn3 = ") was used.";
 
 		/// <summary>
-		/// The text in s goes verbatim between the quotes, and the language is fixed at
-		/// construction as elsewhere.
+		/// The text in s goes verbatim between the quotes and its character codes in hexadecimal
+		/// between the parentheses; the language is fixed at construction as elsewhere.
 		/// </summary>
-		internal errCode128BadChar(Exception innerException, string s) : base((PelriraC.Lang == PelriraC.Language.Japanese) ? msgJp1 + s + msgJp2 : msgEn1 + s + msgEn2, innerException) { }
+		internal errCode128BadChar(Exception innerException, string s) : base((PelriraC.Lang == PelriraC.Language.Japanese) ? msgJp1 + s + msgJp2 + PelriraC.Hex(s) + msgJp3 : msgEn1 + s + msgEn2 + PelriraC.Hex(s) + msgEn3, innerException) { }
 	}
 	/// <summary>
 	/// Same shape as the Code128 error, labelled GS1-128 instead.
@@ -75,10 +86,10 @@ namespace Pelrira.BarCode.Skia
 		const string msgEn3 = ") was used.";
 
 		/// <summary>
-		/// The text in s goes verbatim between the quotes, and the language is fixed at
-		/// construction as elsewhere.
+		/// The text in s goes verbatim between the quotes and its character codes in hexadecimal
+		/// between the parentheses; the language is fixed at construction as elsewhere.
 		/// </summary>
-		internal errGS1_128BadChar(Exception innerException, string s) : base((PelriraC.Lang == PelriraC.Language.Japanese) ? msgJp1 + s + msgJp2 : msgEn1 + s + msgEn2, innerException) { }
+		internal errGS1_128BadChar(Exception innerException, string s) : base((PelriraC.Lang == PelriraC.Language.Japanese) ? msgJp1 + s + msgJp2 + PelriraC.Hex(s) + msgJp3 : msgEn1 + s + msgEn2 + PelriraC.Hex(s) + msgEn3, innerException) { }
 	}
 
 	/// <summary>

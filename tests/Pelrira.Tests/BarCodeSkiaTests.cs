@@ -1,0 +1,266 @@
+using System.Text;
+using System.Xml.Linq;
+using Pelrira.BarCode.Skia;
+using SkiaSharp;
+using ZXing;
+using Xunit;
+
+namespace Pelrira.Tests;
+
+/// <summary>Barcode library (006): draws each code and reads it back.</summary>
+public class BarCodeSkiaTests
+{
+    private static SKBitmap White(int w, int h)
+    {
+        var bmp = new SKBitmap(new SKImageInfo(w, h, SKColorType.Bgra8888, SKAlphaType.Premul));
+        bmp.Erase(SKColors.White);
+        return bmp;
+    }
+
+    private static string? Read(SKBitmap bmp, BarcodeFormat format)
+    {
+        var reader = new BarcodeReaderGeneric { AutoRotate = true };
+        reader.Options.PossibleFormats = [format];
+        reader.Options.TryHarder = true;
+        reader.Options.CharacterSet = "UTF-8";
+        var source = new RGBLuminanceSource(bmp.Bytes, bmp.Width, bmp.Height, RGBLuminanceSource.BitmapFormat.BGRA32);
+        return reader.Decode(source)?.Text;
+    }
+
+    /// <summary>An image written by the library (transparent background) put on white with a quiet zone.</summary>
+    private static SKBitmap OnWhite(byte[] png, int margin = 60)
+    {
+        using var image = SKBitmap.Decode(png);
+        var bmp = White(image.Width + 2 * margin, image.Height + 2 * margin);
+        using (var canvas = new SKCanvas(bmp)) canvas.DrawBitmap(image, margin, margin);
+        return bmp;
+    }
+
+    private static IBarCodeSkia Make1D(string kind, SKCanvas canvas) => kind switch
+    {
+        "Code39" => new Code39(canvas),
+        "Code93" => new Code93(canvas),
+        "Code128" => new Code128(canvas),
+        "ITF" => new ITF(canvas),
+        "JAN13" => new JAN13(canvas),
+        "JAN8" => new JAN8(canvas),
+        "UPC_A" => new UPC_A(canvas),
+        "UPC_E" => new UPC_E(canvas),
+        "NW7" => new NW7(canvas),
+        "GS1_DataBar_14" => new GS1_DataBar_14(canvas),
+        "Matrix2of5" => new Matrix2of5(canvas),
+        _ => new NEC2of5(canvas),
+    };
+
+    [Theory]
+    [InlineData("Code39", "CODE-39", "Draw", BarcodeFormat.CODE_39, "CODE-39")]
+    [InlineData("Code93", "CODE93", "DrawDirect", BarcodeFormat.CODE_93, "CODE93")]
+    [InlineData("Code128", "Code128-x", "Draw", BarcodeFormat.CODE_128, "Code128-x")]
+    [InlineData("ITF", "12345678", "DrawDelicate", BarcodeFormat.ITF, "12345678")]
+    [InlineData("JAN13", "490123456789", "Draw", BarcodeFormat.EAN_13, "4901234567894")]
+    [InlineData("JAN8", "4901234", "Draw", BarcodeFormat.EAN_8, "49012347")]
+    [InlineData("UPC_A", "01234567890", "Draw", BarcodeFormat.UPC_A, "012345678905")]
+    [InlineData("UPC_E", "0123456", "Draw", BarcodeFormat.UPC_E, "01234565")]
+    [InlineData("NW7", "A123456B", "DrawDelicate", BarcodeFormat.CODABAR, "123456")]
+    [InlineData("GS1_DataBar_14", "0123456789012", "DrawDelicate", BarcodeFormat.RSS_14, "01234567890128")]
+    public void OneDimensionalCodeDrawnOnCanvasReadsBack(string kind, string code, string method, BarcodeFormat format, string expected)
+    {
+        using var bmp = White(760, 200);
+        using (var canvas = new SKCanvas(bmp))
+        {
+            var barcode = Make1D(kind, canvas);
+            barcode.TextFont = new PelriraFont("Arial", 10);
+            if (method == "Draw") barcode.Draw(code, 40, 20, 600, 120);
+            else if (method == "DrawDirect") barcode.DrawDirect(code, 40, 20, 600, 120);
+            else barcode.DrawDelicate(code, 40, 20, 3, 120);
+        }
+        Assert.Equal(expected, Read(bmp, format));
+    }
+
+    /// <summary>Bars and spaces of one pixel row, from the first dark pixel to the last, as N (narrow) or W (wide).</summary>
+    private static string NarrowWide(SKBitmap bmp, int y)
+    {
+        var runs = new List<int>();
+        bool? dark = null;
+        for (int x = 0; x < bmp.Width; x++)
+        {
+            bool d = bmp.GetPixel(x, y).Red < 128;
+            if (dark == null) { if (d) { dark = true; runs.Add(1); } continue; }
+            if (d == dark) runs[^1]++; else { runs.Add(1); dark = d; }
+        }
+        if (dark == false) runs.RemoveAt(runs.Count - 1);
+        int narrow = runs.Min();
+        return string.Concat(runs.Select(r => r > narrow * 1.5 ? 'W' : 'N'));
+    }
+
+    [Theory]
+    // Start W N N N N, digits by the 2-of-5 table, stop W N N N N; one narrow gap after start and each digit.
+    [InlineData("Matrix2of5", "WNNNN", "NNWWN WNNNW NWNNW WWNNN NNWNW WNWNN NWWNN NNNWW WNNWN NWNWN", "WNNNN")]
+    // Start W N W, stop N W W, the same gaps.
+    [InlineData("NEC2of5", "WNW", "WWNNN NNNWW NNWNW NNWWN NWNNW NWNWN NWWNN WNNNW WNNWN WNWNN", "NWW")]
+    public void TwoOfFiveBarsFollowTheSymbologyTable(string kind, string start, string table, string stop)
+    {
+        const string code = "0123456789";
+        var digits = table.Split(' ');
+        string expected = start + "N" + string.Concat(code.Select(c => digits[c - '0'] + "N")) + stop;
+        using var bmp = White(900, 120);
+        using (var canvas = new SKCanvas(bmp)) Make1D(kind, canvas).DrawDelicate(code, 20, 20, 2, 80);
+        Assert.Equal(expected, NarrowWide(bmp, 25));
+    }
+
+    [Fact]
+    public void PostalCustomerBarsFollowTheSymbologyTable()
+    {
+        // Bars: 1 long, 2 upper, 3 lower, 4 timing. Digits, '-', then control codes CC1..CC8 (values 11..18).
+        string[] bars = ["144", "114", "132", "312", "123", "141", "321", "213", "231", "411", "414",
+                         "324", "342", "234", "432", "243", "423", "441", "111"];
+        const string code = "150-0013A";
+        var values = new List<int>();
+        foreach (char c in code)
+        {
+            if (c == '-') values.Add(10);
+            else if (char.IsDigit(c)) values.Add(c - '0');
+            else values.AddRange([11, c - 'A']);  // A..J: CC1 and 0..9
+        }
+        while (values.Count < 20) values.Add(14);  // padded with CC4
+        int check = (19 - values.Sum() % 19) % 19;
+        string expected = "13" + string.Concat(values.Select(v => bars[v])) + bars[check] + "31";
+
+        using var recording = new MemoryStream();
+        using (var svg = SKSvgCanvas.Create(SKRect.Create(2000, 200), recording))
+            new YubinCustomer(svg).Draw(code, 10, 10, 10f);
+        recording.Position = 0;
+        var rects = XDocument.Load(recording).Descendants().Where(e => e.Name.LocalName == "rect")
+            .Select(e => (X: F(e, "x"), Y: F(e, "y"), H: F(e, "height"))).OrderBy(r => r.X).ToList();
+        double full = rects.Max(r => r.H), timing = rects.Min(r => r.H), top = rects.Min(r => r.Y);
+        string actual = string.Concat(rects.Select(r =>
+            Math.Abs(r.H - full) < 0.01 ? '1' : Math.Abs(r.H - timing) < 0.01 ? '4' : Math.Abs(r.Y - top) < 0.01 ? '2' : '3'));
+        Assert.Equal(expected, actual);
+    }
+
+    private static double F(XElement e, string name) => double.Parse((string)e.Attribute(name)!, System.Globalization.CultureInfo.InvariantCulture);
+
+    [Theory]
+    [InlineData("QRCode", "Pelrira バーコード 0123")]
+    [InlineData("DataMatrix", "Pelrira DataMatrix 0123456789")]
+    public void TwoDimensionalCodeDrawnOnCanvasReadsBack(string kind, string code)
+    {
+        using var bmp = White(300, 300);
+        using (var canvas = new SKCanvas(bmp))
+        {
+            if (kind == "QRCode") new QRCode(canvas) { ErrorCorrect = "H" }.Draw(code, 50, 50, 200, 200);
+            else new DataMatrix(canvas).Draw(Encoding.UTF8.GetBytes(code), 50, 50, 200, 200);
+        }
+        Assert.Equal(code, Read(bmp, kind == "QRCode" ? BarcodeFormat.QR_CODE : BarcodeFormat.DATA_MATRIX));
+    }
+
+    [Fact]
+    public void CanvasDrawingRotatesAndRestoresTheCanvas()
+    {
+        using var bmp = White(400, 820);
+        using var canvas = new SKCanvas(bmp);
+        var matrix = canvas.TotalMatrix;
+        new Code128(canvas) { RotateAngle = 90 }.Draw("ROTATED-128", 200, 40, 600, 120);
+        Assert.Equal(matrix, canvas.TotalMatrix);
+        // Turned about the bottom-left corner (200, 160): the bars lie across x 200..320, y 160..760.
+        static bool Dark(SKBitmap b, int x, int y) => b.GetPixel(x, y).Red < 128;
+        Assert.Contains(Enumerable.Range(160, 600), y => Dark(bmp, 250, y));
+        Assert.DoesNotContain(Enumerable.Range(0, 820), y => Dark(bmp, 150, y) || Dark(bmp, 340, y));
+        Assert.Equal("ROTATED-128", Read(bmp, BarcodeFormat.CODE_128));
+    }
+
+    [Theory]
+    [InlineData("Code128", BarcodeFormat.CODE_128, "FILE-128")]
+    [InlineData("JAN13", BarcodeFormat.EAN_13, "4901234567894")]
+    [InlineData("QRCode", BarcodeFormat.QR_CODE, "FILE-QR")]
+    public void ImageFileAndStreamHoldTheSameReadableCode(string kind, BarcodeFormat format, string expected)
+    {
+        string dir = Directory.CreateTempSubdirectory("barcode006").FullName;
+        string path = Path.Combine(dir, "code.png");
+        (MemoryStream Stream, string Base64) image;
+        if (kind == "Code128")
+        {
+            // A path given to Draw overrides the constructor's.
+            var barcode = new Code128(Path.Combine(dir, "unused.png"), SKEncodedImageFormat.Png);
+            barcode.Draw(expected, 0, 0, 400, 100, path);
+            image = (barcode.ImageStream, barcode.ImageBase64);
+            Assert.False(File.Exists(Path.Combine(dir, "unused.png")));
+        }
+        else if (kind == "JAN13")
+        {
+            // 600 dpi by default: the image is widened by the 0.5 cm left of the bars for the first digit.
+            var barcode = new JAN13(path, SKEncodedImageFormat.Png);
+            barcode.Draw("490123456789", 0, 0, 1200, 300);
+            image = (barcode.ImageStream, barcode.ImageBase64);
+        }
+        else
+        {
+            // DrawDelicate sizes the image from the module pitch.
+            var barcode = new QRCode(path, SKEncodedImageFormat.Png);
+            barcode.DrawDelicate(expected, 0, 0, 8);
+            image = (barcode.ImageStream, barcode.ImageBase64);
+        }
+        byte[] file = File.ReadAllBytes(path);
+        Assert.Equal(file, image.Stream.ToArray());
+        Assert.Equal(file, Convert.FromBase64String(image.Base64));
+        using var bmp = OnWhite(file);
+        Assert.Equal(expected, Read(bmp, format));
+        Directory.Delete(dir, true);
+    }
+
+    [Theory]
+    [InlineData("Code128")]
+    [InlineData("QRCode")]
+    [InlineData("DataMatrix")]
+    public void SvgFileDrawsTheSameReadableCode(string kind)
+    {
+        string path = Path.Combine(Path.GetTempPath(), "barcode006-" + Guid.NewGuid().ToString("N"));
+        if (kind == "Code128") new Code128().WriteSVG("SVG-128", 20, 20, 400, 100, path);
+        else if (kind == "QRCode") new QRCode().WriteSVG("SVG-QR", 20, 20, 8f, path);
+        else new DataMatrix().WriteSVG("SVG-DM", 20, 20, 8f, path);
+        // The ".svg" extension is added when missing.
+        var svg = XDocument.Load(path + ".svg");
+        File.Delete(path + ".svg");
+
+        using var bmp = White((int)F(svg.Root!, "width") + 20, (int)F(svg.Root!, "height") + 20);
+        using (var canvas = new SKCanvas(bmp))
+        using (var paint = new SKPaint { Color = SKColors.Black })
+            foreach (var r in svg.Descendants().Where(e => e.Name.LocalName == "rect" && (string?)e.Attribute("fill") == "#000000"))
+                canvas.DrawRect((float)F(r, "x"), (float)F(r, "y"), (float)F(r, "width"), (float)F(r, "height"), paint);
+        var format = kind switch { "Code128" => BarcodeFormat.CODE_128, "QRCode" => BarcodeFormat.QR_CODE, _ => BarcodeFormat.DATA_MATRIX };
+        Assert.Equal(kind switch { "Code128" => "SVG-128", "QRCode" => "SVG-QR", _ => "SVG-DM" }, Read(bmp, format));
+    }
+
+    [Theory]
+    [InlineData("Code128", "ABCé", "errCode128BadChar", "Pelrira.BarCode.Code128 :\n使用できない文字 = 'é' ASCIIコード(0xE9) が使用されました。")]
+    [InlineData("Code39", "AB#", "errCode39BadChar", "Pelrira.BarCode.Code39 :\n使用できない文字 = '#' が使用されました。\n使用できる文字は\"1234567890ABCDEFGHIJKLMNOPQRSTUVWXYZ-. *$/+%\"です。")]
+    [InlineData("JAN13", "4901234567890", "errJAN13CheckDigit", "Pelrira.BarCode.JAN13 :\nコード末尾のチェックデジットが誤っています。")]
+    [InlineData("ITF", "12A4", "errITFBadChar", "Pelrira.BarCode.ITF :\n数字以外の文字が使用されました。\n使用できる文字は数字のみです。")]
+    public void RefusedCodeRaisesTheClassErrorWithItsFullMessage(string kind, string code, string error, string message)
+    {
+        using var bmp = White(100, 100);
+        using var canvas = new SKCanvas(bmp);
+        var ex = Assert.ThrowsAny<ApplicationException>(() => Make1D(kind, canvas).Draw(code, 0, 0, 400, 50));
+        Assert.Equal(error, ex.GetType().Name);
+        Assert.Equal(message, ex.Message);
+    }
+
+    [Fact]
+    public void TrialMarksAreDrawn()
+    {
+        Assert.False(ProductInfo.isLicensed());
+        static bool Reddish(SKColor c) => c.Red > 150 && c.Green < 200 && c.Red - c.Green > 60;
+        static int RedPixels(SKBitmap b) => Enumerable.Range(0, b.Width * b.Height).Count(i => Reddish(b.GetPixel(i % b.Width, i / b.Width)));
+
+        using var bars = White(500, 200);
+        using (var canvas = new SKCanvas(bars)) new Code39(canvas).Draw("TRIAL", 20, 20, 400, 100);
+        using var qr = White(300, 300);
+        using (var canvas = new SKCanvas(qr)) new QRCode(canvas).Draw("TRIAL", 50, 50, 200, 200);
+        Assert.True(RedPixels(bars) > 10);
+        Assert.True(RedPixels(qr) > 200);
+
+        // The SVG outputs carry the trial text too: red in 1-D, faint red over the symbol in 2-D.
+        Assert.Contains("fill=\"#ff0000\">", new Code39().WriteSVGToString("TRIAL", 0, 0, 400, 100));
+        Assert.Contains("fill=\"#ff0000\" fill-opacity=\"0.3\"", new QRCode().WriteSVGToString("TRIAL", 0, 0, 200, 200));
+    }
+}
