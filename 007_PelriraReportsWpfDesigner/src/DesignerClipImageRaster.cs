@@ -58,7 +58,7 @@ sealed record DesignerClipImageRaster(BitmapSource Source, Rect LocalBounds)
         CheckBudget(1, 1, info.Width, info.Height, encodedBytes);
         var gdw = (float)UnitConverter.MmToPoint(item.Width); var gdh = (float)UnitConverter.MmToPoint(item.Height);
         SKRect rect;
-        try { rect = ImageCodec.A(item, info.Width, info.Height, 0, 0, gdw, gdh, SKMatrix.CreateScale(2, 2)); }
+        try { rect = ReportImages.ImageRenderer.ComputeImageBounds(item, info.Width, info.Height, 0, 0, gdw, gdh, SKMatrix.CreateScale(2, 2)); }
         catch (InvalidOperationException ex) { throw new DesignerClipAllocationException("Clip geometry cannot be resolved from the source: " + ex.Message); }
         // Only a visible stroke widens the bounds, by half its width, because the stroke is
         // centred on the clip outline.
@@ -77,7 +77,7 @@ sealed record DesignerClipImageRaster(BitmapSource Source, Rect LocalBounds)
         // The translate comes before the scale, so left and top are in pixels while drawing stays
         // in points.
         using (var canvas = new SKCanvas(canvasImage)) { canvas.Clear(SKColors.Transparent); canvas.Translate((float)-left, (float)-top); canvas.Scale(2, 2);
-            SkiaPagePainter.a(canvas, new ReportDocument { Objects = [item] }, new PdfRenderOptions(), System.Threading.CancellationToken.None, null);
+            SkiaPagePainter.DrawPageLicensed(canvas, new ReportDocument { Objects = [item] }, new PdfRenderOptions(), System.Threading.CancellationToken.None, null);
         }
         var pixels = BitmapSource.Create(canvasImage.Width, canvasImage.Height, Dpi, Dpi, System.Windows.Media.PixelFormats.Pbgra32, null, canvasImage.GetPixelSpan().ToArray(), canvasImage.RowBytes);
         pixels.Freeze();
@@ -85,5 +85,5 @@ sealed record DesignerClipImageRaster(BitmapSource Source, Rect LocalBounds)
         // 144 = -2.67.
         return new(pixels, new(left * 96 / ppi, top * 96 / ppi, canvasImage.Width * 96d / ppi, canvasImage.Height * 96d / ppi));
     }
-    static SKColor Color(string? value, SKColor fallback) => ColorParser.A(value, fallback);
+    static SKColor Color(string? value, SKColor fallback) => ReportImages.ColorParser.Parse(value, fallback);
 }

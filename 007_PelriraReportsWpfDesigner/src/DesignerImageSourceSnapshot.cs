@@ -28,7 +28,7 @@ sealed record DesignerImageSourceSnapshot(ReportObject RenderObject, string Fing
         if (cacheKey is not null)
         {
             var materializer = item.Clone(false); materializer.ImagePath = ""; materializer.Text = "";
-            var decoded = ImageCodec.A(materializer, null);
+            var decoded = ReportImages.ImageRenderer.ReadImageBytes(materializer, null);
             // Embedded data that decodes to nothing falls through to a normal uncached load.
             if (decoded is { Length: > 0 })
             {
@@ -37,7 +37,7 @@ sealed record DesignerImageSourceSnapshot(ReportObject RenderObject, string Fing
                 return decodedSnapshot;
             }
         }
-        return Create(item, ImageCodec.A(item, validateEncodedLength));
+        return Create(item, ReportImages.ImageRenderer.ReadImageBytes(item, validateEncodedLength));
     }
     static DesignerImageSourceSnapshot Create(ReportObject item, byte[]? bytes)
     {

@@ -24,7 +24,16 @@ internal sealed class DesignerSaveService(bool trial,string storePath)
     private int sessionCount;
     private string? diagnostic;
 
-    internal (int? Remaining,string? Diagnostic) ReadStatus()
+    /// <summary>
+    /// The designer's own service: trial as the product reports it, counting in the user's trial
+    /// store, which stays outside the test redirect in desktop distributions.
+    /// </summary>
+    internal DesignerSaveService():this(Pelrira.Reports.Maui.Engine.Licensing.ReportsProductInfo.IsTrial,
+        DesignerStateLocation.ResolveTrialStore(Path.Combine(DesignerStateLocation.UserRoot,"DesignerTrial.json")))
+    {
+    }
+
+    internal (int? RemainingSaves,string? Message) ReadStatus()
     {
         if(!trial)return(null,null);
         gate.Wait();

@@ -19,6 +19,7 @@ using Pelrira.Reports.Maui.Engine.Editing;
 using Pelrira.Reports.Maui.Engine.Rendering;
 using Pelrira.Reports.Maui.Engine.Services;
 using Pelrira.Reports.Wpf.Windows;
+using Pelrira.Reports.WindowsServer;
 
 namespace Pelrira.Reports.Wpf.Designer;
 
@@ -39,7 +40,7 @@ public partial class MainWindow : System.Windows.Window
         var multiTargets = PropertyTargets().ToArray();
         if (multiTargets.Length == 0)
         {
-            System.Windows.MessageBox.Show(this, Localized("Selected objects are locked.", "選択中のオブジェクトはロックされています。"), "確認",
+            System.Windows.MessageBox.Show(this, Localized("選択中のオブジェクトはロックされています。", "Selected objects are locked."), "確認",
                 MessageBoxButton.OK, MessageBoxImage.Information);
             return;
         }
@@ -112,7 +113,7 @@ public partial class MainWindow : System.Windows.Window
         return new ReportDocument
         {
             Title = "新規帳票",
-            Paper = PaperKind.A4
+            Paper = PaperKind.A4Portrait
         };
     }
 
@@ -192,7 +193,7 @@ public partial class MainWindow : System.Windows.Window
     /// </summary>
     internal static string LoadFailureMessage(Exception error) => error switch
     {
-        JsonException json => $"費 {json.LineNumber}, 列 {json.BytePositionInLine} で読み取れません。",
+        JsonException json => $"行 {json.LineNumber + 1}, 列 {json.BytePositionInLine + 1} で読み取れません。",
         XmlException xml => $"行 {xml.LineNumber}, 列 {xml.LinePosition} で読み取れません。",
         UnauthorizedAccessException => "閲覧権限がないためファイルを開けません。",
         FileNotFoundException => "選択したファイルは見つかりません。",
@@ -355,7 +356,7 @@ public partial class MainWindow : System.Windows.Window
         if (saving) return false;
         CommitPendingPropertyEdit();
         if (!dirty) return true;
-        var result = System.Windows.MessageBox.Show(this, Localized("Save changes to the report?", "帳票に変更があります。保存しますか？"), "確認",
+        var result = System.Windows.MessageBox.Show(this, Localized("帳票に変更があります。保存しますか？", "Save changes to the report?"), "確認",
             MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
         if (result == MessageBoxResult.Cancel) return false;
         if (result == MessageBoxResult.No) return true;
@@ -407,7 +408,7 @@ public partial class MainWindow : System.Windows.Window
         {
             // The snapshot is rendered on a worker thread, so later edits in the designer cannot
             // change the exported PDF.
-            var bytes = new WindowsPdfExporter().Render(new[] { snapshot }, new PdfRenderOptions(), token);
+            var bytes = new Pelrira.Reports.WindowsServer.WindowsServerPdfExporter().Render(new[] { snapshot }, new PdfRenderOptions(), token);
             // The token is checked again after rendering, so a cancellation during the render
             // never touches the target file.
             token.ThrowIfCancellationRequested();
@@ -457,7 +458,7 @@ public partial class MainWindow : System.Windows.Window
             LocalImagePathPolicy.ResolveLocalFile(item.ImagePath) == null);
         if (missingImage != null)
         {
-            System.Windows.MessageBox.Show(this, Localized("The image file was not found: ", "指定された画像が見つかりません: ") + missingImage.ImagePath, Localized("Cannot preview", "プレビューできません"),
+            System.Windows.MessageBox.Show(this, Localized("指定された画像が見つかりません: ", "The image file was not found: ") + missingImage.ImagePath, Localized("プレビューできません", "Cannot preview"),
                 MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }

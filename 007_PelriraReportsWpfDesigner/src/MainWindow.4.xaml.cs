@@ -5,9 +5,7 @@ using System.Linq;
 using Pelrira.PropertyInspector.Wpf;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.Maui.Engine.Editing;
-using Pelrira.Reports.Maui.Engine.PlatformServices;
 using Pelrira.Reports.Maui.Engine.Rendering;
-using Pelrira.Reports.Wpf.Windows.Dialogs;
 using System.Printing;
 using Pelrira.Reports.Wpf.Windows;
 using System.Windows;
@@ -107,11 +105,11 @@ public partial class MainWindow : Window
     {
         var prefix = kind switch
         {
-            ReportObjectKind.Textbox => Localization.StringTable.GetString356(),
+            ReportObjectKind.Text => Localization.StringTable.GetString356(),
             ReportObjectKind.Barcode => Localization.StringTable.GetString357(),
-            ReportObjectKind.Variable => Localization.StringTable.GetString299(),
-            ReportObjectKind.System => Localization.StringTable.GetString294(),
-            ReportObjectKind.BarcodeQrCode => Localization.StringTable.GetString301(),
+            ReportObjectKind.Image => Localization.StringTable.GetString299(),
+            ReportObjectKind.Rectangle => Localization.StringTable.GetString294(),
+            ReportObjectKind.ArtText => Localization.StringTable.GetString301(),
             ReportObjectKind.Line => Localization.StringTable.GetString358(),
             _ => Localization.StringTable.GetString261()
         };
@@ -171,7 +169,7 @@ public partial class MainWindow : Window
 
     private void AddLineSelection(ReportObject item)
     {
-        var bounds = LineGeometry.Bounds(item);
+        var bounds = Pelrira.Reports.Maui.Engine.Core.LineGeometry.Bounds(item);
         var points = new PointCollection
         {
             new(MmToDip(bounds.Left), MmToDip(bounds.Top)),
@@ -197,7 +195,7 @@ public partial class MainWindow : Window
         // box handles.
         AddHandle(item, DesignerResizeHandle.TopLeft, new DesignerPoint(item.X, item.Y), ThemeCross);
         AddHandle(item, DesignerResizeHandle.BottomRight, new DesignerPoint(item.X + item.Width, item.Y + item.Height), ThemeCross);
-        AddHandle(item, DesignerResizeHandle.ArcControl, DesignerGeometry.GetArcControlPoint(item), ThemeCross);
+        AddHandle(item, DesignerResizeHandle.ArcMidpoint, DesignerGeometry.GetArcControlPoint(item), ThemeCross);
     }
 
     private void AddHandle(ReportObject item, DesignerResizeHandle handle, DesignerPoint point, Cursor cursor)
@@ -373,7 +371,7 @@ public partial class MainWindow : Window
         switch (command)
         {
             case DesignerCommand.Help: ShowDesignerHelp(); break;
-            case DesignerCommand.Edit: EditSelectedText(); break;
+            case DesignerCommand.EditText: EditSelectedText(); break;
             case DesignerCommand.Delete: DeleteSelection(); break;
             case DesignerCommand.Undo: Undo(); break;
             case DesignerCommand.Redo: Redo(); break;
@@ -393,20 +391,20 @@ public partial class MainWindow : Window
             case DesignerCommand.Save: await SaveAsync(false); break;
             case DesignerCommand.SaveAs: OnSaveAs(this, new RoutedEventArgs()); break;
             case DesignerCommand.Print: OnPrint(this, new RoutedEventArgs()); break;
-            case DesignerCommand.MoveSelectionLeft: ChangeSelectionByKeyboard(DesignerDirection.Left, false); break;
-            case DesignerCommand.MoveSelectionRight: ChangeSelectionByKeyboard(DesignerDirection.Right, false); break;
-            case DesignerCommand.MoveSelectionUp: ChangeSelectionByKeyboard(DesignerDirection.Up, false); break;
-            case DesignerCommand.MoveSelectionDown: ChangeSelectionByKeyboard(DesignerDirection.Down, false); break;
-            case DesignerCommand.ResizeSelectionLeft: ChangeSelectionByKeyboard(DesignerDirection.Left, true); break;
-            case DesignerCommand.ResizeSelectionRight: ChangeSelectionByKeyboard(DesignerDirection.Right, true); break;
-            case DesignerCommand.ResizeSelectionUp: ChangeSelectionByKeyboard(DesignerDirection.Up, true); break;
-            case DesignerCommand.ResizeSelectionDown: ChangeSelectionByKeyboard(DesignerDirection.Down, true); break;
-            case DesignerCommand.NudgeLeft: DesignerScroll.ScrollToHorizontalOffset(DesignerScroll.HorizontalOffset - 48); break;
-            case DesignerCommand.NudgeRight: DesignerScroll.ScrollToHorizontalOffset(DesignerScroll.HorizontalOffset + 48); break;
-            case DesignerCommand.NudgeUp: DesignerScroll.ScrollToVerticalOffset(DesignerScroll.VerticalOffset - 48); break;
-            case DesignerCommand.NudgeDown: DesignerScroll.ScrollToVerticalOffset(DesignerScroll.VerticalOffset + 48); break;
-            case DesignerCommand.PageLeft: DesignerScroll.PageUp(); break;
-            case DesignerCommand.PageRight: DesignerScroll.PageDown(); break;
+            case DesignerCommand.MoveLeft: ChangeSelectionByKeyboard(DesignerDirection.Left, false); break;
+            case DesignerCommand.MoveRight: ChangeSelectionByKeyboard(DesignerDirection.Right, false); break;
+            case DesignerCommand.MoveUp: ChangeSelectionByKeyboard(DesignerDirection.Up, false); break;
+            case DesignerCommand.MoveDown: ChangeSelectionByKeyboard(DesignerDirection.Down, false); break;
+            case DesignerCommand.ResizeLeft: ChangeSelectionByKeyboard(DesignerDirection.Left, true); break;
+            case DesignerCommand.ResizeRight: ChangeSelectionByKeyboard(DesignerDirection.Right, true); break;
+            case DesignerCommand.ResizeUp: ChangeSelectionByKeyboard(DesignerDirection.Up, true); break;
+            case DesignerCommand.ResizeDown: ChangeSelectionByKeyboard(DesignerDirection.Down, true); break;
+            case DesignerCommand.ScrollLeft: DesignerScroll.ScrollToHorizontalOffset(DesignerScroll.HorizontalOffset - 48); break;
+            case DesignerCommand.ScrollRight: DesignerScroll.ScrollToHorizontalOffset(DesignerScroll.HorizontalOffset + 48); break;
+            case DesignerCommand.ScrollUp: DesignerScroll.ScrollToVerticalOffset(DesignerScroll.VerticalOffset - 48); break;
+            case DesignerCommand.ScrollDown: DesignerScroll.ScrollToVerticalOffset(DesignerScroll.VerticalOffset + 48); break;
+            case DesignerCommand.PageUp: DesignerScroll.PageUp(); break;
+            case DesignerCommand.PageDown: DesignerScroll.PageDown(); break;
         }
     }
 }

@@ -12,8 +12,6 @@ using Localization;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.Maui.Engine.Editing;
 using Pelrira.PropertyInspector.Wpf;
-using Pelrira.Reports.Maui.Engine.Excel;
-using Pelrira.Reports.Maui.Engine.Json;
 using Pelrira.Reports.Maui.Engine.Licensing;
 using Pelrira.Reports.Wpf.Windows;
 
@@ -81,9 +79,9 @@ public partial class MainWindow : Window
             ReportsProductInfo.IsLicensed,
             ReportsProductInfo.IsTrial,
             ReportsProductInfo.GetLicenseEmailAddr(),
-            status.RemainingDays,
+            status.RemainingSaves,
             IsEnglish);
-        if (status.Problem is not null
+        if (status.Message is not null
             || ReportsProductInfo.Diagnostic is not null)
         {
             licenseInfo += Localized(
@@ -316,7 +314,7 @@ public partial class MainWindow : Window
         pasteCount++;
         foreach (var source in clipboard)
         {
-            var item = source.Clone(preserveName: true);
+            var item = source.Clone(newIdentity: true);
             // Names are regenerated against existing objects so pasted copies do not collide with
             // the originals.
             item.Name = PasteName(document.Objects.Select(static existing => existing.Name), item.Kind);

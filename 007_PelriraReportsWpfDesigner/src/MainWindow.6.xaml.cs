@@ -175,11 +175,11 @@ public partial class MainWindow : Window
         // A fill counts as present only when it converts to a solid brush with nonzero alpha.
         // Blank, unparsable, fully transparent or non-solid fills all count as absent.
         var adInkPresent = Brush(item.FillColor, Brushes.Transparent) is SolidColorBrush solid && solid.Color.A > 0;
-        if (!HatchPattern.Applies(item, adInkPresent)) return null;
+        if (!ReportImages.HatchPattern.Applies(item, adInkPresent)) return null;
         // The alpha follows the density fraction. For example, 0.5 gives 255 × 0.5 = 127.5, which
         // Math.Round's default to-even rounding turns into 128. The clamp to the byte range relies
         // on the fraction staying between 0 and 1.
-        var intensity = (byte)Math.Round(byte.MaxValue * HatchPattern.Fraction(item.HatchDensity));
+        var intensity = (byte)Math.Round(byte.MaxValue * ReportImages.HatchPattern.Fraction(item.HatchDensity));
         const byte tone = 128;
         var brush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(intensity, tone, tone, tone));
         // The brush is frozen so it is immutable and can be shared without change notifications.

@@ -127,9 +127,9 @@ public partial class MainWindow
 			?this.selected.Kind.ToString()
 			:this.selected.Name;
 		this.Render();
-		// Rotation needs exactly one unlocked, non-report item and an unlocked document; the start
+		// Rotation needs exactly one unlocked item and an unlocked document; the start
 		// angle is measured from the item in millimetres.
-		if(this.rotationTool&&this.selection.Count==1&&this.selected.Kind!=ReportObjectKind.Report&&!this.selected.Locked
+		if(this.rotationTool&&this.selection.Count==1&&!this.selected.Locked
 				  &&!this.document.ObjectsLocked)
 		{
 			this.rotating=true;
@@ -238,7 +238,7 @@ public partial class MainWindow
 		// Only a single unlocked label or text box can be edited, and only when the document
 		// itself is not locked.
 		if(this.selected is null||this.selection.Count!=1
-				  ||this.selected.Kind is not ReportObjectKind.Label and not ReportObjectKind.TextBox
+				  ||this.selected.Kind is not ReportObjectKind.Text and not ReportObjectKind.ArtText
 				  ||this.selected.Locked||this.document.ObjectsLocked)
 			return;
 		var window=new TextEditorWindow(this.selected.Text,this.selected.FontFamily,this.selected.FontSizePt);

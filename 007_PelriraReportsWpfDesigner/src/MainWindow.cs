@@ -1,17 +1,13 @@
 #pragma warning disable
 
-using a;
 using Localization;
 using Microsoft.Win32;
 using Pelrira.PropertyInspector.Wpf;
-using Pelrira.PropertyInspector.Wpf.EditorDefinitions;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.Maui.Engine.Data;
 using Pelrira.Reports.Maui.Engine.Editing;
-using Pelrira.Reports.Maui.Engine.Json;
 using Pelrira.Reports.Maui.Engine.Rendering;
 using Pelrira.Reports.Wpf.Windows;
-using Pelrira.Reports.Wpf.WpfMetafile;
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -53,7 +49,7 @@ public partial class MainWindow : Window
                 || name == StringTable.GetString258() || name == StringTable.GetString222()
                 || reportObject.Kind switch
                 {
-                    ReportObjectKind.Label => name == StringTable.GetString261() || name == StringTable.GetString263() || name == StringTable.GetString265()
+                    ReportObjectKind.Text => name == StringTable.GetString261() || name == StringTable.GetString263() || name == StringTable.GetString265()
                                               || name == StringTable.GetString267() || name == StringTable.GetString269() || name == StringTable.GetString271()
                                               || name == StringTable.GetString273() || name == StringTable.GetString275() || name == StringTable.GetString277()
                                               || name == StringTable.GetString279() || name == StringTable.GetString281() || name == StringTable.GetString283()
@@ -67,23 +63,23 @@ public partial class MainWindow : Window
                                               || name == StringTable.GetString292(),
                     ReportObjectKind.Barcode => name == StringTable.GetString261()
                                                || name.StartsWith(StringTable.GetString294(), System.StringComparison.Ordinal)
-                                               || reportObject.BarcodeKind == BarcodeKind.QrCode && name.StartsWith(StringTable.GetString295(), System.StringComparison.Ordinal)
+                                               || reportObject.BarcodeKind == BarcodeKind.QRCode && name.StartsWith(StringTable.GetString295(), System.StringComparison.Ordinal)
                                                || reportObject.BarcodeKind == BarcodeKind.Pdf417 && name.StartsWith(StringTable.GetString296(), System.StringComparison.Ordinal)
                                                || reportObject.BarcodeKind == BarcodeKind.DataMatrix && name.StartsWith(StringTable.GetString297(), System.StringComparison.Ordinal)
-                                               || reportObject.BarcodeKind == BarcodeKind.Aztec && name.StartsWith(StringTable.GetString298(), System.StringComparison.Ordinal),
+                                               || reportObject.BarcodeKind == BarcodeKind.PostalCustomer && name.StartsWith(StringTable.GetString298(), System.StringComparison.Ordinal),
                     ReportObjectKind.Image => name.StartsWith(StringTable.GetString299(), System.StringComparison.Ordinal)
                                               || name.StartsWith(StringTable.GetString300(), System.StringComparison.Ordinal)
                                               || name == StringTable.GetString291() || name == StringTable.GetString292()
                                               || name == StringTable.GetString293() || name == StringTable.GetString275(),
-                    ReportObjectKind.Chart => name == StringTable.GetString261() || name == StringTable.GetString271()
+                    ReportObjectKind.ArtText => name == StringTable.GetString261() || name == StringTable.GetString271()
                                               || name == StringTable.GetString262() || name == StringTable.GetString263()
                                               || name == StringTable.GetString285() || name == StringTable.GetString284()
                                               || name == StringTable.GetString270()
                                               || name.StartsWith(StringTable.GetString301(), System.StringComparison.Ordinal),
-                    ReportObjectKind.SubReport => name.StartsWith(StringTable.GetString302(), System.StringComparison.Ordinal)
+                    ReportObjectKind.Ellipse => name.StartsWith(StringTable.GetString302(), System.StringComparison.Ordinal)
                                                   || name == StringTable.GetString303() || name == StringTable.GetString304(),
-                    ReportObjectKind.Box or ReportObjectKind.Line => name.StartsWith(StringTable.GetString302(), System.StringComparison.Ordinal)
-                                                                     || reportObject.Kind == ReportObjectKind.Box && name == StringTable.GetString304()
+                    ReportObjectKind.Rectangle or ReportObjectKind.Line => name.StartsWith(StringTable.GetString302(), System.StringComparison.Ordinal)
+                                                                     || reportObject.Kind == ReportObjectKind.Rectangle && name == StringTable.GetString304()
                                                                      || name.StartsWith(StringTable.GetString300(), System.StringComparison.Ordinal)
                                                                      || name == StringTable.GetString305() || name == StringTable.GetString306()
                                                                      || name == StringTable.GetString307() || name == StringTable.GetString308()

@@ -84,7 +84,7 @@ internal sealed class PropertyEditorWindow : Window
             AddChoices(panel, Enum.GetNames(property.PropertyType));
             return;
         }
-        if (property.Name == nameof(ReportObject.FontName))
+        if (property.Name == nameof(ReportObject.FontFamily))
         {
             AddChoices(panel, global::System.Windows.Media.Fonts.SystemFontFamilies
                 .Select(font => font.Source)
@@ -120,7 +120,7 @@ internal sealed class PropertyEditorWindow : Window
         }
         // The picker stores only the chosen file path in the text; the image bytes are not read
         // here.
-        if (property.Name == nameof(ReportObject.ImageData))
+        if (property.Name == nameof(ReportObject.ImageDataBase64))
         {
             var browse = new Button { Content = "Bild wählen...", HorizontalAlignment = HorizontalAlignment.Left };
             browse.Click += (_, _) =>

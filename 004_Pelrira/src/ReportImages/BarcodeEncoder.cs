@@ -10,7 +10,7 @@ internal static partial class BarcodeEncoder
     /// </summary>
     static bool IsWidthRatioKind(BarcodeKind aa)
     {
-        return aa is BarcodeKind.NW7 or BarcodeKind.Code39 or BarcodeKind.ITF or BarcodeKind.JIS2 or BarcodeKind.Code39J;
+        return aa is BarcodeKind.NW7 or BarcodeKind.Code39 or BarcodeKind.ITF;
     }
 
     static bool IsEanUpcKind(BarcodeKind aa)
@@ -20,6 +20,6 @@ internal static partial class BarcodeEncoder
 
     public static bool IsSupportedKind(BarcodeKind aa)
     {
-        return IsWidthRatioKind(aa) || IsEanUpcKind(aa) || aa is BarcodeKind.Code93 or BarcodeKind.Code93X or BarcodeKind.Code128 or BarcodeKind.EAN128;
+        return IsWidthRatioKind(aa) || IsEanUpcKind(aa) || aa is BarcodeKind.Code93 or BarcodeKind.Code128 or BarcodeKind.UCCEAN128;
     }
 }

@@ -16,7 +16,7 @@ internal static class BarcodeGrids
     private static readonly ConcurrentDictionary<string, BarcodeGrid> Grids = new(StringComparer.Ordinal);
 
     public static bool IsMatrixKind(BarcodeKind kind) =>
-        kind is BarcodeKind.QrCode or BarcodeKind.DataMatrix or BarcodeKind.Pdf417;
+        kind is BarcodeKind.QRCode or BarcodeKind.DataMatrix or BarcodeKind.Pdf417;
 
     public static BarcodeGrid? GetGrid(ReportObject obj)
     {

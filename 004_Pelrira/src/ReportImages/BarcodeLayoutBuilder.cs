@@ -42,7 +42,7 @@ internal static class BarcodeLayoutBuilder
         var encoded = obj.Clone(false);
         encoded.Text = data;
         var isGs1 = data.StartsWith(StringTable.Text418(), StringComparison.Ordinal);
-        encoded.BarcodeKind = isGs1 ? BarcodeKind.Gs1128 : BarcodeKind.Code128;
+        encoded.BarcodeKind = isGs1 ? BarcodeKind.GS1_128 : BarcodeKind.Code128;
         if (!isGs1)
             encoded.BarcodeCodeSet = StringTable.Text125();
 

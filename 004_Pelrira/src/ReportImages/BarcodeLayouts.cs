@@ -60,7 +60,7 @@ internal static class BarcodeLayouts
         }
 
         // Making every run white here also makes extra zero below.
-        if (obj.BarcodeKind is BarcodeKind.Code128 or BarcodeKind.Code128A or BarcodeKind.Code128B or BarcodeKind.Code128C && obj.BarcodeTextJustify)
+        if (obj.BarcodeKind is BarcodeKind.Code128 && obj.BarcodeTextJustify)
         {
             runs = runs.Select(b => (b.Start, b.End, false)).ToList();
         }

@@ -20,13 +20,13 @@ internal sealed partial class JsonObjectShape
             // Iterating Order instead of Unknown keeps the reported paths in document order.
             foreach (var key in shape.Order)
                 if (shape.Unknown.ContainsKey(key))
-                    validationOnly.Add(parent + AppDefaults.StringTable.Text2() + key);
+                    validationOnly.Add(parent + App.Text.StringTable.Text2() + key);
             foreach (var object_ in shape.PreservedObjects)
-                validationOnly.Add($"{parent}{AppDefaults.StringTable.Text53()}{object_.Index}{AppDefaults.StringTable.Text133()}{object_.Name}{AppDefaults.StringTable.Text134()}");
+                validationOnly.Add($"{parent}{App.Text.StringTable.Text53()}{object_.Index}{App.Text.StringTable.Text133()}{object_.Name}{App.Text.StringTable.Text134()}");
         }
         if (extensionData is not null)
             foreach (var key in extensionData.Keys)
-                (EditionNamespaces.Contains(key) ? serializationOnly : validationOnly).Add(parent + AppDefaults.StringTable.Text135() + key);
+                (EditionNamespaces.Contains(key) ? serializationOnly : validationOnly).Add(parent + App.Text.StringTable.Text135() + key);
     }
 
     /// <summary>
@@ -37,8 +37,8 @@ internal sealed partial class JsonObjectShape
         // With nothing unmatched, no warning is written.
         if (serializationOnly.Count == 0) return;
         System.Diagnostics.Trace.TraceWarning(
-            $"{AppDefaults.StringTable.Text136()}{surface}{AppDefaults.StringTable.Text137()}{parent}{AppDefaults.StringTable.Text138()}{serializationOnly.Count}{AppDefaults.StringTable.Text139()}" + string.Join(AppDefaults.StringTable.Text140(), serializationOnly.Take(8)) +
-            (serializationOnly.Count > 8 ? AppDefaults.StringTable.Text141() : AppDefaults.StringTable.Text62()) + AppDefaults.StringTable.Text142());
+            $"{App.Text.StringTable.Text136()}{surface}{App.Text.StringTable.Text137()}{parent}{App.Text.StringTable.Text138()}{serializationOnly.Count}{App.Text.StringTable.Text139()}" + string.Join(App.Text.StringTable.Text140(), serializationOnly.Take(8)) +
+            (serializationOnly.Count > 8 ? App.Text.StringTable.Text141() : App.Text.StringTable.Text62()) + App.Text.StringTable.Text142());
     }
 
     /// <summary>
@@ -49,8 +49,8 @@ internal sealed partial class JsonObjectShape
         string parent,
         string detail,
         List<string> serializationOnly) => new(
-            $"{AppDefaults.StringTable.Text136()}{surface}{AppDefaults.StringTable.Text137()}{parent}{AppDefaults.StringTable.Text143()}{serializationOnly.Count}{AppDefaults.StringTable.Text139()}" +
-            string.Join(AppDefaults.StringTable.Text140(), serializationOnly.Take(8)) +
-            (serializationOnly.Count > 8 ? AppDefaults.StringTable.Text141() : AppDefaults.StringTable.Text62()) +
-            AppDefaults.StringTable.Text144() + detail + AppDefaults.StringTable.Text145());
+            $"{App.Text.StringTable.Text136()}{surface}{App.Text.StringTable.Text137()}{parent}{App.Text.StringTable.Text143()}{serializationOnly.Count}{App.Text.StringTable.Text139()}" +
+            string.Join(App.Text.StringTable.Text140(), serializationOnly.Take(8)) +
+            (serializationOnly.Count > 8 ? App.Text.StringTable.Text141() : App.Text.StringTable.Text62()) +
+            App.Text.StringTable.Text144() + detail + App.Text.StringTable.Text145());
 }

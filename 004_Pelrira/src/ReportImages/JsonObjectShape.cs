@@ -136,16 +136,16 @@ internal sealed partial class JsonObjectShape
 
     private static readonly HashSet<string> DerivedKeys = new(StringComparer.Ordinal)
     {
-        AppDefaults.StringTable.Text146(), AppDefaults.StringTable.Text147(),
+        App.Text.StringTable.Text146(), App.Text.StringTable.Text147(),
     };
 
     internal static readonly HashSet<string> EditionNamespaces = new(StringComparer.Ordinal)
     {
-        AppDefaults.StringTable.Text148(),
-        AppDefaults.StringTable.Text149(),
-        AppDefaults.StringTable.Text150(),
-        AppDefaults.StringTable.Text151(),
-        AppDefaults.StringTable.Text152(),
+        App.Text.StringTable.Text148(),
+        App.Text.StringTable.Text149(),
+        App.Text.StringTable.Text150(),
+        App.Text.StringTable.Text151(),
+        App.Text.StringTable.Text152(),
     };
 
     private static readonly Dictionary<string, JsonElement> NoUnknown = new(StringComparer.Ordinal);

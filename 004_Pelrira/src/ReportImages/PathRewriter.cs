@@ -121,8 +121,8 @@ internal static class PathRewriter
     /// other values are shared as they are.
     /// </summary>
     private static bool IsPathBearingAsset(PrintDataValue value)
-        => (value.Type == AppDefaults.StringTable.Text6()
-                || value.Type == AppDefaults.StringTable.Text7())
+        => (value.Type == App.Text.StringTable.Text6()
+                || value.Type == App.Text.StringTable.Text7())
             && !string.IsNullOrEmpty(value.Value);
 
     private static string ResolveExternalReference(string value, string? sourceDirectory, string? targetDirectory)
@@ -308,7 +308,7 @@ internal static class PathRewriter
         // MakeRelativeUri percent-escapes characters such as spaces, so the result is unescaped to
         // get a plain file path again.
         var relative = Uri.UnescapeDataString(rootUri.MakeRelativeUri(pathUri).ToString()).Replace('\\', '/');
-        return !Path.IsPathRooted(relative) && !relative.Contains(AppDefaults.StringTable.Text10())
+        return !Path.IsPathRooted(relative) && !relative.Contains(App.Text.StringTable.Text10())
             ? relative
             : null;
     }
@@ -321,6 +321,6 @@ internal static class PathRewriter
         => !string.IsNullOrWhiteSpace(path)
             && path.Length <= 1024
             && !Path.IsPathRooted(path)
-            && !path.StartsWith(AppDefaults.StringTable.Text8(), StringComparison.OrdinalIgnoreCase)
-            && path.IndexOf(AppDefaults.StringTable.Text9(), StringComparison.Ordinal) < 0;
+            && !path.StartsWith(App.Text.StringTable.Text8(), StringComparison.OrdinalIgnoreCase)
+            && path.IndexOf(App.Text.StringTable.Text9(), StringComparison.Ordinal) < 0;
 }

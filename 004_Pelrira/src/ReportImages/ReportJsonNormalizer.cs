@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Pelrira.Reports.Maui.Engine.Core;
-using StringTable = AppDefaults.StringTable;
+using StringTable = App.Text.StringTable;
 
 namespace ReportImages;
 

@@ -13,7 +13,7 @@ internal static class ReportJsonValidator
     {
         "Version",
         nameof(ReportDocument.Title),
-        nameof(ReportDocument.PageWidth),
+        nameof(ReportDocument.CustomWidthMm),
         nameof(ReportDocument.Objects)
     };
     private static readonly string[] RequiredObjectProperties =

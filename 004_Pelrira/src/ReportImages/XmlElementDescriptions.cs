@@ -12,16 +12,16 @@ internal static class XmlElementDescriptions
     /// <summary>Describes an element by its local name and, when present, its identifying attribute.</summary>
     internal static string DescribeElement(XElement element)
     {
-        var attribute = (string?)element.Attribute(AppDefaults.StringTable.Text59());
+        var attribute = (string?)element.Attribute(App.Text.StringTable.Text59());
         // An empty attribute is treated as absent.
         if (!string.IsNullOrEmpty(attribute))
-            return $"{AppDefaults.StringTable.Text153()}{element.Name.LocalName}{AppDefaults.StringTable.Text154()}{attribute}{AppDefaults.StringTable.Text155()}";
-        return AppDefaults.StringTable.Text153() + element.Name.LocalName + AppDefaults.StringTable.Text156();
+            return $"{App.Text.StringTable.Text153()}{element.Name.LocalName}{App.Text.StringTable.Text154()}{attribute}{App.Text.StringTable.Text155()}";
+        return App.Text.StringTable.Text153() + element.Name.LocalName + App.Text.StringTable.Text156();
     }
 
     /// <summary>Wraps the element description in its reference form.</summary>
     internal static string FormatElementReference(XElement element)
-        => AppDefaults.StringTable.Text157() + DescribeElement(element) + AppDefaults.StringTable.Text158();
+        => App.Text.StringTable.Text157() + DescribeElement(element) + App.Text.StringTable.Text158();
 
     /// <summary>Throws when any of the documents carries legacy unknown elements, listing up to eight of them.</summary>
     internal static void ThrowForUnknownElements(IEnumerable<ReportDocument> documents, string surface)
@@ -35,9 +35,9 @@ internal static class XmlElementDescriptions
         // Returning silently here means saving goes ahead only when no legacy elements remain.
         if (described.Count == 0) return;
         throw new InvalidDataException(
-            $"{AppDefaults.StringTable.Text159()}{surface}{AppDefaults.StringTable.Text160()}{described.Count}{AppDefaults.StringTable.Text161()}" +
-            string.Join(AppDefaults.StringTable.Text140(), described.Take(8)) +
-            (described.Count > 8 ? AppDefaults.StringTable.Text141() : AppDefaults.StringTable.Text62()) +
-            AppDefaults.StringTable.Text162());
+            $"{App.Text.StringTable.Text159()}{surface}{App.Text.StringTable.Text160()}{described.Count}{App.Text.StringTable.Text161()}" +
+            string.Join(App.Text.StringTable.Text140(), described.Take(8)) +
+            (described.Count > 8 ? App.Text.StringTable.Text141() : App.Text.StringTable.Text62()) +
+            App.Text.StringTable.Text162());
     }
 }

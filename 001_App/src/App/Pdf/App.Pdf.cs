@@ -532,7 +532,7 @@ namespace App.Pdf
             int length = data.Length;
             // Length holds the compressed size and Length1 holds the original byte count. For
             // example, 1000 raw bytes that compress to 300 give Length 300 and Length1 1000.
-            compressedData_ = Compressor.A(data);
+            compressedData_ = Compressor.Compress(data);
             dict_.SetValue(LENGTH, compressedData_.Length.ToString());
             dict_.SetValue(LENGTH1, length.ToString());
             dict_.SetValue(FILTER, FLATEDECODE);
@@ -728,7 +728,7 @@ namespace App.Pdf
             bitmap = null;
             // The raw pixel bytes are compressed before they reach stream_, which matches the
             // FlateDecode filter set above.
-            _stream = Compressor.A(_stream);
+            _stream = Compressor.CompressStream(_stream);
             _stream.WriteTo(stream_);
             _stream .Close();
             _stream .Dispose();
@@ -865,7 +865,7 @@ namespace App.Pdf
                 hasAlphaMask_ = false;
                 return;
             }
-            _stream = Compressor.A(_stream);
+            _stream = Compressor.CompressStream(_stream);
             _stream.WriteTo(alphaMaskStream_);
             _stream.Close();
             _stream.Dispose();
@@ -955,7 +955,7 @@ namespace App.Pdf
                 // samples.
                 _stream.WriteText(_buf.ToString());
             }
-            _stream = Compressor.A(_stream);
+            _stream = Compressor.CompressStream(_stream);
             _stream.WriteTo(stream_);
             _stream.Close();
             _stream.Dispose();
@@ -1011,7 +1011,7 @@ namespace App.Pdf
             }
             bitmap.UnlockBits(data);
             bitmap.Dispose();
-            _stream = Compressor.A(_stream);
+            _stream = Compressor.CompressStream(_stream);
             _stream.WriteTo(stream_);
             _stream .Close();
             stream_ .Close();

@@ -94,7 +94,7 @@ static class FontSubsetter
                 continue;
             }
 
-            font.FontFileStream!.SetValue(subset);
+            font.FontFileStream!.SetData(subset);
 
             // Six uppercase letters derived from the subset form the subset tag.
             var baseFont = font.BaseFont?.Value;

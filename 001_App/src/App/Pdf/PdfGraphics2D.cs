@@ -356,7 +356,7 @@ namespace App.Pdf {
                 x = Math.Floor(w / size * 2);
                 y = Math.Floor(h / (size + 1)) - 1;
                 sample2 = s;
-                WString.ChangeToHalfText(ref sample2, Convert.ToInt32(x), Convert.ToInt32(y), false);
+                TextLayout.SplitPage(ref sample2, Convert.ToInt32(x), Convert.ToInt32(y), false);
             } else
                 sample2 = s;// そのまま
 
@@ -1716,7 +1716,7 @@ namespace App.Pdf {
             if (font != null)
                 return font;
 
-            EmbeddedCidFont source = EmbeddedCidFont.GetFont(languageOrFontName);
+            EmbeddedCidFont source = EmbeddedCidFont.MeasureText(languageOrFontName);
             if (source == null)
                 return null;
 
@@ -1813,7 +1813,7 @@ namespace App.Pdf {
             dict_.SetValue(FILTER, FLATEDECODE);
             // Length is set after compression, so it is the compressed byte count that the filter
             // entry describes.
-            stream_ = Compressor.Compress(stream_);
+            stream_ = Compressor.CompressStream(stream_);
 
             // 辞書の書込み
             dict_.SetValue(LENGTH, stream_.Length);

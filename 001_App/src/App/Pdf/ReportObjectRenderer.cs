@@ -5,6 +5,7 @@ using System.Linq;
 using System.Globalization;
 using App.Pdf.Strings;
 using Pelrira.Reports.Maui.Engine.Core;
+using Pelrira.Reports.Wpf.Windows;
 
 namespace App.Pdf;
 
@@ -33,7 +34,7 @@ internal static class ReportObjectRenderer
 		using var brush=new SolidBrush(ParseColor(obj.TextColor));
 		// The matching RestoreState in the finally block undoes the rotation, clip, translate and
 		// scale, even on the early returns below.
-		contents.SaveState();
+		contents.ReferenceString();
 		try
 		{
 			// Rotation pivots on the box's bottom-left corner, in points.
@@ -92,7 +93,7 @@ internal static class ReportObjectRenderer
 					contents.StrokePathWithWidth(outlinePen,vectorPath);
 				}
 				// Writes the text again through the font, separate from the filled outlines above.
-				TextPainter.DrawTextLine(contents, obj.TextVertical ? text.Replace(StringTable.GetString004(), StringTable.GetString003()).Replace(StringTable.GetString005(), StringTable.GetString003()) : text, font, 6F, obj.TextVertical ? 3 : 0, 0, obj.TextVertical);
+				GdiPdfSearchText.Write(contents, obj.TextVertical ? text.Replace(StringTable.GetString004(), StringTable.GetString003()).Replace(StringTable.GetString005(), StringTable.GetString003()) : text, font, 6F, obj.TextVertical ? 3 : 0, 0, obj.TextVertical);
 				return;
 			}
 			if (obj.Justify)
@@ -119,7 +120,7 @@ internal static class ReportObjectRenderer
 					int shift=1+(int)(pdfFont.Size/10F);
 					// If the PDF font cannot show the text, its glyphs are filled as outlines
 					// instead.
-					if(!TextRenderingHelper.TrySelectFont(contents,pdfFont,text))
+					if(!GdiPdfTextLayer.CanUseWriterFont(contents,pdfFont,text))
 					{
 						using var path=new GraphicsPath();
 						using var pathFormat=format==null? new StringFormat(): (StringFormat)format.Clone();
@@ -127,10 +128,10 @@ internal static class ReportObjectRenderer
 						using var pathScale=new Matrix(0.12F, 0, 0, 0.12F, 0, 0);
 						path.Transform(pathScale);
 						contents.FillPath(brush,path);
-						TextRenderingHelper.TryWriteText(contents,new SingleItem<TextRenderingHelper.TextRun>(new TextRenderingHelper.TextRun(text,x*0.12F+font.SizeInPoints/6F,(y+baseline)*0.12F,0)),font.SizeInPoints,false);
+						GdiPdfTextLayer.Write(contents,new SingleItemList<GdiPdfTextLayer.Piece>(new GdiPdfTextLayer.Piece(text,x*0.12F+font.SizeInPoints/6F,(y+baseline)*0.12F,0)),font.SizeInPoints,false);
 						return;
 					}
-					contents.SaveState();
+					contents.ReferenceString();
 					try
 					{
 						// Text is written at 100 pt and scaled down, so coordinates are divided by

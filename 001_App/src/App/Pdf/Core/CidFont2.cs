@@ -22,7 +22,7 @@ namespace App.Pdf.Core
         {
             set
             {
-                this.dict_.A(DW_KEY, value.ToString());
+                this.dict_.SetValue(DW_KEY, value.ToString());
             }
         }
 
@@ -30,7 +30,7 @@ namespace App.Pdf.Core
         {
             set
             {
-                this.dict_.A(W_KEY, value);
+                this.dict_.SetValue(W_KEY, value);
             }
         }
 
@@ -38,7 +38,7 @@ namespace App.Pdf.Core
         {
             set
             {
-                this.dict_.A(DW2_KEY, value);
+                this.dict_.SetValue(DW2_KEY, value);
             }
         }
 
@@ -46,7 +46,7 @@ namespace App.Pdf.Core
         {
             set
             {
-                this.dict_.A(W2_KEY, value);
+                this.dict_.SetValue(W2_KEY, value);
             }
         }
 

@@ -20,10 +20,10 @@ public sealed class BarcodeObjectRaster : IDisposable
     public void Dispose() => Bitmap.Dispose();
 
     /// <summary>
-    /// Postnet height comes from the postal customer point value rather than the stored height; a
+    /// PostalCustomer height comes from the postal customer point value rather than the stored height; a
     /// value of 10 gives 3.6 × 25.4 / 600 ≈ 0.152 mm.
     /// </summary>
-    internal static double GetHeightMm(ReportObject item) => item.Kind == ReportObjectKind.Barcode && item.BarcodeKind == BarcodeKind.Postnet
+    internal static double GetHeightMm(ReportObject item) => item.Kind == ReportObjectKind.Barcode && item.BarcodeKind == BarcodeKind.PostalCustomer
         ? 3.6 * item.PostalCustomerPoint / 10d * 25.4 / 600.0
         : item.Height;
 
@@ -55,9 +55,9 @@ public sealed class BarcodeObjectRaster : IDisposable
         var textReserve = Math.Max(8, (int)Math.Ceiling(item.BarcodeTextFontSizePt * dpi / 72d * 3));
         var designWidth = checked((int)Math.Ceiling(Math.Abs(item.Width) * dpi / 25.4));
         var designHeight = checked((int)Math.Ceiling(Math.Abs(item.Height) * dpi / 25.4));
-        // MicroQR is drawn square, using the shorter side of the design box.
-        var foregroundWidth = item.BarcodeKind == BarcodeKind.MicroQR ? Math.Min(designWidth, designHeight) : designWidth;
-        var foregroundHeight = item.BarcodeKind == BarcodeKind.MicroQR ? Math.Min(designWidth, designHeight) : designHeight;
+        // QRCode is drawn square, using the shorter side of the design box.
+        var foregroundWidth = item.BarcodeKind == BarcodeKind.QRCode ? Math.Min(designWidth, designHeight) : designWidth;
+        var foregroundHeight = item.BarcodeKind == BarcodeKind.QRCode ? Math.Min(designWidth, designHeight) : designHeight;
         var width = checked(Math.Max(1, foregroundWidth) + 2 * textReserve);
         var height = checked(Math.Max(1, foregroundHeight) + 2 * textReserve);
         const int maximumPixelsPerDimension = 16384;

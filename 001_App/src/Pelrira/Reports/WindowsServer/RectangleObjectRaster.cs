@@ -20,7 +20,7 @@ public sealed class RectangleObjectRaster : IDisposable
 
     public static RectangleObjectRaster Render(ReportObject item, float dpi = 144f)
     {
-        if (item.Kind != ReportObjectKind.RectangleVector) throw new ArgumentException(StringTable.GetString198(), StringTable.GetString158());
+        if (item.Kind != ReportObjectKind.Rectangle) throw new ArgumentException(StringTable.GetString198(), StringTable.GetString158());
         if (!Helpers.IsFinite(dpi) || dpi < 72 || dpi > 600) throw new ArgumentOutOfRangeException(StringTable.GetString159());
         // Outward stroke reach: half the stroke width, or one and a half times for double lines,
         // plus one pixel of antialiasing space.

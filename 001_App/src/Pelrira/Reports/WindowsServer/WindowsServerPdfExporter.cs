@@ -10,6 +10,7 @@ using App.Pdf.Strings;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.Maui.Engine.Licensing;
 using Pelrira.Reports.Maui.Engine.Rendering;
+using Pelrira.Reports.Wpf.Windows;
 
 namespace Pelrira.Reports.WindowsServer;
 
@@ -196,7 +197,7 @@ public sealed class WindowsServerPdfExporter
         // Only the listed symbologies with visible text and a positive height get the text split.
         // Every other barcode keeps its text inside the single bitmap.
         if (!item.BarcodeTextVisible || item.Height <= 0d
-            || item.BarcodeKind is not (BarcodeKind.Code39 or BarcodeKind.ITF or BarcodeKind.MicroQR or BarcodeKind.CodeE or BarcodeKind.Ean128 or BarcodeKind.CodabarIDCars))
+            || item.BarcodeKind is not (BarcodeKind.Code39 or BarcodeKind.ITF or BarcodeKind.QRCode or BarcodeKind.UPC_E or BarcodeKind.UCCEAN128 or BarcodeKind.GS1_128))
         {
             return null;
         }
@@ -482,7 +483,7 @@ public sealed class WindowsServerPdfExporter
     private static void FillShape(PdfGraphics2D graphics, ReportObject item, GraphicsPath path)
     {
         var fillColor = ParseWebColor(item.FillColor, Color.Transparent);
-        if (HatchPattern.Applies(item, fillColor.A > 0))
+        if (ReportImages.HatchPattern.Applies(item, fillColor.A > 0))
         {
             using var hatchBrush = new HatchBrush(GdiPageRenderer.ToHatchStyle(item.HatchDensity), Color.FromArgb(255, 128, 128, 128), Color.Transparent);
             using var flattened = (GraphicsPath)path.Clone();
@@ -540,7 +541,7 @@ public sealed class WindowsServerPdfExporter
             // Each offset starts a new figure, so parallel strokes are not joined by a connecting
             // segment.
             path.StartFigure();
-            if (item.TryGetArc(ref centerX, ref centerY, ref radius, ref startDeg, ref sweepDeg))
+            if (item.TryGetArc(out centerX, out centerY, out radius, out startDeg, out sweepDeg))
             {
                 path.AddArc((float)Mm(centerX + offsetX - radius), (float)Mm(centerY + offsetY - radius), (float)Mm(radius * 2), (float)Mm(radius * 2), (float)startDeg, (float)sweepDeg);
             }
@@ -574,7 +575,7 @@ public sealed class WindowsServerPdfExporter
 
         graphics.PdfFontName = item.PdfFontFamily;
         graphics.PdfDefaultFontName = item.FontFamily;
-        ReportTextRenderer.RenderText(graphics, item, TextRenderer.NormalizeText(item.Text), font, brush, new RectangleF(x, y, width, height));
+        GdiPdfOrdinaryText.Draw(graphics, item, TextRenderer.NormalizeText(item.Text), font, brush, new RectangleF(x, y, width, height));
     }
 
     internal static bool NeedsCustomTextLayout(ReportObject item)
@@ -844,7 +845,7 @@ public sealed class WindowsServerPdfExporter
         }
         if (item.Kind == ReportObjectKind.Barcode)
         {
-            var margin = item.BarcodeKind is BarcodeKind.Code128 or BarcodeKind.Code93 or BarcodeKind.CodabarNW or BarcodeKind.Ean13 or BarcodeKind.Ean8 or BarcodeKind.UpcA;
+            var margin = item.BarcodeKind is BarcodeKind.Code128 or BarcodeKind.Code93 or BarcodeKind.NW7 or BarcodeKind.JAN13 or BarcodeKind.JAN8 or BarcodeKind.UPC_A;
             // The extra margin argument applies only to the listed linear symbologies, and only
             // when they are not rotated.
             using var raster = BarcodeObjectRaster.Render(item, 600f, 0.75f, margin && Math.Abs(item.Rotation) <= 0.001 ? 0.49f : 0f, 0f);

@@ -5,7 +5,7 @@ using System.Drawing.Text;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using Pelrira.Reports.Maui.Engine.Core;
-using Pelrira.Reports.Pdf;
+using App.Pdf;
 using Pelrira.Reports.WindowsServer;
 namespace Pelrira.Reports.Wpf.Windows;
 
@@ -16,7 +16,7 @@ internal static class GdiPdfOrdinaryText
 {
     // Render at a documented internal resolution instead of the default 72 units per inch.
     internal const float LayoutDpi = 600f;
-    internal static void Draw(Contents contents, ReportObject item, string text, Font sourceFont, Brush brush, RectangleF cellPoints)
+    internal static void Draw(PdfGraphics2D contents, ReportObject item, string text, Font sourceFont, Brush brush, RectangleF cellPoints)
     {
         if (text.Length == 0) return;
         // The 1x1 bitmap only supplies a 600-dpi graphics context for measuring.
@@ -37,14 +37,14 @@ internal static class GdiPdfOrdinaryText
         // Cell points become 600-dpi layout pixels by dividing by 0.12 (72/600). A 10 pt wide cell
         // becomes about 83.3 pixels, and every 0.12 factor below converts pixels back to points.
         var layout = UnboundedZeroLayout(new RectangleF(cellPoints.X / 0.12f, cellPoints.Y / 0.12f, cellPoints.Width / 0.12f, cellPoints.Height / 0.12f), format);
-        contents.StateSave();
+        contents.ReferenceString();
         try
         {
             // GDI+ clips paths at the paint device; this clip confines the PDF text writer.
-            if (cellPoints.Width != 0 && cellPoints.Height != 0) contents.ClipGdiRectangle(cellPoints);
-            else if (cellPoints.Width != 0) contents.ClipGdiRectangle(new RectangleF(cellPoints.X, cellPoints.Y - 100000, cellPoints.Width, 200000));
-            else if (cellPoints.Height != 0) contents.ClipGdiRectangle(new RectangleF(cellPoints.X - 100000, cellPoints.Y, 200000, cellPoints.Height));
-            if (brush is SolidBrush solid && solid.Color.A < 255) contents.SetGdiTextOpacity(solid.Color.A);
+            if (cellPoints.Width != 0 && cellPoints.Height != 0) contents.AppendRectangle(cellPoints);
+            else if (cellPoints.Width != 0) contents.AppendRectangle(new RectangleF(cellPoints.X, cellPoints.Y - 100000, cellPoints.Width, 200000));
+            else if (cellPoints.Height != 0) contents.AppendRectangle(new RectangleF(cellPoints.X - 100000, cellPoints.Y, 200000, cellPoints.Height));
+            if (brush is SolidBrush solid && solid.Color.A < 255) contents.SetExtGState(solid.Color.A);
             // This is the ascent in layout pixels, equal to size * cell ascent / em height. An
             // 83.3 pixel font with ascent 1854 of 2048 units gives about 75.4 pixels, which moves
             // a glyph box top down to its baseline.
@@ -63,7 +63,7 @@ internal static class GdiPdfOrdinaryText
                 outline.AddString(text, layoutFont.FontFamily, (int)style, layoutFont.Size, layout, format);
                 using var measureTransform = new Matrix(0.12f, 0, 0, 0.12f, 0, 0);
                 outline.Transform(measureTransform);
-                contents.FillGdiGlyphPath(brush, outline);
+                contents.FillPath(brush, outline);
                 if (item.TextVertical)
                 {
                     var columns = new List<(float Center, List<(string Text, RectangleF Rect)> Items)>();
@@ -100,22 +100,22 @@ internal static class GdiPdfOrdinaryText
                 // Blank glyphs use a font without underline or strikeout. An ArgumentException
                 // raised while drawing a blank glyph is ignored.
                 var blank = IsBlank(glyphText);
-                contents.StateSave();
+                contents.ReferenceString();
                 try
                 {
-                    contents.ScaleTransform(scale, scale);
+                    contents.Scale(scale, scale);
                     // Positions are divided by scale because the transform multiplies them by it.
                     // For 12 pt text the scale is 0.12.
-                    contents.DrawString(glyphText, blank ? hiddenHalftone : hidden, brush, rect.X * 0.12f / scale - ghostMargin, (rect.Y + ascent) * 0.12f / scale - hidden.Size + ghostMargin);
+                    contents.DrawTextLines(glyphText, blank ? hiddenHalftone : hidden, brush, rect.X * 0.12f / scale - ghostMargin, (rect.Y + ascent) * 0.12f / scale - hidden.Size + ghostMargin);
                 }
                 catch (ArgumentException) when (blank) { }
                 finally
                 {
-                    contents.StateLoad();
+                    contents.RestoreState();
                 }
             }
         }
-        finally { contents.StateLoad(); }
+        finally { contents.RestoreState(); }
     }
     internal static RectangleF UnboundedZeroLayout(RectangleF layout, StringFormat format)
     {
@@ -279,6 +279,8 @@ internal static class GdiPdfOrdinaryText
     private static Dictionary<uint, float> ReadKerningPairs(Font font)
     {
         var result = new Dictionary<uint, float>();
+        // The pairs are read through gdi32, which only Windows has; elsewhere the table is empty.
+        if (!OperatingSystem.IsWindows()) return result;
         using var raw = new Font(font.FontFamily, 2048, font.Style & (FontStyle.Bold | FontStyle.Italic), GraphicsUnit.Pixel);
         var handle = raw.ToHfont(); var dc = KerningNative.CreateCompatibleDC(IntPtr.Zero);
         try
@@ -339,7 +341,7 @@ internal static class GdiPdfOrdinaryText
 // Emits text that is visible through GDI but searchable through the copied PDF font.
 internal static class GdiPdfSearchText
 {
-    internal static void Write(Contents contents, string text, Font sourceFont, float sizePoints, float x, float y, bool vertical)
+    internal static void Write(PdfGraphics2D contents, string text, Font sourceFont, float sizePoints, float x, float y, bool vertical)
     {
         if (string.IsNullOrWhiteSpace(text) || sizePoints <= 0) return;
         var style = sourceFont.Style & ~(FontStyle.Underline | FontStyle.Strikeout);
@@ -358,20 +360,20 @@ internal static class GdiPdfSearchText
             GdiPdfTextLayer.Write(contents, [new GdiPdfTextLayer.Piece(text, vertical ? x - .38f * sizePoints : x, vertical ? y : y + ascent * sizePoints, 0)], sizePoints, vertical);
             return;
         }
-        contents.StateSave();
+        contents.ReferenceString();
         try
         {
             // The search text is drawn fully transparent.
-            contents.SetGdiTextOpacity(0);
+            contents.SetExtGState(0);
             // The order is translate, then rotate, then scale, so the rotation and scaling happen
             // around the text origin.
-            contents.TranslateTransform(x, y);
+            contents.Translate(x, y);
             if (vertical) contents.Rotate(90);
-            contents.ScaleTransform(scale, scale);
-            contents.DrawString(text, measured, Brushes.Black, -margin, fallbackOffset - measured.Size + margin);
+            contents.Scale(scale, scale);
+            contents.DrawTextLines(text, measured, Brushes.Black, -margin, fallbackOffset - measured.Size + margin);
         }
         // Text that cannot be drawn is skipped.
         catch (ArgumentException) { }
-        finally { contents.StateLoad(); }
+        finally { contents.RestoreState(); }
     }
 }

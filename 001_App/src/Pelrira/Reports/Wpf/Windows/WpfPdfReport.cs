@@ -9,7 +9,8 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
-using Pelrira.Reports.Pdf;
+using App.Pdf;
+using App.Pdf.Core;
 
 namespace Pelrira.Reports.Wpf.Windows
 {
@@ -21,19 +22,19 @@ namespace Pelrira.Reports.Wpf.Windows
     internal static class GdiPdfTextLayer
     {
         private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-        private static readonly FieldInfo StreamField = typeof(Contents).GetField("stream_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly FieldInfo DocumentField = typeof(Contents).GetField("document_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly MethodInfo EndTextMethod = typeof(Contents).GetMethod("_EndText", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly MethodInfo SelectFontMethod = typeof(Contents).GetMethod("_SelectFont",
+        private static readonly FieldInfo StreamField = typeof(PdfGraphics2D).GetField("stream_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo DocumentField = typeof(PdfGraphics2D).GetField("document_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly MethodInfo EndTextMethod = typeof(PdfGraphics2D).GetMethod("ChangeOperatorState", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly MethodInfo SelectFontMethod = typeof(PdfGraphics2D).GetMethod("GetPdfFont",
             BindingFlags.Instance | BindingFlags.NonPublic, null, [typeof(Font), typeof(string)], null);
-        private static readonly FieldInfo UnicodeToCidField = typeof(EmbeddedFont).GetField("unicodeToCid_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly FieldInfo CidToUnicodeField = typeof(EmbeddedFont).GetField("cidToUnicode_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly FieldInfo CidToGidField = typeof(EmbeddedFont).GetField("cidToGid_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly FieldInfo CidWidthsField = typeof(EmbeddedFont).GetField("cidWidths_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly FieldInfo CidToGidStreamField = typeof(EmbeddedFont).GetField("cidToGidStream_", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly ConditionalWeakTable<Document, Carrier> Carriers = new();
+        private static readonly FieldInfo UnicodeToCidField = typeof(EmbeddedCidFont).GetField("unicodeToCid_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo CidToUnicodeField = typeof(EmbeddedCidFont).GetField("cidToUnicode_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo CidToGidField = typeof(EmbeddedCidFont).GetField("cidToGid_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo CidWidthsField = typeof(EmbeddedCidFont).GetField("cidWidths_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo CidToGidStreamField = typeof(EmbeddedCidFont).GetField("cidToGidStream_", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly ConditionalWeakTable<PdfDocument, Carrier> Carriers = new();
         /// <summary>Ask the writer itself whether it can encode the text; if SelectFont rejects it, this backend owns it.</summary>
-        internal static bool CanUseWriterFont(Contents contents, Font font, string text)
+        internal static bool CanUseWriterFont(PdfGraphics2D contents, Font font, string text)
         {
             if (SelectFontMethod is null)
             {
@@ -50,9 +51,9 @@ namespace Pelrira.Reports.Wpf.Windows
             }
         }
 
-        internal static PdfOutputStream? Stream(Contents contents)
+        internal static PdfStream? Stream(PdfGraphics2D contents)
         {
-            if (StreamField?.GetValue(contents) is not PdfOutputStream stream)
+            if (StreamField?.GetValue(contents) is not PdfStream stream)
             {
                 return null;
             }
@@ -60,9 +61,9 @@ namespace Pelrira.Reports.Wpf.Windows
             return stream;
         }
 
-        internal static Document? DocumentOf(Contents contents) => DocumentField?.GetValue(contents) as Document;
+        internal static PdfDocument? DocumentOf(PdfGraphics2D contents) => DocumentField?.GetValue(contents) as PdfDocument;
         internal static bool Write(
-            Contents contents,
+            PdfGraphics2D contents,
             IReadOnlyList<Piece> pieces,
             float sizePoints,
             bool vertical)
@@ -71,8 +72,8 @@ namespace Pelrira.Reports.Wpf.Windows
             {
                 return false;
             }
-            if (StreamField?.GetValue(contents) is not PdfOutputStream stream ||
-                DocumentField?.GetValue(contents) is not Document document ||
+            if (StreamField?.GetValue(contents) is not PdfStream stream ||
+                DocumentField?.GetValue(contents) is not PdfDocument document ||
                 CarrierFont(document) is not { } carrier ||
                 carrier.Font is not { } font)
             {
@@ -118,7 +119,7 @@ namespace Pelrira.Reports.Wpf.Windows
             }
 
             EndTextMethod?.Invoke(contents, null);
-            contents.Resources.UseText();
+            contents.Resources.ReferenceString();
             contents.Resources.AddFont(font);
             stream.WriteLine("q");
             stream.WriteLine("BT");
@@ -136,7 +137,7 @@ namespace Pelrira.Reports.Wpf.Windows
             stream.WriteLine("Q");
             return true;
         }
-        private static Carrier? CarrierFont(Document document)
+        private static Carrier? CarrierFont(PdfDocument document)
         {
             var carrier = Carriers.GetValue(document, _ => new Carrier());
             if (carrier.Font is not null)
@@ -149,12 +150,12 @@ namespace Pelrira.Reports.Wpf.Windows
                 return null;
             }
 
-            var type = EmbeddedFont.Create("IPAexGothic") ?? EmbeddedFont.Create("Noto Sans JP");
+            var type = EmbeddedCidFont.MeasureText("IPAexGothic") ?? EmbeddedCidFont.MeasureText("Noto Sans JP");
             if (type is null)
             {
                 return null;
             }
-            type.RegisterToDocument(document);
+            type.RegisterObjects(document);
             carrier.Font = type;
 
             // Metrics of an unmapped code point cannot be measured, but one cell of CJK space leaves the rest
@@ -163,13 +164,13 @@ namespace Pelrira.Reports.Wpf.Windows
             carrier.BorrowedGlyph = borrowed > 0 ? borrowed : Math.Max(0, type.Parser.GetGlyphId(' '));
             return carrier;
         }
-        private static int Cid(Carrier carrier, EmbeddedFont font, int scalar)
+        private static int Cid(Carrier carrier, EmbeddedCidFont font, int scalar)
         {
             if (UnicodeToCidField.GetValue(font) is not Hashtable unicodeToCid ||
                 CidToUnicodeField.GetValue(font) is not Hashtable cidToUnicode ||
                 CidToGidField.GetValue(font) is not ArrayList cidToGid ||
                 CidWidthsField.GetValue(font) is not PdfArray widths ||
-                CidToGidStreamField.GetValue(font) is not PdfFontStream cidToGidStream)
+                CidToGidStreamField.GetValue(font) is not CompressedStream cidToGidStream)
             {
                 return -1;
             }
@@ -187,7 +188,7 @@ namespace Pelrira.Reports.Wpf.Windows
             {
                 glyph = carrier.BorrowedGlyph;
             }
-            var advance = font.Parser.GetAdvanceWidth1000(glyph);
+            var advance = font.Parser.GetGlyphWidth1000(glyph);
             if (advance <= 0)
             {
                 advance = 1000;
@@ -224,7 +225,7 @@ namespace Pelrira.Reports.Wpf.Windows
 
         private sealed class Carrier
         {
-            internal EmbeddedFont? Font;
+            internal EmbeddedCidFont? Font;
             internal int BorrowedGlyph;
             internal readonly Dictionary<int, int> Widths = new();
         }
@@ -248,10 +249,10 @@ namespace Pelrira.Reports.Wpf.Windows
     internal static partial class GdiPdfFaceText
     {
         private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-        private static readonly ConstructorInfo? EmbeddedFontConstructor = typeof(EmbeddedFont)
-            .GetConstructor(Private, null, [typeof(TrueTypeParser)], null);
+        private static readonly ConstructorInfo? EmbeddedFontConstructor = typeof(EmbeddedCidFont)
+            .GetConstructor(Private, null, [typeof(TrueTypeFont)], null);
 
-        private static readonly ConditionalWeakTable<Document, Dictionary<string, Face>> Faces = new();
+        private static readonly ConditionalWeakTable<PdfDocument, Dictionary<string, Face>> Faces = new();
         private static readonly string[] DroppedTables =
         [
             // Bitmap strikes, signatures and OpenType layout are not used by this engine.
@@ -272,7 +273,7 @@ namespace Pelrira.Reports.Wpf.Windows
         }
 
         internal static bool TryDraw(
-            Contents contents,
+            PdfGraphics2D contents,
             Font sourceFont,
             Brush brush,
             IReadOnlyList<(string Text, RectangleF Layout)> characters,
@@ -316,7 +317,7 @@ namespace Pelrira.Reports.Wpf.Windows
                         characters[index + 1].Layout.X > layout.X
                         ? characters[index + 1].Layout.X - layout.X
                         : layout.Width;
-                    segments.Add((face.Font.EncodeInputText(value),
+                    segments.Add((face.Font.EncodeText(value),
                         layout.X * pointPerPixel,
                         layout.Y * pointPerPixel + ascentPoints,
                         advance * pointPerPixel,
@@ -334,7 +335,7 @@ namespace Pelrira.Reports.Wpf.Windows
             }
             var color = solid.Color;
             var fill = F(color.R / 255f) + " " + F(color.G / 255f) + " " + F(color.B / 255f);
-            contents.Resources.UseText();
+            contents.Resources.ReferenceString();
             contents.Resources.AddFont(face.Font);
             stream.WriteLine("q");
             stream.WriteLine(fill + " rg");
@@ -374,7 +375,7 @@ namespace Pelrira.Reports.Wpf.Windows
             return true;
         }
 
-        private static bool Covers(EmbeddedFont font, string value)
+        private static bool Covers(EmbeddedCidFont font, string value)
         {
             for (var index = 0; index < value.Length; index++)
             {
@@ -544,14 +545,14 @@ namespace Pelrira.Reports.Wpf.Windows
 
         private sealed class Face
         {
-            internal Face(EmbeddedFont font, bool syntheticBold, bool syntheticItalic)
+            internal Face(EmbeddedCidFont font, bool syntheticBold, bool syntheticItalic)
             {
                 Font = font;
                 SyntheticBold = syntheticBold;
                 SyntheticItalic = syntheticItalic;
             }
 
-            internal EmbeddedFont Font { get; }
+            internal EmbeddedCidFont Font { get; }
             internal bool SyntheticBold { get; }
             internal bool SyntheticItalic { get; }
         }

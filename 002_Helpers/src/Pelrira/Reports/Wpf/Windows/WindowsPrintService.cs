@@ -62,8 +62,12 @@ namespace Pelrira.Reports.Wpf.Windows
         private Boolean innerStarted;
         private Bitmap cancelledPageBitmap;
         private Graphics cancelledPageGraphics;
-        private readonly PrintController inner = new StandardPrintController();
+        private readonly PrintController inner;
         public event EventHandler PageStarted;
+
+        public CancellablePrintController() : this(new StandardPrintController()) { }
+
+        internal CancellablePrintController(PrintController inner) => this.inner = inner;
 
         public void Cancel() => cancellationRequested = true;
 

@@ -27,7 +27,7 @@ public static class WindowsReportFactory
         {
             // A new exporter for each call, so one render's SwapPdfImage setting never carries
             // over into another render.
-            new WindowsPdfExporter { SwapPdfImage = swapPdfImage }.Render(pages, destination, options, cancellationToken);
+            new global::Pelrira.Reports.WindowsServer.WindowsServerPdfExporter { SwapPdfImage = swapPdfImage }.Render(pages, destination, options, cancellationToken);
         }
     }
 }

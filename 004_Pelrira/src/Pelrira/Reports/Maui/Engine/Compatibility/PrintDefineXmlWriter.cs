@@ -156,7 +156,7 @@ public static class PrintDefineXmlWriter
         element.SetAttributeValue(StringTable.Text1859(), string.Equals(o.BarcodeWriteMode, StringTable.Text123(), StringComparison.OrdinalIgnoreCase));
         // Despite the name, this flag is false for the two-dimensional kinds listed here; it gates
         // the linear-barcode settings below.
-        bool nonPostal = o.BarcodeKind is not (BarcodeKind.Pdf417 or BarcodeKind.QRCode or BarcodeKind.DataMatrix or BarcodeKind.MicroQRCode);
+        bool nonPostal = o.BarcodeKind is not (BarcodeKind.Pdf417 or BarcodeKind.QRCode or BarcodeKind.DataMatrix);
         SetBarcode(StringTable.Text1857(), o.BarcodeStartStopCode, nonPostal, ref element);
         SetBarcode(StringTable.Text1863(), FromName(o.BarcodeCodeSet, new [] { StringTable.Text125(), StringTable.Text1915(), StringTable.Text1916(), StringTable.Text1917() }), nonPostal, ref element);
         SetBarcode(StringTable.Text1860(), o.BarcodeBlackBarAdjustment, nonPostal, ref element);
@@ -166,7 +166,7 @@ public static class PrintDefineXmlWriter
         // when the barcode text is hidden.
         SetBarcode(StringTable.Text1856(), o.BarcodeTextJustify, nonPostal && o.BarcodeTextVisible, ref element);
         SetBarcode(StringTable.Text1575(), FormatDouble(o.PostalCustomerPoint), o.BarcodeKind == BarcodeKind.PostalCustomer, ref element);
-        SetBarcode(StringTable.Text1865(), o.BarcodeStringEncoding, o.BarcodeKind is BarcodeKind.QRCode or BarcodeKind.DataMatrix or BarcodeKind.MicroQRCode, ref element);
+        SetBarcode(StringTable.Text1865(), o.BarcodeStringEncoding, o.BarcodeKind is BarcodeKind.QRCode or BarcodeKind.DataMatrix, ref element);
         SetBarcode(StringTable.Text1320(), o.QrVersion, o.BarcodeKind == BarcodeKind.QRCode, ref element);
         SetBarcode(StringTable.Text1864(), o.QrErrorLevel, o.BarcodeKind == BarcodeKind.QRCode, ref element);
         bool pdf = o.BarcodeKind == BarcodeKind.Pdf417;

@@ -4,7 +4,7 @@ namespace Pelrira.Reports.Maui.Engine.Compatibility;
 public sealed record ReportFileInspection(ReportFileKind Kind, bool IsValid, string? Error)
 {
     public bool IsDefine => IsValid && Kind == ReportFileKind.PrintDefineXml;
-    public bool IsPrintData => IsValid && Kind is ReportFileKind.ReportsPrintData or ReportFileKind.Fd3PrintData;
+    public bool IsPrintData => IsValid && Kind is ReportFileKind.PrintDataXml or ReportFileKind.PrintDataJson;
 }
 
 /// <summary>Classifies user-selected files without requiring a file-system path.</summary>

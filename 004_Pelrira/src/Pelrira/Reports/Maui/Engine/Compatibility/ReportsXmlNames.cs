@@ -36,6 +36,15 @@ public static class ReportsXmlNames
     public const string PrintDefine = "PrintDefine";
     public const string PrintData = "PrintData";
     /// <summary>
+    /// Other names of the same elements: the document element of a definition, the three shared
+    /// setting tables that objects refer to by name, and the attribute that names a table entry.
+    /// </summary>
+    public const string Document = PrintDefine;
+    public const string TableStyle = FontAttr;
+    public const string Table = LineAttr;
+    public const string TableColumn = HatchAttr;
+    public const string TableName = AttrName;
+    /// <summary>
     /// nameof yields the identifier text, so renaming one of these constants also changes the
     /// stored name; replace nameof with a literal before any rename.
     /// </summary>

@@ -2,7 +2,8 @@ namespace Pelrira.Reports.Maui.Engine.Core;
 
 /// <summary>
 /// Each paper size has separate portrait and landscape entries, so orientation is part of the
-/// value; Custom is last and needs explicit dimensions.
+/// value; Custom needs explicit dimensions. The Letter entries follow it so that the numbers
+/// stored for the older kinds keep their meaning.
 /// </summary>
 public enum PaperKind
 {
@@ -18,7 +19,9 @@ public enum PaperKind
     B4Landscape,
     A3Portrait,
     A3Landscape,
-    Custom
+    Custom,
+    LetterPortrait,
+    LetterLandscape
 }
 
 public enum ReportObjectKind
@@ -29,7 +32,8 @@ public enum ReportObjectKind
     Ellipse,
     Image,
     Barcode,
-    ArtText
+    ArtText,
+    RichText
 }
 
 /// <summary>

@@ -5,9 +5,6 @@ using System.Xml;
 using System.Xml.Linq;
 using Pelrira.Reports.Maui.Engine.Compatibility;
 using Pelrira.Reports.Maui.Engine.Core;
-using Pelrira.Reports.Maui.Engine.Designer;
-using Pelrira.Reports.Maui.Engine.Formatting;
-using Pelrira.Reports.Maui.Engine.Internal;
 using Pelrira.Reports.Maui.Engine.Services;
 using ReportImages;
 

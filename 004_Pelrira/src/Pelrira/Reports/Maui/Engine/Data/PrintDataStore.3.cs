@@ -295,7 +295,7 @@ public static partial class PrintDataStore
             return;
         }
 
-        int removed = definition.Objects.RemoveAll(reportObject => reportObject is ReportRichValue or ReportArtText);
+        int removed = definition.Objects.RemoveAll(reportObject => reportObject.Kind is ReportObjectKind.RichText or ReportObjectKind.ArtText);
         if (removed > 0)
         {
             Trace.TraceWarning($"Removed {removed} 2D-only rich-value or art-text object(s).");

@@ -414,7 +414,7 @@ public static partial class PrintDataStore
         if (name == StringTable.Text1568()) return TryApplyDouble(value, (int v) => target.HatchDensity = v);
         if (name == StringTable.Text1567()) return TryApplyDouble(value, (bool v) => target.RepeatBothDirections = v);
         if (name == StringTable.Text680()) return TryApplyDouble(value, (bool v) => target.FontItalic = v);
-        if (name == StringTable.Text1552()) return TryApplyDouble(value, (bool v) => target.Underline = v);
+        if (name == StringTable.Text1552()) return TryApplyDouble(value, (bool v) => target.FontUnderline = v);
         if (name == StringTable.Text678()) return TryApplyDouble(value, (bool v) => target.FontBold = v);
         if (name == StringTable.Text1571()) return TryApplyDouble(value, (bool v) => target.FillEnabled = v);
         if (name == StringTable.Text1558()) return TryApplyDouble(value, (bool v) => target.TextVertical = v);

@@ -22,10 +22,10 @@ public static class DesignerMultiSelectionPolicy
             [nameof(ReportObject.Width)] = Single(nameof(ReportObject.Width), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionSingleOnly),
             [nameof(ReportObject.Height)] = Single(nameof(ReportObject.Height), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionSingleOnly),
             [nameof(ReportObject.Text)] = Single(nameof(ReportObject.Text), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionDataBinding),
-            [nameof(ReportObject.DataColumn)] = Single(nameof(ReportObject.DataColumn), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionDataBinding),
-            [nameof(ReportObject.SourceObjectNo)] = Single(nameof(ReportObject.SourceObjectNo), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionSourceObject),
+            ["DataColumn"] = Single("DataColumn", Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionDataBinding),
+            ["SourceObjectNo"] = Single("SourceObjectNo", Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionSourceObject),
             [nameof(ReportObject.ImagePath)] = Single(nameof(ReportObject.ImagePath), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionAsset),
-            [nameof(ReportObject.ImageBase64)] = Specific(nameof(ReportObject.ImageBase64), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionImageContent)
+            [nameof(ReportObject.ImageDataBase64)] = Specific(nameof(ReportObject.ImageDataBase64), Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionImageContent)
         };
 
     /// <summary>
@@ -37,14 +37,14 @@ public static class DesignerMultiSelectionPolicy
             .Where(property => property.CanRead && property.CanWrite)
             .Select(property => Exceptions.TryGetValue(property.Name, out var exception)
                 ? exception
-                : new(property.Name, IsShared(property.Name) ? DesignerMultiSelectionSupport.SharedEditable : DesignerMultiSelectionSupport.TypeSpecific,
+                : new(property.Name, IsShared(property.Name) ? DesignerMultiSelectionSupport.Supported : DesignerMultiSelectionSupport.TypeSpecific,
                     IsShared(property.Name) ? Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionShared : Pelrira.Reports.Maui.Engine.Application.ReportStudioTexts.MultiSelectionTypeSpecific))
             .ToArray();
 
     private static bool IsShared(string name)
         => name is nameof(ReportObject.X) or nameof(ReportObject.Y) or nameof(ReportObject.Locked)
             or nameof(ReportObject.StrokeColor) or nameof(ReportObject.StrokeWidth) or nameof(ReportObject.StrokeStyle) or nameof(ReportObject.StrokeDashPattern)
-            or nameof(ReportObject.DesignColor) or nameof(ReportObject.FillColor);
+            or "DesignColor" or nameof(ReportObject.FillColor);
 
     private static DesignerMultiSelectionRule Single(string name, string reason)
         => new(name, DesignerMultiSelectionSupport.SingleSelectionOnly, reason);

@@ -10,7 +10,7 @@ public static class DesignerPropertyVisibility
 {
     public static bool UsesCodeSet(BarcodeKind kind)
     {
-        return kind is BarcodeKind.Code128 or BarcodeKind.GS1128 or BarcodeKind.UCC128 or BarcodeKind.Convenience;
+        return kind is BarcodeKind.Code128 or BarcodeKind.GS1_128 or BarcodeKind.UCCEAN128 or BarcodeKind.Convenience;
     }
 
     public static bool UsesPostalPoint(BarcodeKind kind)
@@ -40,7 +40,7 @@ public static class DesignerPropertyVisibility
 
     public static bool UsesStartStopCode(BarcodeKind kind)
     {
-        return kind is BarcodeKind.MailerBarcode or BarcodeKind.OneTimeTicket;
+        return kind.ToString() is "MailerBarcode" or "OneTimeTicket";
     }
 
     public static bool UsesRepeatCountX(ReportObject obj)

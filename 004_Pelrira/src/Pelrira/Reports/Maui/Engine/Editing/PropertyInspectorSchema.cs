@@ -56,7 +56,7 @@ public static class PropertyInspectorSchema
 			return PropertyEditorKind.Color;
 		}
 
-		if (propertyName.Contains("Font", StringComparison.Ordinal) || propertyName == nameof(ReportObject.LineFont))
+		if (propertyName.Contains("Font", StringComparison.Ordinal) || propertyName == "LineFont")
 		{
 			return PropertyEditorKind.Font;
 		}
@@ -66,9 +66,9 @@ public static class PropertyInspectorSchema
 			return PropertyEditorKind.File;
 		}
 
-		if (propertyName ==  nameof(ReportObject.TextMessage) ||
-			propertyName == nameof(ReportObject.LineMacroText)
-			|| propertyName == nameof(ReportObject.ConditionalText))
+		if (propertyName ==  nameof(ReportObject.Text) ||
+			propertyName == "LineMacroText"
+			|| propertyName == "ConditionalText")
 		{
 			return PropertyEditorKind.MultilineText;
 		}
@@ -84,20 +84,20 @@ public static class PropertyInspectorSchema
     {
         return propertyName switch
         {
-            nameof(ReportObject.TextAlignment) => ["Left", "Center", "Right", "Justify"],
+            nameof(ReportObject.HorizontalAlignment) => ["Left", "Center", "Right", "Justify"],
             nameof(ReportObject.TextVertical) => ["Top", "Middle", "Bottom"],
-            nameof(ReportObject.TextLinePosition) => ["None", "Underline", "Strikeout"],
-            nameof(ReportObject.TextAngle) => ["0", "90", "180", "270"],
-            nameof(ReportObject.BarcodeEncoding) => ["Auto", "Code128A", "Code128B", "Code128C"],
+            "TextLinePosition" => ["None", "Underline", "Strikeout"],
+            "TextAngle" => ["0", "90", "180", "270"],
+            "BarcodeEncoding" => ["Auto", "Code128A", "Code128B", "Code128C"],
             nameof(ReportObject.BarcodeStartStopCode) => ["Includes", "None"],
-            nameof(ReportObject.ArtTextTrackingMode) => ["NoTracking", "EvenInterval", "LeftAlignTracking", "CenterAlignTracking", "RightAlignTracking"],
-            nameof(ReportObject.LineMode) => ["Line", "Circle", "Ellipse", "CircleBulb", "EllipseBulb"],
-            nameof(ReportObject.Barcode2DRightAlignmentIDEnabled) => ["Enabled", "Disabled"],
-            nameof(ReportObject.Barcode2DEncoding) => ["Automatic", "EightBit", "ShiftJis"],
-            nameof(ReportObject.BarcodeDeliveryChkDigit) => ["None", "DeliveryDig", "PostmanDig", "DeliveryTwoDig", "PostmanTwoDig", "Hyphen"],
-            nameof(ReportObject.BarcodePDF417EscapeSeqMode) => ["None", "ESCSequenceType1", "ESCSequenceType2", "ECICodeType1", "ECICodeType2"],
-            nameof(ReportObject.BarcodeMaxiCodeService) => ["Other", "Top", "Top2", "Top3", "Bottom", "Bottom2"],
-            nameof(ReportObject.PrintMode) => ["Normal", "Start", "Delete", "Invisible"],
+            "ArtTextTrackingMode" => ["NoTracking", "EvenInterval", "LeftAlignTracking", "CenterAlignTracking", "RightAlignTracking"],
+            "LineMode" => ["Line", "Circle", "Ellipse", "CircleBulb", "EllipseBulb"],
+            "Barcode2DRightAlignmentIDEnabled" => ["Enabled", "Disabled"],
+            "Barcode2DEncoding" => ["Automatic", "EightBit", "ShiftJis"],
+            "BarcodeDeliveryChkDigit" => ["None", "DeliveryDig", "PostmanDig", "DeliveryTwoDig", "PostmanTwoDig", "Hyphen"],
+            "BarcodePDF417EscapeSeqMode" => ["None", "ESCSequenceType1", "ESCSequenceType2", "ECICodeType1", "ECICodeType2"],
+            "BarcodeMaxiCodeService" => ["Other", "Top", "Top2", "Top3", "Bottom", "Bottom2"],
+            "PrintMode" => ["Normal", "Start", "Delete", "Invisible"],
             _ => []
         };
     }

@@ -16,6 +16,9 @@ public static class FontPlatformPolicy
         Helpers.IsLinux() ? FontPlatform.Linux :
         FontPlatform.Unknown;
 
+    /// <summary>The first fallback family of the current platform.</summary>
+    public static string FallbackFamilyName => GetFallbackFamilies(Current)[0];
+
     /// <summary>
     /// The unknown platform still gets generic families, so callers always have a non-empty
     /// fallback list.

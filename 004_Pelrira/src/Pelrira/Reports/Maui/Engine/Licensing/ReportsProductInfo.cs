@@ -25,10 +25,12 @@ public static class ReportsProductInfo
             var state = Volatile.Read(ref _cached);
             if (!IsDesktopDistribution) return false;
             // An explicit state comes from a licence file, so only a verified certificate counts;
-            // otherwise the embedded build flavour alone decides.
+            // otherwise the embedded build flavour alone decides. The licensed flavour must differ
+            // from the trial one: where the flavour texts are not shipped both read empty, and the
+            // build stays in trial.
             return state.Explicit
                 ? state.Certificate != null
-                : _embedded.Flavor == StringTable.Text766();
+                : _embedded.Flavor == StringTable.Text766() && _embedded.Flavor != StringTable.Text775();
         }
     }
     public static bool IsTrial => IsDesktopDistribution && !IsLicensed;

@@ -166,7 +166,7 @@ public sealed class MauiPrintDocument
 
         using FileStream stream = File.Create(path);
 
-        new SkiaPdfRenderer().A(
+        new SkiaPdfRenderer().Render(
             resolvedPages,
             stream,
             options ?? new PdfRenderOptions());
@@ -190,7 +190,7 @@ public sealed class MauiPrintDocument
 
         using FileStream stream = File.Create(path);
 
-        new SkiaPdfRenderer().A(
+        new SkiaPdfRenderer().Render(
             SelectResolvedPages(printOptions),
             stream,
             options ?? new PdfRenderOptions());

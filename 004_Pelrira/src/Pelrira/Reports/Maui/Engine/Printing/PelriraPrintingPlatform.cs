@@ -1,4 +1,3 @@
-using Pelrira.Reports.Maui.Engine.Reporting;
 using SkiaSharp;
 using System.Collections.Concurrent;
 namespace Pelrira.Reports.Maui.Engine.Printing;
@@ -150,8 +149,8 @@ public sealed class PrintJobOptions
     public bool FitToPrintableArea { get; set; } = true;
     public PrintMargins Margins { get; set; } = new();
     public PrintColorMode ColorMode { get; set; } = PrintColorMode.Color;
-    public PrintDuplexMode Duplex { get; set; } = PrintDuplexMode.Auto;
-    public PrintOrientation Orientation { get; set; } = PrintOrientation.Auto;
+    public PrintDuplexMode Duplex { get; set; } = PrintDuplexMode.Default;
+    public PrintOrientation Orientation { get; set; } = PrintOrientation.Automatic;
 
     /// <summary>
     /// Returns a new validated copy and leaves this instance as it is. Throws on a bad name, copy

@@ -413,7 +413,7 @@ public sealed class PreviewDocument
         PdfRenderOptions? options = null,
         CancellationToken cancellationToken = default)
     {
-        new SkiaPdfRenderer().Write(SnapshotPages(), stream, options ?? new PdfRenderOptions(), cancellationToken);
+        new SkiaPdfRenderer().Render(SnapshotPages(), stream, options ?? new PdfRenderOptions(), cancellationToken);
     }
 
     /// <summary>
@@ -426,7 +426,7 @@ public sealed class PreviewDocument
         PdfRenderOptions? options = null,
         CancellationToken cancellationToken = default)
     {
-        return new SkiaPdfRenderer().CreatePdfBytes(SnapshotPages(), options ?? new PdfRenderOptions(), cancellationToken);
+        return new SkiaPdfRenderer().Render(SnapshotPages(), options ?? new PdfRenderOptions(), cancellationToken);
     }
 
     /// <summary>
@@ -447,7 +447,7 @@ public sealed class PreviewDocument
         return FileWriter.WriteAsync(
             path,
             stream => Task.Run(() =>
-                new SkiaPdfRenderer().Write(
+                new SkiaPdfRenderer().Render(
                     snapshot,
                     stream,
                     options ?? new PdfRenderOptions(),
@@ -469,7 +469,7 @@ public sealed class PreviewDocument
         cancellationToken.ThrowIfCancellationRequested();
         var snapshot = SnapshotPages();
         return Task.Run(
-            () => new SkiaPdfRenderer().CreatePdfBytes(snapshot, options ?? new PdfRenderOptions(), cancellationToken),
+            () => new SkiaPdfRenderer().Render(snapshot, options ?? new PdfRenderOptions(), cancellationToken),
             cancellationToken);
     }
 

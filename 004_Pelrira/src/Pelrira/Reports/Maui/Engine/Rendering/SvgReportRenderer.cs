@@ -48,7 +48,7 @@ namespace Pelrira.Reports.Maui.Engine.Rendering
                 // two switches.
                 var prev = SkiaFieldRenderer.SvgOutput;
                 SkiaFieldRenderer.SvgOutput = true;
-                try { SkiaPagePainter.DrawObjects(canvas, page, new PdfRenderOptions(), default, null); }
+                try { SkiaPagePainter.DrawPageLicensed(canvas, page, new PdfRenderOptions(), default, null); }
                 finally
                 {
                     SkiaPagePainter.HatchAsColorImage = false;
@@ -67,13 +67,8 @@ namespace Pelrira.Reports.Maui.Engine.Rendering
             // The viewBox is in points, so the drawing scales to fit the millimetre width and
             // height added next.
             text = text.Replace("<svg ", $"<svg {viewBox} ");
-            text = AddMmSize(text, page);
-            if (!ReportsProductInfo.IsTrial) return text;
-            // The trial mark is inserted just before the last closing svg tag so it sits inside
-            // the root element.
-            var end = text.LastIndexOf("</svg>", StringComparison.Ordinal);
-            if (end < 0) throw new InvalidDataException("SVG çıktısı geçersiz.");
-            return text.Insert(end, ReportsTrialMark.DescribeTrialMark(page.WidthMm, page.HeightMm));
+            // The trial mark is drawn on the canvas with the page, as on PDF pages.
+            return AddMmSize(text, page);
         }
 
         private static string AddMmSize(string text, ReportDocument page)
