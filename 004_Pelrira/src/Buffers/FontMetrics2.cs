@@ -511,6 +511,12 @@ internal sealed class FontMetrics2 {
     /// </summary>
     private static Dictionary<string, FontMetrics2> LoadTable()
     {
+        // The metrics table is not shipped and its resource name is a hidden text that reads
+        // empty: then no family has table metrics.
+        if (StringTable.iX().Length == 0)
+        {
+            return new Dictionary<string, FontMetrics2>(StringComparer.Ordinal);
+        }
         string[] array;
         using (Stream stream = typeof(FontMetrics2).Assembly.GetManifestResourceStream(StringTable.iX()))
         {

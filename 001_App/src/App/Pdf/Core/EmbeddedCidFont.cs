@@ -103,7 +103,7 @@ namespace App.Pdf.Core {
     /// </remarks>
     private static Byte[] ReadFontResource(String fontName) {
       String resourceName=(String)fontResourceMap_[ fontName];
-      if( resourceName==null) {
+      if( String.IsNullOrEmpty( resourceName)) {
         return null;
       }
       Stream resource=System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream( resourceName);

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Pelrira.Reports.Maui.Engine.Core;
+using Pelrira.Reports.Maui.Engine.Data;
 using Pelrira.Reports.Maui.Engine.Printing;
 
 namespace Pelrira.Reports.Wpf.Windows

@@ -342,7 +342,7 @@ internal static class DataBarEncoder
                 }
 
                 if (c == fnc1) Put(15, 5);
-                else if (c <= '9') Put(c - '0' + 5, 5);
+                else if (c is >= '0' and <= '9') Put(c - '0' + 5, 5);
                 else if (c is >= 'A' and <= 'Z') Put(c - 'A' + 32, 6);
                 else Put(58 + "*,-./".IndexOf(c), 6);
                 pos++;

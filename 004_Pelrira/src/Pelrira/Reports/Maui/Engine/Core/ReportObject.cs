@@ -223,17 +223,6 @@ public sealed class ReportObject
     }
 
     /// <summary>
-    /// Records that the named property was set by hand: the loader's fill-back and replacement
-    /// records for it are dropped, so saving writes the value that was set.
-    /// </summary>
-    public void TouchFormatting(string propertyName)
-    {
-        SourceShape?.Filled.Remove(propertyName);
-        SourceShape?.FilledStrings.Remove(propertyName);
-        SourceShape?.Replaced.Remove(propertyName);
-    }
-
-    /// <summary>
     /// MemberwiseClone copies every field. The extension map and source shape are then copied again
     /// so the clone does not share them with the original.
     /// </summary>

@@ -81,11 +81,15 @@ public static class SkiaFieldRenderer
             foreach (var element in TextLayoutEngine.TextElements(paragraph))
             {
                 var advance = measure(element);
-                if (line.Count > 0 && width + advance > maxLength)
+                if (line.Count > 0 && width + advance > maxLength && !string.IsNullOrWhiteSpace(element))
                 {
-                    lines.Add(line);
-                    line = [];
-                    width = 0f;
+                    // A word of half-width letters moves to the next line whole when a space
+                    // before it allows; the space at the break is dropped.
+                    var space = IsHalfWidth(element) ? line.FindLastIndex(string.IsNullOrWhiteSpace) : -1;
+                    var carried = space > 0 && line.Skip(space + 1).All(IsHalfWidth) ? line.GetRange(space + 1, line.Count - space - 1) : [];
+                    lines.Add(carried.Count > 0 || space == line.Count - 1 ? line.GetRange(0, space) : line);
+                    line = carried;
+                    width = carried.Sum(measure);
                 }
 
                 line.Add(element);
