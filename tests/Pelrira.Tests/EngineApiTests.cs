@@ -92,7 +92,7 @@ public class EngineApiTests
         report.LoadDefFile(new MemoryStream(Design()));
         report.LoadDefFile(Design());
         File.Delete(path);
-        Assert.Equal(8 - 1, report.Definition!.Objects.Count); // art text is dropped unless kept
+        Assert.Equal(7, report.Definition!.Objects.Count); // the art text is dropped unless kept
         Assert.Equal(path, report.GetDefFileName(1));
         Assert.Equal("second.json", report.GetDefFileName(2));
         Assert.Equal("", report.GetDefFileName(3));
@@ -119,7 +119,7 @@ public class EngineApiTests
         report.PageStart();
         report.Write("Row", "first", 1);
         report.Write("Row", "third", 3L);
-        report.WriteAt("Row", "second", 0, 1);
+        report.Write("Row", "second", 1L, 2L);
         Assert.Throws<ArgumentOutOfRangeException>(() => report.Write("Row", "none", 0));
         Assert.Throws<ArgumentOutOfRangeException>(() => report.WriteAt("Row", "side", 1, 0));
         Assert.Throws<ArgumentOutOfRangeException>(() => report.Write("Missing", "x"));

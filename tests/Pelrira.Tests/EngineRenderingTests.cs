@@ -64,6 +64,16 @@ public sealed class EngineRenderingTests : IDisposable
     }
 
     [Fact]
+    public void TextDrawer_WrapsLatinWordsAtSpacesAndJapaneseBetweenCharacters()
+    {
+        float OneEach(string element) => 1f;
+        var latin = SkiaFieldRenderer.SplitParagraphs("ab cd ef\nxy", OneEach, 5f);
+        Assert.Equal(new[] { "ab cd", "ef", "xy" }, latin.Select(line => string.Concat(line)));
+        var japanese = SkiaFieldRenderer.SplitParagraphs("日本語の文章", OneEach, 4f);
+        Assert.Equal(new[] { "日本語の", "文章" }, japanese.Select(line => string.Concat(line)));
+    }
+
+    [Fact]
     public void SvgReportRenderer_WritesSvgHtmlAndSvgz()
     {
         var renderer = new SvgReportRenderer();
@@ -169,25 +179,31 @@ public sealed class EngineRenderingTests : IDisposable
     }
 
     [Fact]
-    public void CanonicalExporter_WritesOperationsPdfAndPagesWithTheirHashes()
+    public void ExportCanonical_WritesOperationsPdfAndPagesWithTheirHashes()
     {
-        var pages = new[] { Design("Canonical one"), Design("Canonical two") };
-        var operations = new[] { new CanonicalOperation(CanonicalOperation.PageStart), new CanonicalOperation(CanonicalOperation.Write, Name: "title", Value: "x"), new CanonicalOperation(CanonicalOperation.PageEnd) };
-        void Write(string pdf, string html)
+        var design = Design("Canonical");
+        design.CoordinateUnit = "";
+        var definition = Path.Combine(directory, "design.json");
+        File.WriteAllBytes(definition, System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(design, new System.Text.Json.JsonSerializerOptions { IgnoreReadOnlyProperties = true }));
+        var report = new Pelrira.Reports.Maui.Engine.Reports.Report();
+        report.LoadDefFile(definition);
+        foreach (var title in new[] { "Canonical one", "Canonical two" })
         {
-            new SkiaPdfRenderer().Render(pages, pdf, new PdfRenderOptions());
-            new SvgReportRenderer().SaveHtml(pages, html);
+            report.PageStart();
+            report.Write("title", title);
+            report.PageEnd();
         }
 
-        Assert.Throws<InvalidOperationException>(() => CanonicalExporter.Export(directory, 148, 210, operations, new CanonicalExportOptions(), Write));
-        var result = CanonicalExporter.Export(directory, 148, 210, operations, new CanonicalExportOptions { AllowNativeVectorFallback = true }, Write);
+        var output = Path.Combine(directory, "canonical");
+        Assert.Throws<InvalidOperationException>(() => report.ExportCanonical(output, new CanonicalExportOptions()));
+        var result = report.ExportCanonical(output, new CanonicalExportOptions { AllowNativeVectorFallback = true });
 
         Assert.Equal(2, result.SvgPagePaths.Count);
-        Assert.Contains("\"Kind\": \"Write\"", File.ReadAllText(Path.Combine(directory, CanonicalExporter.OperationsFileName)));
+        Assert.Contains("Canonical two", File.ReadAllText(Path.Combine(output, CanonicalExporter.OperationsFileName)));
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(result.PdfPath))), result.PdfSha256);
         Assert.False(result.IsFrameworkExact);
         using var pdf = PdfDocument.Open(result.PdfPath);
-        Assert.Equal(2, pdf.NumberOfPages);
+        Assert.Contains("Canonical two", PageText(pdf.GetPage(2)));
     }
 
     [Fact]

@@ -9,7 +9,8 @@ namespace Pelrira.Reports.Maui.Engine.Barcodes;
 
 /// <summary>
 /// The engine's own encoders for the kinds the barcode library has no class for: Code 128 with
-/// FNC1 for GS1-128, UCC/EAN-128 and convenience store data, and PDF417. The symbol patterns
+/// FNC1 for GS1-128, UCC/EAN-128 and convenience store data (the library's Code128 has no FNC1),
+/// and PDF417. The symbol patterns
 /// come from ZXing.Net.
 /// </summary>
 internal static class Gs1Encoder
@@ -28,10 +29,9 @@ internal static class Gs1Encoder
         ["20"] = 4, ["31"] = 10, ["32"] = 10, ["33"] = 10, ["34"] = 10, ["35"] = 10, ["36"] = 10, ["41"] = 16,
     };
 
-    /// <summary>Dark/light modules of the object's Code 128 family symbol, quiet zones excluded.</summary>
+    /// <summary>Dark/light modules of the object's GS1-128 symbol, quiet zones excluded.</summary>
     public static bool[] EncodeCode128(ReportObject obj) => obj.BarcodeKind switch
     {
-        BarcodeKind.Code128 => Trim(new Code128Writer().encode(obj.Text)),
         BarcodeKind.Convenience => EncodeGs1(PelriraBarcodeSkiaRenderer.AppendGs1CheckDigit(obj.Text)),
         _ => EncodeGs1(obj.Text),
     };

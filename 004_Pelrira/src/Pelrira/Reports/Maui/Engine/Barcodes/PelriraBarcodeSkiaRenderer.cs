@@ -31,6 +31,7 @@ public static class PelriraBarcodeSkiaRenderer
             BarcodeKind.NW7 => new NW7(canvas),
             BarcodeKind.Code39 => new Code39(canvas),
             BarcodeKind.Code93 => new Code93(canvas),
+            BarcodeKind.Code128 => new Code128(canvas) { CodeSet = CodeSet(obj) },
             BarcodeKind.DataBarOmnidirectional => new GS1_DataBar_14(canvas) { SymbolType = GS1_DataBar_14.DatabarType.OMNIDIRECTIONAL },
             BarcodeKind.DataBarStacked => new GS1_DataBar_14(canvas) { SymbolType = GS1_DataBar_14.DatabarType.STACKED },
             BarcodeKind.DataBarStackedOmnidirectional => new GS1_DataBar_14(canvas) { SymbolType = GS1_DataBar_14.DatabarType.STACKED_OMNIDIRECTIONAL },
@@ -77,7 +78,6 @@ public static class PelriraBarcodeSkiaRenderer
             case BarcodeKind.Pdf417:
                 DrawMatrix(canvas, Gs1Encoder.EncodePdf417(obj), x, y, width, height);
                 return;
-            case BarcodeKind.Code128:
             case BarcodeKind.UCCEAN128:
             case BarcodeKind.GS1_128:
             case BarcodeKind.Convenience:
@@ -114,7 +114,7 @@ public static class PelriraBarcodeSkiaRenderer
         DrawText(canvas, obj, x, y + height, width);
     }
 
-    /// <summary>Draws the rows of a GS1 DataBar pixel layout.</summary>
+    /// <summary>Draws the rows of a GS1 DataBar pixel layout, then the text under them.</summary>
     internal static void DrawWithDataBar(SKCanvas canvas, ReportObject obj, float x, float y, float width, float height, float scale, float lineWidth, DataBarLayout layout)
     {
         var unit = (float)(72.0 / layout.Dpi);
@@ -124,7 +124,8 @@ public static class PelriraBarcodeSkiaRenderer
             canvas.DrawRect(new SKRect(left * unit, top * unit, right * unit, bottom * unit), paint);
         }
 
-        DrawText(canvas, obj, x, y + height, width);
+        // The text sits right under the bars, in the line the layout leaves below them.
+        DrawText(canvas, obj, x, (layout.Y + layout.Height) * unit, width);
     }
 
     /// <summary>Fills the dark cells of a module grid layout.</summary>
@@ -199,6 +200,23 @@ public static class PelriraBarcodeSkiaRenderer
         var digits = new string(text.Where(char.IsAsciiDigit).ToArray());
         if (digits.Length != 43 || digits.Length + text.Count(c => c is '(' or ')') != text.Length) return text;
         return text + Gs1Encoder.CheckDigit(digits);
+    }
+
+    /// <summary>
+    /// The object's Code 128 code set ("CodeA", "CodeB", "CodeC") when its text can be written in
+    /// that set alone (C: an even number of digits; A: no lower case; B: printable ASCII), else
+    /// automatic switching.
+    /// </summary>
+    private static CodeSet128 CodeSet(ReportObject obj)
+    {
+        var text = obj.Text ?? string.Empty;
+        return obj.BarcodeCodeSet?.Replace("_", "").ToUpperInvariant() switch
+        {
+            "CODEA" when text.All(c => c < 96) => CodeSet128.CODE_A,
+            "CODEB" when text.All(c => c is >= ' ' and < (char)127) => CodeSet128.CODE_B,
+            "CODEC" when text.Length % 2 == 0 && text.All(char.IsAsciiDigit) => CodeSet128.CODE_C,
+            _ => CodeSet128.AUTO,
+        };
     }
 
     static PelriraBarcodeSkiaRenderer() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);

@@ -173,8 +173,8 @@ public static class SkiaFieldRenderer
 
     /// <summary>
     /// Extra space after each element but the last so the line fills its length. Listed
-    /// characters take none, and without half-width justification neither does a half-width
-    /// character followed by another.
+    /// characters take none, and without half-width (or half-width kana) justification neither
+    /// does a half-width character followed by another.
     /// </summary>
     private static float[]? JustifyGaps(ReportObject obj, List<string> elements, float extra)
     {
@@ -182,7 +182,7 @@ public static class SkiaFieldRenderer
         for (var i = 0; i < elements.Count - 1; i++)
         {
             var excluded = obj.JustifyExcludedCharacters.Contains(elements[i], StringComparison.Ordinal);
-            var halfWidthRun = !obj.JustifyHalfWidth && IsHalfWidth(elements[i]) && IsHalfWidth(elements[i + 1]);
+            var halfWidthRun = !SpreadsHalfWidth(obj, elements[i]) && IsHalfWidth(elements[i]) && IsHalfWidth(elements[i + 1]);
             takes[i] = !excluded && !halfWidthRun;
         }
 
@@ -195,7 +195,11 @@ public static class SkiaFieldRenderer
         return takes.Select(t => t ? extra / count : 0f).ToArray();
     }
 
-    private static bool IsHalfWidth(string element) => element.Length > 0 && element[0] < 0x2E80 && !char.IsWhiteSpace(element[0]);
+    private static bool IsHalfWidth(string element) => element.Length > 0 && (element[0] < 0x2E80 || element[0] is >= '\uFF61' and <= '\uFF9F') && !char.IsWhiteSpace(element[0]);
+
+    /// <summary>Half-width kana follow their own option, other half-width characters theirs.</summary>
+    private static bool SpreadsHalfWidth(ReportObject obj, string element)
+        => element.Length > 0 && element[0] is >= '\uFF61' and <= '\uFF9F' ? obj.JustifyHalfWidthKana : obj.JustifyHalfWidth;
 
     private static void DrawHorizontalLine(SKCanvas canvas, ReportObject obj, SKFont font, SKPaint paint, SKPaint? outline, List<string> elements, float[] widths, float[]? gaps, float left, float baseline, float scaleX)
     {
