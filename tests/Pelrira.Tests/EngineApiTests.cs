@@ -168,9 +168,9 @@ public class EngineApiTests
         Assert.True(objects.SetObject("Rule"));
         objects.z_Line.EndX = 100;
         Assert.True(objects.SetObject("Frame"));
-        objects.z_Square.z_LineAttr.Color = System.Drawing.Color.Red;
+        objects.z_Square.z_LineAttr.Width = 2;
         Assert.True(objects.SetObject("Dot"));
-        objects.z_Circle.PaintColor = System.Drawing.Color.Blue;
+        objects.z_Circle.HatchDensity = 0;
         Assert.True(objects.SetObject("Logo"));
         objects.z_Image.ImageRev = PmImgRevType.LR;
         Assert.True(objects.SetObject("Code"));
@@ -187,8 +187,8 @@ public class EngineApiTests
         Assert.Equal(20, before.Single(o => o.Name == "Title").X);
         Assert.Equal(30, after.Single(o => o.Name == "Title").X);
         Assert.Equal(80, after.Single(o => o.Name == "Rule").Width);
-        Assert.NotEqual(before.Single(o => o.Name == "Frame").StrokeColor, after.Single(o => o.Name == "Frame").StrokeColor);
-        Assert.NotEqual(before.Single(o => o.Name == "Dot").FillColor, after.Single(o => o.Name == "Dot").FillColor);
+        Assert.Equal((0.3, 2d), (before.Single(o => o.Name == "Frame").StrokeWidth, after.Single(o => o.Name == "Frame").StrokeWidth));
+        Assert.Equal((false, true), (before.Single(o => o.Name == "Dot").FillEnabled, after.Single(o => o.Name == "Dot").FillEnabled));
         Assert.Equal("LR", after.Single(o => o.Name == "Logo").ImageReverse);
         Assert.Equal("67890", after.Single(o => o.Name == "Code").Text);
         Assert.Equal("BIG", after.Single(o => o.Name == "Art").Text);
