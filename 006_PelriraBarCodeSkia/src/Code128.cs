@@ -48,21 +48,6 @@ namespace Pelrira.BarCode.Skia
             this._imgFormat = imgFormat;
         }
 
-        /// <summary>
-        /// コンストラクター(画像ファイル保存用)
-        /// </summary>
-        /// <param name="imgFormat">保存するフォーマット</param>
-        public Code128(SKEncodedImageFormat imgFormat) : this("", imgFormat)
-        {
-        }
-
-        /// <summary>
-        /// コンストラクター(画像ファイル保存用)
-        /// </summary>
-        public Code128() : this(SKEncodedImageFormat.Png)
-        {
-        }
-
         private MauiGraphics pG = null;
         private PelriraFont pFont = null;
         /// <summary>
@@ -78,7 +63,6 @@ namespace Pelrira.BarCode.Skia
         private bool pTw = true;
         private bool pKintou = true;
         private float pAngle = 0.0f;
-        private float _scale = 1.0f;
         private float pKuroBarChousei = 0.0f;
         private float pShiroBarChousei = 0.0f;
         private CodeSet128 pCodeSet = CodeSet128.AUTO;
@@ -137,11 +121,6 @@ namespace Pelrira.BarCode.Skia
         public float RotateAngle { get { return pAngle; } set { pAngle = value; } }
 
         /// <summary>
-        /// 拡大率
-        /// </summary>
-        internal float DrawScale { get { return _scale; } set { _scale = value; } }
-
-        /// <summary>
         /// コードセット (AUTO: 自動切替、CODE_A/CODE_B/CODE_C: 指定のコードセットのみ)
         /// </summary>
         public CodeSet128 CodeSet { get { return pCodeSet; } set { pCodeSet = value; } }
@@ -157,19 +136,9 @@ namespace Pelrira.BarCode.Skia
         public float KuroBarChousei { get { return pKuroBarChousei; } set { pKuroBarChousei = value; } }
 
         /// <summary>
-        /// 黒いバーの調整値
-        /// </summary>
-        public float BlackBarAdjusterByDot { get { return pKuroBarChousei; } set { pKuroBarChousei = value; } }
-
-        /// <summary>
         /// 白いバーの調整値
         /// </summary>
         public float ShiroBarChousei { get { return pShiroBarChousei; } set { pShiroBarChousei = value; } }
-
-        /// <summary>
-        /// 白いバーの調整値
-        /// </summary>
-        public float WhiteBarAdjusterByDot { get { return pShiroBarChousei; } set { pShiroBarChousei = value; } }
 
         private string pImgFilePath = null;
 

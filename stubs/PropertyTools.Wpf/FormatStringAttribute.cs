@@ -3,7 +3,9 @@
 namespace PropertyTools.DataAnnotations;
 
 [AttributeUsage(AttributeTargets.Property)]
-public sealed class FormatStringAttribute(string formatString) : Attribute
+public sealed class FormatStringAttribute : Attribute
 {
-    public string FormatString { get; } = formatString;
+    public FormatStringAttribute(string formatString)
+    {
+    }
 }

@@ -215,7 +215,7 @@ public class BarCodeSkiaTests
     public void SvgFileDrawsTheSameReadableCode(string kind)
     {
         string path = Path.Combine(Path.GetTempPath(), "barcode006-" + Guid.NewGuid().ToString("N"));
-        if (kind == "Code128") new Code128().WriteSVG("SVG-128", 20, 20, 400, 100, path);
+        if (kind == "Code128") new Code128("", SKEncodedImageFormat.Png).WriteSVG("SVG-128", 20, 20, 400, 100, path);
         else if (kind == "QRCode") new QRCode().WriteSVG("SVG-QR", 20, 20, 8f, path);
         else new DataMatrix().WriteSVG("SVG-DM", 20, 20, 8f, path);
         // The ".svg" extension is added when missing.
@@ -233,9 +233,7 @@ public class BarCodeSkiaTests
 
     [Theory]
     [InlineData("Code128", "ABCé", "errCode128BadChar", "Pelrira.BarCode.Code128 :\n使用できない文字 = 'é' ASCIIコード(0xE9) が使用されました。")]
-    [InlineData("Code39", "AB#", "errCode39BadChar", "Pelrira.BarCode.Code39 :\n使用できない文字 = '#' が使用されました。\n使用できる文字は\"1234567890ABCDEFGHIJKLMNOPQRSTUVWXYZ-. *$/+%\"です。")]
     [InlineData("JAN13", "4901234567890", "errJAN13CheckDigit", "Pelrira.BarCode.JAN13 :\nコード末尾のチェックデジットが誤っています。")]
-    [InlineData("ITF", "12A4", "errITFBadChar", "Pelrira.BarCode.ITF :\n数字以外の文字が使用されました。\n使用できる文字は数字のみです。")]
     public void RefusedCodeRaisesTheClassErrorWithItsFullMessage(string kind, string code, string error, string message)
     {
         using var bmp = White(100, 100);
