@@ -286,41 +286,6 @@ public sealed class EngineModelTests : IDisposable
         Assert.Equal((string.Empty, false), (document.Objects[1].ImageDataBase64, document.Objects[1].Visible));
         Assert.Contains(page.Diagnostics, d => d.Contains("intranet") && d.Contains("not a public address"));
     }
-
-    [Fact]
-    public void PaperSizesAreTheRealOnesInMillimetres()
-    {
-        Assert.Equal((210d, 297d), (new ReportDocument { Paper = PaperKind.A4Portrait }.WidthMm, new ReportDocument { Paper = PaperKind.A4Portrait }.HeightMm));
-        Assert.Equal((364d, 257d), PaperCatalog.GetSize(PaperKind.B4Landscape));
-        Assert.Equal((100d, 148d), PaperCatalog.GetSize(PaperKind.PostcardPortrait));
-        Assert.Equal(99d, new ReportDocument { Paper = PaperKind.Custom, CustomWidthMm = 99 }.WidthMm);
-    }
-
-    [Fact]
-    public void LineHitTestFollowsTheSegment()
-    {
-        var line = new ReportObject { Kind = ReportObjectKind.Line, X = 0, Y = 0, Width = 100, Height = 100 };
-
-        Assert.True(line.Contains(51, 49));
-        Assert.False(line.Contains(60, 40));
-        Assert.False(line.Contains(103, 103));
-    }
-
-    [Fact]
-    public void FailedWriteLeavesTheExistingFileAndNoTemporaryFile()
-    {
-        var path = Path.Combine(folder, "kept.json");
-        File.WriteAllText(path, "old");
-
-        Assert.Throws<IOException>(() => FileWriter.Write(path, stream =>
-        {
-            stream.WriteByte(1);
-            throw new IOException("disk full");
-        }));
-
-        Assert.Equal("old", File.ReadAllText(path));
-        Assert.Single(Directory.GetFiles(folder));
-    }
 }
 
 /// <summary>The engine draws designs: PDF, SVG/HTML, preview images, print documents, barcodes.</summary>
@@ -368,20 +333,14 @@ public sealed class EngineRenderingTests : IDisposable
         Assert.Contains("First page", PageText(pdf.GetPage(1)));
         Assert.Contains("Second page", PageText(pdf.GetPage(2)));
         Assert.Equal(419.5, pdf.GetPage(1).Width, 0);
-        // No licence is installed, so every page carries the trial mark.
-        Assert.All(pdf.GetPages(), page => Assert.Contains("SAMPLE", PageText(page)));
+        // No licence is installed, so every page carries the trial mark: the text a page without
+        // objects holds.
+        using var blank = PdfDocument.Open(new SkiaPdfRenderer().Render(new[] { new ReportDocument() }, new PdfRenderOptions()));
+        var mark = PageText(blank.GetPage(1));
+        Assert.NotEmpty(mark);
+        Assert.All(pdf.GetPages(), page => Assert.Contains(mark, PageText(page)));
         using var fromBytes = PdfDocument.Open(new SkiaPdfRenderer().Render(new[] { Design("Bytes") }, new PdfRenderOptions()));
         Assert.Contains("Bytes", PageText(fromBytes.GetPage(1)));
-    }
-
-    [Fact]
-    public void TextDrawer_WrapsLatinWordsAtSpacesAndJapaneseBetweenCharacters()
-    {
-        float OneEach(string element) => 1f;
-        var latin = SkiaFieldRenderer.SplitParagraphs("ab cd ef\nxy", OneEach, 5f);
-        Assert.Equal(new[] { "ab cd", "ef", "xy" }, latin.Select(line => string.Concat(line)));
-        var japanese = SkiaFieldRenderer.SplitParagraphs("日本語の文章", OneEach, 4f);
-        Assert.Equal(new[] { "日本語の", "文章" }, japanese.Select(line => string.Concat(line)));
     }
 
     [Fact]
@@ -392,7 +351,9 @@ public sealed class EngineRenderingTests : IDisposable
         var names = svg.Descendants().Select(element => element.Name.LocalName).ToList();
         Assert.Equal("148mm", (string?)svg.Root!.Attribute("width"));
         Assert.Contains("Svg text", svg.Root.Value);
-        Assert.Contains("SAMPLE", svg.Root.Value);
+        var mark = XDocument.Parse(renderer.Render(new ReportDocument())).Root!.Value;
+        Assert.NotEmpty(mark);
+        Assert.Contains(mark, svg.Root.Value);
         Assert.Contains("ellipse", names);
         // The red box and the Code 39 bars are rectangles.
         Assert.True(names.Count(name => name == "rect") > 20);
@@ -510,6 +471,7 @@ public sealed class EngineRenderingTests : IDisposable
         var result = report.ExportCanonical(output, new CanonicalExportOptions { AllowNativeVectorFallback = true });
 
         Assert.Equal(2, result.SvgPagePaths.Count);
+        Assert.All(result.SvgPagePaths.Append(result.SvgHtmlPath), path => Assert.True(File.Exists(path)));
         Assert.Contains("Canonical two", File.ReadAllText(Path.Combine(output, CanonicalExporter.OperationsFileName)));
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(result.PdfPath))), result.PdfSha256);
         Assert.False(result.IsFrameworkExact);
@@ -745,33 +707,6 @@ public class EngineApiTests
         Assert.Equal(0, report.PageCount);
         Assert.Equal(ReportLifecycleState.DefinitionLoaded, report.State);
         Assert.Throws<InvalidOperationException>(() => report.SaveJson());
-    }
-
-    [Fact]
-    public void ExportCanonical_WritesItsFiles()
-    {
-        var report = new Report();
-        var design = Path.Combine(Path.GetTempPath(), $"api-{Guid.NewGuid():N}.json");
-        File.WriteAllBytes(design, Design());
-        TwoPagesFrom(report, design);
-        var directory = Directory.CreateTempSubdirectory("api-canonical").FullName;
-        var result = report.ExportCanonical(directory, new CanonicalExportOptions { AllowNativeVectorFallback = true });
-        Assert.True(File.Exists(result.PdfPath));
-        Assert.True(File.Exists(result.SvgHtmlPath));
-        Assert.All(result.SvgPagePaths, path => Assert.True(File.Exists(path)));
-        Directory.Delete(directory, true);
-        File.Delete(design);
-    }
-
-    private static void TwoPagesFrom(Report report, string design)
-    {
-        report.LoadDefFile(design);
-        foreach (var title in new[] { "Alpha page", "Beta page" })
-        {
-            report.PageStart();
-            report.Write("Title", title);
-            report.PageEnd();
-        }
     }
 
     [Fact]

@@ -49,7 +49,7 @@ internal static class CellLayoutFactory
 }
 
 /// <summary>Bars of a GS1 DataBar symbol in whole device pixels, row by row.</summary>
-internal sealed record DataBarLayout(double Dpi, int X, int Y, int Width, int Height, IReadOnlyList<(int Left, int Top, int Right, int Bottom)> Bars, double Angle);
+internal sealed record DataBarLayout(double Dpi, int X, int Y, int Height, IReadOnlyList<(int Left, int Top, int Right, int Bottom)> Bars, double Angle);
 
 internal static class DataBarLayoutFactory
 {
@@ -86,6 +86,6 @@ internal static class DataBarLayoutFactory
             }
         }
 
-        return new DataBarLayout(dpi, x, y, width, barHeight, bars, DimensionScaler.NormalizeRotation(obj.Rotation));
+        return new DataBarLayout(dpi, x, y, barHeight, bars, DimensionScaler.NormalizeRotation(obj.Rotation));
     }
 }

@@ -22,10 +22,9 @@ public static class ReportLineTypes
     public const string NoColor = "Transparent";
 }
 
-/// <summary>Single or double stroke of a line or shape.</summary>
+/// <summary>The double stroke of a line or shape.</summary>
 public static class ReportLineType
 {
-    public const string Single = ReportLineTypes.Solid;
     public const string Double = "Double";
 }
 

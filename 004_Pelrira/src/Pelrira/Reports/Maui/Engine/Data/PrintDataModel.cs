@@ -92,12 +92,12 @@ public sealed class PrintDataAttribute
             return null;
         }
 
-        return new ReportAttribute(Name, Type, Index, IndexX, IndexY, Values);
+        return new ReportAttribute();
     }
 }
 
-/// <summary>An attribute applied to a report object: its name, occurrence and property values.</summary>
-public sealed record ReportAttribute(string Name, string Type, int Index, int? IndexX, int? IndexY, IReadOnlyDictionary<string, string> Values);
+/// <summary>An attribute that names a report object and addresses a valid occurrence of it.</summary>
+public sealed record ReportAttribute;
 
 /// <summary>A named shared setting (font, line or hatch) that the page's objects refer to.</summary>
 public sealed class PrintDataSharedAttribute
