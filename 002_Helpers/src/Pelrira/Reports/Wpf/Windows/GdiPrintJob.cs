@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Linq;
+using App.Pdf;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.WindowsServer;
 
@@ -90,6 +91,8 @@ namespace Pelrira.Reports.Wpf.Windows
                         // Objects that cannot be rendered are skipped, as in the PDF export.
                     }
                 }
+                // As on the rendered page (GdiPageRenderer.RenderDocumentFlagged): the trial mark.
+                TrialMarkRenderer.DrawTrialMarkGdi(graphics, page.WidthMm, page.HeightMm);
             }
             finally { graphics.Restore(state); }
             next++;
