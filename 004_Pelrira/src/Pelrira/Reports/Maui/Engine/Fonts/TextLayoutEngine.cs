@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text;
+using Buffers;
 using SkiaSharp;
 
 namespace Pelrira.Reports.Maui.Engine.Fonts;
@@ -37,17 +38,7 @@ public static class TextLayoutEngine
     }
 
     /// <summary>The text's user-perceived characters (grapheme clusters), in order.</summary>
-    public static IReadOnlyList<string> TextElements(string text)
-    {
-        var result = new List<string>();
-        var enumerator = StringInfo.GetTextElementEnumerator(text ?? string.Empty);
-        while (enumerator.MoveNext())
-        {
-            result.Add(enumerator.GetTextElement());
-        }
-
-        return result;
-    }
+    public static IReadOnlyList<string> TextElements(string text) => Helpers.SplitTextElements(text);
 
     /// <summary>Vertical presentation form of a text element, or the element itself.</summary>
     public static string VerticalForm(string element)
