@@ -152,25 +152,8 @@ public static partial class PrintDataStore
     /// </summary>
     private static string ResolveImageData(string value, ref DocumentHolder context)
     {
-        if (ImageUrlFetcher.IsHttpUrl(value) || !Path.IsPathRooted(value))
-        {
-            return value;
-        }
-
-        try
-        {
-            if (!File.Exists(value))
-            {
-                return value;
-            }
-
-            var bytes = File.ReadAllBytes(value);
-            return bytes.Length == 0 ? value : Convert.ToBase64String(bytes);
-        }
-        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or ArgumentException or NotSupportedException)
-        {
-            return value;
-        }
+        var image = new ReportObject { Kind = ReportObjectKind.Image, ImagePath = value };
+        return ImageEmbedder.EmbedImage(image, StringTable.ImagePathKey()) ? image.ImageDataBase64 : value;
     }
 
     /// <summary>
