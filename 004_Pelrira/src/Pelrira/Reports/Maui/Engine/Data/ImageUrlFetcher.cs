@@ -83,10 +83,6 @@ public static class ImageUrlFetcher
         {
             bytes = hooks?.Download?.Invoke(uri, policy) ?? Download(uri, policy);
         }
-        catch (ImageUrlException)
-        {
-            throw;
-        }
         catch (Exception exception) when (exception is HttpRequestException or IOException or TaskCanceledException or OperationCanceledException)
         {
             throw new ImageUrlException($"'{url}' could not be fetched.", exception);
