@@ -90,7 +90,6 @@ internal static class ShapeOutlineFactory
         double angle = DimensionScaler.NormalizeRotation(obj.Rotation);
         // Double strokes are offset copies of the same shape.
         var offsets = LineGeometry.StrokeOffsets(obj).Select(o => (DimensionScaler.ToPixels(o.Item1, dpi), DimensionScaler.ToPixels(o.Item2, dpi))).ToList();
-        if (offsets.Count == 0) offsets.Add((0, 0));
         if (obj.Kind == ReportObjectKind.Line)
         {
             return new ShapeOutline
