@@ -117,38 +117,18 @@ public static class PelriraBarcodeSkiaRenderer
     /// <summary>Draws the rows of a GS1 DataBar pixel layout, then the text under them.</summary>
     internal static void DrawWithDataBar(SKCanvas canvas, ReportObject obj, float x, float y, float width, float height, float scale, float lineWidth, DataBarLayout layout)
     {
-        var unit = (float)(72.0 / layout.Dpi);
-        using var paint = BarPaint();
-        foreach (var (left, top, right, bottom) in layout.Bars)
-        {
-            canvas.DrawRect(new SKRect(left * unit, top * unit, right * unit, bottom * unit), paint);
-        }
-
+        var unit = FillPixelRects(canvas, layout.Dpi, layout.Bars);
         // The text sits right under the bars, in the line the layout leaves below them.
         DrawText(canvas, obj, x, (layout.Y + layout.Height) * unit, width);
     }
 
     /// <summary>Fills the dark cells of a module grid layout.</summary>
-    internal static void DrawCellGrid(SKCanvas canvas, CellLayout layout)
-    {
-        var unit = (float)(72.0 / layout.Dpi);
-        using var paint = BarPaint();
-        foreach (var (left, top, right, bottom) in layout.Cells)
-        {
-            canvas.DrawRect(new SKRect(left * unit, top * unit, right * unit, bottom * unit), paint);
-        }
-    }
+    internal static void DrawCellGrid(SKCanvas canvas, CellLayout layout) => FillPixelRects(canvas, layout.Dpi, layout.Cells);
 
     /// <summary>Fills the bars of a postal or convenience layout, then the text under them.</summary>
     internal static void DrawCellGridWithText(SKCanvas canvas, ReportObject obj, BarcodeLayout2 layout, float x, float y, float width, float height)
     {
-        var unit = (float)(72.0 / layout.Dpi);
-        using var paint = BarPaint();
-        foreach (var (left, top, right, bottom) in layout.Rects)
-        {
-            canvas.DrawRect(new SKRect(left * unit, top * unit, right * unit, bottom * unit), paint);
-        }
-
+        FillPixelRects(canvas, layout.Dpi, layout.Rects);
         if (obj.BarcodeKind == BarcodeKind.Convenience)
         {
             DrawText(canvas, obj, x, y + height, width);
@@ -240,6 +220,19 @@ public static class PelriraBarcodeSkiaRenderer
     }
 
     private static SKPaint BarPaint() => new() { Color = SKColors.Black, Style = SKPaintStyle.Fill, IsAntialias = false };
+
+    /// <summary>Fills rectangles given in device pixels at dpi; returns the points per pixel.</summary>
+    private static float FillPixelRects(SKCanvas canvas, double dpi, IEnumerable<(int Left, int Top, int Right, int Bottom)> rects)
+    {
+        var unit = (float)(72.0 / dpi);
+        using var paint = BarPaint();
+        foreach (var (left, top, right, bottom) in rects)
+        {
+            canvas.DrawRect(new SKRect(left * unit, top * unit, right * unit, bottom * unit), paint);
+        }
+
+        return unit;
+    }
 
     /// <summary>Bar height: the box less one text line when the text is shown.</summary>
     private static float BarHeight(ReportObject obj, float height)
