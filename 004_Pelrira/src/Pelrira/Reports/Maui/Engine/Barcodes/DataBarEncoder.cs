@@ -291,7 +291,7 @@ internal static class DataBarEncoder
         Put(0, 1);
         Put(0, 2);
         Put(0, 2);
-        const char fnc1 = '\u00f1';
+        const char fnc1 = Gs1Encoder.Fnc1;
         bool IsNumeric(char c) => c is >= '0' and <= '9' or fnc1;
         int NumericValue(char c) => c == fnc1 ? 10 : c - '0';
         bool IsAlpha(char c) => c is >= '0' and <= '9' or >= 'A' and <= 'Z' or '*' or ',' or '-' or '.' or '/' or fnc1;

@@ -16,7 +16,7 @@ namespace Pelrira.Reports.Maui.Engine.Barcodes;
 internal static class Gs1Encoder
 {
     /// <summary>ZXing's escape character for FNC1 inside Code 128 contents.</summary>
-    private const char Fnc1 = '\u00f1';
+    internal const char Fnc1 = '\u00f1';
 
     /// <summary>
     /// Total lengths (AI included) of the application identifiers with a predefined length, by
