@@ -50,19 +50,7 @@ public sealed class GdiPageRenderer
             using var graphics = Graphics.FromImage(bitmap);
             graphics.Clear(Color.White);
             graphics.ScaleTransform(dpi / 100f, dpi / 100f);
-            foreach (var item in ReportRepeatLayout.Enumerate(page.Objects).Where(item => item.Visible && IsRenderable(item)))
-            {
-                try
-                {
-                    DrawObject(graphics, item);
-                }
-                catch (Exception ex) when (IsRenderingException(ex))
-                {
-                    // Objects that cannot be rendered are skipped.
-                }
-            }
-
-            TrialMarkRenderer.DrawTrialMarkGdi(graphics, page.WidthMm, page.HeightMm);
+            DrawPage(graphics, page);
             return bitmap;
         }
         catch
@@ -137,6 +125,27 @@ public sealed class GdiPageRenderer
             bitmap.Dispose();
             throw;
         }
+    }
+
+    /// <summary>
+    /// Draws the page's visible objects and the trial mark while the engine is in trial, on a
+    /// Graphics counting in hundredths of an inch. Objects that fail to draw are skipped.
+    /// </summary>
+    public static void DrawPage(Graphics graphics, ReportDocument page)
+    {
+        foreach (var item in ReportRepeatLayout.Enumerate(page.Objects).Where(item => item.Visible && IsRenderable(item)))
+        {
+            try
+            {
+                DrawObject(graphics, item);
+            }
+            catch (Exception ex) when (IsRenderingException(ex))
+            {
+                // Objects that cannot be rendered are skipped.
+            }
+        }
+
+        TrialMarkRenderer.DrawTrialMarkGdi(graphics, page.WidthMm, page.HeightMm);
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Linq;
-using App.Pdf;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.WindowsServer;
 
@@ -27,7 +26,7 @@ namespace Pelrira.Reports.Wpf.Windows
     }
 
     /// <summary>
-    /// A PrintDocument that draws report pages with GdiPageRenderer.DrawObject, in the printer's
+    /// A PrintDocument that draws report pages with GdiPageRenderer.DrawPage, in the printer's
     /// hundredths of an inch.
     /// </summary>
     public sealed class GdiPrintJob : IDisposable
@@ -80,19 +79,7 @@ namespace Pelrira.Reports.Wpf.Windows
                     var scale = Math.Min(e.MarginBounds.Width / (page.WidthMm / 25.4 * 100), e.MarginBounds.Height / (page.HeightMm / 25.4 * 100));
                     graphics.ScaleTransform((float)scale, (float)scale);
                 }
-                foreach (var item in ReportRepeatLayout.Enumerate(page.Objects).Where(item => item.Visible && GdiPageRenderer.IsRenderable(item)))
-                {
-                    try
-                    {
-                        GdiPageRenderer.DrawObject(graphics, item);
-                    }
-                    catch (Exception ex) when (GdiPageRenderer.IsRenderingException(ex))
-                    {
-                        // Objects that cannot be rendered are skipped, as in the PDF export.
-                    }
-                }
-                // As on the rendered page (GdiPageRenderer.RenderDocumentFlagged): the trial mark.
-                TrialMarkRenderer.DrawTrialMarkGdi(graphics, page.WidthMm, page.HeightMm);
+                GdiPageRenderer.DrawPage(graphics, page);
             }
             finally { graphics.Restore(state); }
             next++;
