@@ -19,7 +19,6 @@ namespace Pelrira.Reports.Wpf.Windows
     public sealed class ReportPreviewWindow : Window
     {
         private readonly PreviewDocument preview;
-        private readonly IReadOnlyList<ReportDocument> documents;
         private readonly ScrollViewer viewer = new ScrollViewer();
         private readonly Image image = new Image();
         private readonly TextBlock pageText = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 6, 0) };
@@ -32,7 +31,6 @@ namespace Pelrira.Reports.Wpf.Windows
         {
             if (documents == null) throw new ArgumentNullException(nameof(documents));
             options ??= new ReportPreviewOptions();
-            this.documents = documents;
             // Each document is one page of the preview.
             preview = new PreviewDocument(documents.Select((document, index) => new ResolvedReportPage { Index = index + 1, Document = document }));
             Title = options.Title;
@@ -93,7 +91,7 @@ namespace Pelrira.Reports.Wpf.Windows
             if (number < 1 || number > preview.PageCount) return;
             page = number;
             pageText.Text = string.Format("{0} / {1}", page, preview.PageCount);
-            var document = documents[page - 1];
+            var document = preview.GetPage(page).Document;
             // Fit modes let the image stretch into the visible area; a fixed zoom sizes it from
             // the page's millimetres.
             viewer.HorizontalScrollBarVisibility = zoomMode == PreviewZoomMode.Fixed ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
