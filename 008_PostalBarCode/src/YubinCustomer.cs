@@ -540,7 +540,19 @@ public class YubinCustomer
         _filePath = filePath;
 
         if (_Code == "") return;
-        SVG_Main();
+        // SVG_Main swaps in its own surface and sets the image DPI (which would turn mm into
+        // pixels) to 0; the caller's surface and DPI are put back when it ends or throws.
+        Graphics savedGraphic = _Graphics;
+        float savedDpi = _LICENSE.CustomDpi;
+        try
+        {
+            SVG_Main();
+        }
+        finally
+        {
+            _Graphics = savedGraphic;
+            _LICENSE.CustomDpi = savedDpi;
+        }
     }
 
     private void SVG_Main()
@@ -565,10 +577,7 @@ public class YubinCustomer
         objXmlWriter.WriteAttributeString("xmlns:xlink", "http://www.w3.org/1999/xlink");
 
         // A scratch surface used only for mm unit conversion, so bar widths match the Graphics
-        // output. The caller's surface and the image DPI (which would turn mm into pixels) are
-        // set aside for this call and put back when it ends or throws.
-        Graphics savedGraphic = _Graphics;
-        float savedDpi = _LICENSE.CustomDpi;
+        // output.
         _LICENSE.CustomDpi = 0;
         _Graphics = Graphics.FromImage(new Bitmap(2000, 300));
         _Graphics.PageUnit = GraphicsUnit.Millimeter;
@@ -645,8 +654,6 @@ public class YubinCustomer
 
             if (tmpNO == -1)
             {
-                _Graphics = savedGraphic;
-                _LICENSE.CustomDpi = savedDpi;
                 throw new InvalidBarCodeCharException(strKigou);
             }
             else
@@ -763,8 +770,6 @@ public class YubinCustomer
         objXmlWriter.WriteEndDocument();
         objXmlWriter.Flush();
         objXmlWriter.Close();
-        _Graphics = savedGraphic;
-        _LICENSE.CustomDpi = savedDpi;
     }
 
     ///
