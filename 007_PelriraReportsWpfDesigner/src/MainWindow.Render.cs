@@ -43,7 +43,6 @@ public partial class MainWindow
             DesignCanvas.Background = CreateGridBrush();
             DesignCanvas.Children.Clear();
             repeatGuideVisuals.Clear();
-            repeatGuideBaseOpacities.Clear();
             var dpi = CanvasRasterDpi;
             canvasRastersInUse = new HashSet<string>(StringComparer.Ordinal);
             try
@@ -190,7 +189,6 @@ public partial class MainWindow
         foreach (var guide in repeatGuideVisuals)
             DesignCanvas.Children.Remove(guide);
         repeatGuideVisuals.Clear();
-        repeatGuideBaseOpacities.Clear();
         if (!document.DisplayRepeatObjects)
             return;
         foreach (var item in document.Objects)
@@ -204,11 +202,9 @@ public partial class MainWindow
                     Stroke = Brushes.Gray,
                     StrokeThickness = 1,
                     StrokeDashArray = new DoubleCollection { 2, 2 },
+                    Opacity = selection.Contains(item) ? 0.9 : 0.5,
                     IsHitTestVisible = false
                 };
-                var opacity = selection.Contains(item) ? 0.9 : 0.5;
-                outline.Opacity = opacity;
-                repeatGuideBaseOpacities[outline] = opacity;
                 repeatGuideVisuals.Add(outline);
                 DesignCanvas.Children.Add(outline);
             }
@@ -221,7 +217,7 @@ public partial class MainWindow
     /// </summary>
     private void DeleteSelection()
     {
-        var removable = selection.Where(item => !item.Locked && !document.ObjectsLocked).ToArray();
+        var removable = selection.Where(CanEditItem).ToArray();
         if (removable.Length == 0)
             return;
         history.Capture(document);
