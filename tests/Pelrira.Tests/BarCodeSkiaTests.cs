@@ -8,8 +8,12 @@ using Xunit;
 namespace Pelrira.Tests;
 
 /// <summary>Barcode library (006): draws each code and reads it back.</summary>
-public class BarCodeSkiaTests
+public class BarCodeSkiaTests : IDisposable
 {
+    private readonly string dir = Directory.CreateTempSubdirectory("barcode006").FullName;
+
+    public void Dispose() => Directory.Delete(dir, true);
+
     private static SKBitmap White(int w, int h)
     {
         var bmp = new SKBitmap(new SKImageInfo(w, h, SKColorType.Bgra8888, SKAlphaType.Premul));
@@ -175,7 +179,6 @@ public class BarCodeSkiaTests
     [InlineData("QRCode", BarcodeFormat.QR_CODE, "FILE-QR")]
     public void ImageFileAndStreamHoldTheSameReadableCode(string kind, BarcodeFormat format, string expected)
     {
-        string dir = Directory.CreateTempSubdirectory("barcode006").FullName;
         string path = Path.Combine(dir, "code.png");
         (MemoryStream Stream, string Base64) image;
         if (kind == "Code128")
@@ -205,7 +208,6 @@ public class BarCodeSkiaTests
         Assert.Equal(file, Convert.FromBase64String(image.Base64));
         using var bmp = OnWhite(file);
         Assert.Equal(expected, Read(bmp, format));
-        Directory.Delete(dir, true);
     }
 
     [Theory]
@@ -214,13 +216,12 @@ public class BarCodeSkiaTests
     [InlineData("DataMatrix")]
     public void SvgFileDrawsTheSameReadableCode(string kind)
     {
-        string path = Path.Combine(Path.GetTempPath(), "barcode006-" + Guid.NewGuid().ToString("N"));
+        string path = Path.Combine(dir, "code");
         if (kind == "Code128") new Code128("", SKEncodedImageFormat.Png).WriteSVG("SVG-128", 20, 20, 400, 100, path);
         else if (kind == "QRCode") new QRCode().WriteSVG("SVG-QR", 20, 20, 8f, path);
         else new DataMatrix().WriteSVG("SVG-DM", 20, 20, 8f, path);
         // The ".svg" extension is added when missing.
         var svg = XDocument.Load(path + ".svg");
-        File.Delete(path + ".svg");
 
         using var bmp = White((int)F(svg.Root!, "width") + 20, (int)F(svg.Root!, "height") + 20);
         using (var canvas = new SKCanvas(bmp))

@@ -497,8 +497,12 @@ public sealed class EngineRenderingTests : IDisposable
     }
 }
 
-public class EngineApiTests
+public class EngineApiTests : IDisposable
 {
+    private readonly string folder = Directory.CreateTempSubdirectory("engine-api-").FullName;
+
+    public void Dispose() => Directory.Delete(folder, true);
+
     // A design as the JSON design store reads it. Its coordinate-unit keyword is one of the hidden
     // texts (read as empty here), so the design names that same unit.
     private static ReportDocument DesignDocument() => new()
@@ -555,10 +559,9 @@ public class EngineApiTests
         var pages = PdfPages(report.SavePdf());
         Assert.Contains("Alpha", pages[0]);
         Assert.Contains("Beta", pages[1]);
-        var path = Path.Combine(Path.GetTempPath(), $"api-{Guid.NewGuid():N}.pdf");
+        var path = Path.Combine(folder, "report.pdf");
         report.SavePdf(path);
         Assert.Equal(pages, PdfPages(File.ReadAllBytes(path)));
-        File.Delete(path);
         using var stream = new MemoryStream();
         report.SavePdf(stream);
         Assert.Equal(pages, PdfPages(stream.ToArray()));
@@ -568,7 +571,7 @@ public class EngineApiTests
     [Fact]
     public void LoadDefFile_ReadsPathStreamAndBytes()
     {
-        var path = Path.Combine(Path.GetTempPath(), $"api-{Guid.NewGuid():N}.json");
+        var path = Path.Combine(folder, "design.json");
         File.WriteAllBytes(path, Design());
         var report = new Report();
         report.LoadDefFile(path);
@@ -626,7 +629,7 @@ public class EngineApiTests
         Assert.Equal(2, pages.Count);
         Assert.Contains("Alpha", pages[0]);
         Assert.Contains("Beta", pages[1]);
-        var html = Path.Combine(Path.GetTempPath(), $"api-{Guid.NewGuid():N}.html");
+        var html = Path.Combine(folder, "pages.html");
         Assert.True(report.SaveSVGFile(html));
         Assert.Contains("Beta", File.ReadAllText(html));
         var svgz = Path.ChangeExtension(html, ".svgz");
@@ -635,8 +638,6 @@ public class EngineApiTests
         {
             Assert.Contains("Alpha", new StreamReader(gzip).ReadToEnd());
         }
-        File.Delete(html);
-        File.Delete(svgz);
     }
 
     [Fact]
@@ -694,12 +695,11 @@ public class EngineApiTests
             Assert.Equal(2, pages.GetArrayLength());
             Assert.Contains(pages[1].GetProperty("Values").EnumerateArray(), v => v.GetProperty("Value").GetString() == "Beta page");
         }
-        var path = Path.Combine(Path.GetTempPath(), $"api-{Guid.NewGuid():N}.json");
+        var path = Path.Combine(folder, "data.json");
         report.SaveJson(path);
         using var stream = new MemoryStream();
         report.SaveJson(stream);
         Assert.Equal(File.ReadAllBytes(path), stream.ToArray());
-        File.Delete(path);
 
         Assert.Throws<InvalidDataException>(() => report.LoadData("not print data"u8.ToArray()));
         Assert.Equal(2, report.PageCount);

@@ -8,8 +8,12 @@ using Xunit;
 
 namespace Pelrira.Tests;
 
-public class PostalBarCodeTests
+public class PostalBarCodeTests : IDisposable
 {
+    readonly string dir = Directory.CreateTempSubdirectory("postal-").FullName;
+
+    public void Dispose() => Directory.Delete(dir, true);
+
     // Postal customer barcode table, by check value 0..18 (0-9, hyphen, CC1-CC8):
     // F full bar, A upper half, D lower half, T timing bar.
     static readonly string[] Table =
@@ -71,54 +75,42 @@ public class PostalBarCodeTests
     [Fact]
     public void Draw_with_file_constructor_writes_the_image()
     {
-        var path = Path.Combine(Path.GetTempPath(), $"postal-{Guid.NewGuid():N}.png");
-        try
-        {
-            new YubinCustomer(path, ImageFormat.Png).Draw(Code, 5, 5, 10);
+        var path = Path.Combine(dir, "code.png");
+        new YubinCustomer(path, ImageFormat.Png).Draw(Code, 5, 5, 10);
 
-            using var img = new Bitmap(path);
-            Assert.Equal(ImageFormat.Png, img.RawFormat);
-            Assert.Equal(Expected(Code), ReadBars(img, 600 / 25.4f, 0)); // 600 dpi, from the corner
-        }
-        finally { File.Delete(path); }
+        using var img = new Bitmap(path);
+        Assert.Equal(ImageFormat.Png, img.RawFormat);
+        Assert.Equal(Expected(Code), ReadBars(img, 600 / 25.4f, 0)); // 600 dpi, from the corner
     }
 
     [Fact]
     public void WriteSVG_with_file_constructor_writes_the_table_bars_in_mm()
     {
-        var path = Path.Combine(Path.GetTempPath(), $"postal-{Guid.NewGuid():N}");
-        try
-        {
-            new YubinCustomer(path + ".png", ImageFormat.Png).WriteSVG(Code, 0, 0, 10, path);
+        var path = Path.Combine(dir, "code");
+        new YubinCustomer(path + ".png", ImageFormat.Png).WriteSVG(Code, 0, 0, 10, path);
 
-            var lines = XDocument.Load(path + ".svg").Descendants(XName.Get("line", "http://www.w3.org/2000/svg"))
-                .Select(l => new[] { "x1", "y1", "y2" }.Select(a => float.Parse(l.Attribute(a)!.Value.Replace("mm", ""), CultureInfo.InvariantCulture)).ToArray())
-                .ToList();
-            var bars = ""; // a bar starts where a line follows a gap
-            for (int i = 0; i < lines.Count; i++)
-                if (i == 0 || lines[i][0] - lines[i - 1][0] > 0.3f)
-                    bars += lines[i][1] < 0.1f ? (lines[i][2] > 3.5f ? "F" : "A") : (lines[i][2] > 3.5f ? "D" : "T");
-            Assert.Equal(Expected(Code), bars);
-            Assert.InRange(lines.Max(l => l[0]), 66 * 1.2f + 0.5f, 66 * 1.2f + 0.6f); // bars 0.6 mm wide, 1.2 mm apart
-        }
-        finally { File.Delete(path + ".svg"); }
+        var lines = XDocument.Load(path + ".svg").Descendants(XName.Get("line", "http://www.w3.org/2000/svg"))
+            .Select(l => new[] { "x1", "y1", "y2" }.Select(a => float.Parse(l.Attribute(a)!.Value.Replace("mm", ""), CultureInfo.InvariantCulture)).ToArray())
+            .ToList();
+        var bars = ""; // a bar starts where a line follows a gap
+        for (int i = 0; i < lines.Count; i++)
+            if (i == 0 || lines[i][0] - lines[i - 1][0] > 0.3f)
+                bars += lines[i][1] < 0.1f ? (lines[i][2] > 3.5f ? "F" : "A") : (lines[i][2] > 3.5f ? "D" : "T");
+        Assert.Equal(Expected(Code), bars);
+        Assert.InRange(lines.Max(l => l[0]), 66 * 1.2f + 0.5f, 66 * 1.2f + 0.6f); // bars 0.6 mm wide, 1.2 mm apart
     }
 
     [Fact]
     public void Draw_after_WriteSVG_still_draws_on_callers_graphics()
     {
-        var path = Path.Combine(Path.GetTempPath(), $"postal-{Guid.NewGuid():N}.svg");
-        try
-        {
-            using var bmp = NewPage(out var g);
-            var barcode = new YubinCustomer(g);
-            barcode.WriteSVG(Code, 0, 0, 10, path);
-            barcode.Draw(Code, 1, 1, 10);
-            g.Dispose();
+        var path = Path.Combine(dir, "code.svg");
+        using var bmp = NewPage(out var g);
+        var barcode = new YubinCustomer(g);
+        barcode.WriteSVG(Code, 0, 0, 10, path);
+        barcode.Draw(Code, 1, 1, 10);
+        g.Dispose();
 
-            Assert.Equal(Expected(Code), ReadBars(bmp, 10, 10));
-        }
-        finally { File.Delete(path); }
+        Assert.Equal(Expected(Code), ReadBars(bmp, 10, 10));
     }
 
     [Fact]
