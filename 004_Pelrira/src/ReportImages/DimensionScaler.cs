@@ -1,5 +1,4 @@
-using System.Globalization;
-using App.Text;
+using Pelrira.Reports.Maui.Engine.Rendering;
 using Pelrira.Reports.Maui.Engine.Core;
 
 namespace ReportImages;
@@ -29,47 +28,15 @@ internal static class DimensionScaler
         return value < 0 ? value + 360.0 : value;
     }
 
-    /// <summary>
-    /// Dash pattern of the object's line style in multiples of the pen width; a usable custom
-    /// pattern wins over the named styles. Null for a solid line.
-    /// </summary>
-    public static float[]? GetDashPattern(ReportObject obj)
-    {
-        var custom = ParsePattern(obj.StrokeDashPattern);
-        if (custom != null && custom.Length >= 2) return custom;
-        var style = obj.StrokeStyle;
-        if (style == StringTable.Text109()) return [3f, 1f];
-        if (style == StringTable.Text110()) return [1f, 1f];
-        if (style == StringTable.Text111()) return [3f, 1f, 1f, 1f];
-        if (style == StringTable.Text112()) return [3f, 1f, 1f, 1f, 1f, 1f];
-        return null;
-    }
-
-    private static float[]? ParsePattern(string? text)
-    {
-        if (string.IsNullOrWhiteSpace(text)) return null;
-        var parts = text.Split([',', ' ', ';'], StringSplitOptions.RemoveEmptyEntries);
-        var values = new float[parts.Length];
-        for (var i = 0; i < parts.Length; i++)
-        {
-            if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i])) return null;
-        }
-
-        return values;
-    }
+    /// <summary>Dash pattern of the object's line style in multiples of the pen width; null for a solid line.</summary>
+    public static float[]? GetDashPattern(ReportObject obj) => SkiaPagePainter.StrokeDashPattern(obj, out _);
 
     /// <summary>
     /// Drops non-positive entries and repeats an odd count once, so dashes and gaps alternate;
     /// returns the intervals and a zero phase, or null when nothing is left.
     /// </summary>
     public static (float[] Intervals, float Phase)? NormalizeDash(float[]? dash)
-    {
-        if (dash == null) return null;
-        var positive = dash.Where(v => v > 0f && float.IsFinite(v)).ToArray();
-        if (positive.Length == 0) return null;
-        if (positive.Length % 2 != 0) positive = positive.Concat(positive).ToArray();
-        return (positive, 0f);
-    }
+        => dash != null && SkiaPagePainter.PositiveDash(dash) is { } positive ? (positive, 0f) : null;
 
     /// <summary>The four sides of a pixel frame, clockwise from the top-left corner.</summary>
     public static IEnumerable<PathSegment> EnumerateFrameSegments(int left, int top, int right, int bottom, string west, string north, string east, string south)

@@ -215,7 +215,7 @@ public sealed class GdiPageRenderer
 
                 if (fillLayer && item.FillEnabled)
                 {
-                    var fillColor = ParseColor(item.FillColor, Color.Transparent);
+                    var fillColor = WindowsServerPdfExporter.ParseWebColor(item.FillColor, Color.Transparent);
                     if (HatchPattern.Applies(item, fillColor.A > 0))
                     {
                         using var hatch = new HatchBrush(ToHatchStyle(item.HatchDensity), Color.FromArgb(255, 128, 128, 128), Color.Transparent);
@@ -230,7 +230,7 @@ public sealed class GdiPageRenderer
 
                 if (item.StrokeWidth > 0)
                 {
-                    using var pen = new Pen(ParseColor(item.StrokeColor, Color.Black), (float)item.StrokeWidth * pixelsPerMm);
+                    using var pen = new Pen(WindowsServerPdfExporter.ParseWebColor(item.StrokeColor, Color.Black), (float)item.StrokeWidth * pixelsPerMm);
                     ApplyStrokeStyle(pen, item);
                     graphics.DrawPath(pen, path);
                 }
@@ -275,7 +275,7 @@ public sealed class GdiPageRenderer
         {
             if (item.StrokeWidth > 0)
             {
-                using var linePen = new Pen(ParseColor(item.StrokeColor, Color.Black), (float)item.StrokeWidth * pixelsPerMm);
+                using var linePen = new Pen(WindowsServerPdfExporter.ParseWebColor(item.StrokeColor, Color.Black), (float)item.StrokeWidth * pixelsPerMm);
                 ApplyStrokeStyle(linePen, item);
                 graphics.DrawLine(linePen, box.Left, box.Top, box.Right, box.Bottom);
             }
@@ -292,7 +292,7 @@ public sealed class GdiPageRenderer
         using var stream = new MemoryStream(bytes);
         using var image = Image.FromStream(stream);
         var bounds = ImageBoundsMm(item, image.Width, image.Height, out var flipH, out var flipV);
-        var fillColor = ParseColor(item.FillColor, Color.Transparent);
+        var fillColor = WindowsServerPdfExporter.ParseWebColor(item.FillColor, Color.Transparent);
         if (item.FillEnabled && fillColor.A > 0)
         {
             using var fill = new SolidBrush(fillColor);
@@ -320,7 +320,7 @@ public sealed class GdiPageRenderer
             graphics.Restore(clipState);
         }
 
-        var strokeColor = ParseColor(item.StrokeColor, Color.Black);
+        var strokeColor = WindowsServerPdfExporter.ParseWebColor(item.StrokeColor, Color.Black);
         if (item.StrokeWidth > 0 && strokeColor.A > 0)
         {
             using var pen = new Pen(strokeColor, (float)item.StrokeWidth * pixelsPerMm);
@@ -485,9 +485,6 @@ public sealed class GdiPageRenderer
         }
     }
 
-    /// <summary>The same as <see cref="ApplyStrokeStyle"/>, under the name the other callers use.</summary>
-    public static void ApplyDashStyle(Pen pen, ReportObject item) => ApplyStrokeStyle(pen, item);
-
     /// <summary>An image object with exactly one zero side and none negative: it draws as a line.</summary>
     public static bool IsLineImage(ReportObject item)
         => item.Kind == ReportObjectKind.Image && (item.Width == 0 ^ item.Height == 0) && item.Width >= 0 && item.Height >= 0;
@@ -508,14 +505,6 @@ public sealed class GdiPageRenderer
     public static StringFormat CreateStringFormat(ReportObject item)
     {
         var format = new StringFormat();
-        Align(format, item);
-        return format;
-    }
-
-    /// <summary>As <see cref="CreateStringFormat"/>, on the typographic format (no padding).</summary>
-    public static StringFormat CreateTypographicStringFormat(ReportObject item)
-    {
-        var format = (StringFormat)StringFormat.GenericTypographic.Clone();
         Align(format, item);
         return format;
     }
@@ -584,34 +573,4 @@ public sealed class GdiPageRenderer
 
     private static RectangleF Normalize(RectangleF rect)
         => RectangleF.FromLTRB(Math.Min(rect.Left, rect.Right), Math.Min(rect.Top, rect.Bottom), Math.Max(rect.Left, rect.Right), Math.Max(rect.Top, rect.Bottom));
-
-    private static Color ParseColor(string? value, Color fallback)
-    {
-        if (string.IsNullOrWhiteSpace(value))
-        {
-            return fallback;
-        }
-
-        // A plain integer is packed ARGB and eight hex digits are AARRGGBB; other forms go to the
-        // HTML colour parser, and what it cannot read falls back.
-        if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var argb))
-        {
-            return Color.FromArgb(argb);
-        }
-
-        var hex = value.TrimStart('#');
-        if (hex.Length == 8 && hex.All(Uri.IsHexDigit))
-        {
-            return Color.FromArgb((int)Convert.ToUInt32(hex, 16));
-        }
-
-        try
-        {
-            return ColorTranslator.FromHtml(value);
-        }
-        catch (Exception ex) when (ex is ArgumentException or FormatException)
-        {
-            return fallback;
-        }
-    }
 }

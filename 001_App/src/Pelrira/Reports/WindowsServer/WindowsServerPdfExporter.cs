@@ -1145,7 +1145,7 @@ public sealed class WindowsServerPdfExporter
     /// </summary>
     private static double Mm(double value) => value / 25.4 * 72.0;
 
-    private static Color ParseWebColor(string value, Color fallback)
+    internal static Color ParseWebColor(string value, Color fallback)
     {
         if (string.IsNullOrWhiteSpace(value))
         {

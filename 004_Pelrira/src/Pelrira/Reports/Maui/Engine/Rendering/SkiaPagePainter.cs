@@ -642,7 +642,8 @@ public static class SkiaPagePainter
         return path;
     }
 
-    private static SKPathEffect CreateStrokeDash(ReportObject obj, float strokeWidth)
+    /// <summary>The dash of the object's line style in multiples of the pitch; null for a solid line.</summary>
+    internal static float[] StrokeDashPattern(ReportObject obj, out bool snapPitch)
     {
         string style = obj.StrokeStyle;
         float[] pattern;
@@ -671,7 +672,7 @@ public static class SkiaPagePainter
             pattern = null;
         }
 
-        bool snapPitch = style == global::App.Text.StringTable.Text109() || style == global::App.Text.StringTable.Text111();
+        snapPitch = style == global::App.Text.StringTable.Text109() || style == global::App.Text.StringTable.Text111();
         // A usable custom pattern (two or more values, the first two positive) overrides every
         // named style, including the built-in ones, and turns pitch snapping off.
         float[] custom = ParseDashPattern(obj.StrokeDashPattern);
@@ -681,6 +682,12 @@ public static class SkiaPagePainter
             snapPitch = false;
         }
 
+        return pattern;
+    }
+
+    private static SKPathEffect CreateStrokeDash(ReportObject obj, float strokeWidth)
+    {
+        float[] pattern = StrokeDashPattern(obj, out bool snapPitch);
         float dots = (float)obj.StrokeWidth * 23.622047f;
         // Dots at 600 per inch: 1 mm is 600 / 25.4 = 23.622047 dots. Pitch is whole dots times
         // 0.12 pt, since 72 / 600 = 0.12 pt per dot; 0.3 mm gives 7.09 dots, snapped to 7, so the
@@ -715,6 +722,11 @@ public static class SkiaPagePainter
             }
         }
 
+        return PositiveDash(values);
+    }
+
+    internal static float[] PositiveDash(float[] values)
+    {
         // Zero and negative entries are dropped before the count is checked, so "0, 2, -1" leaves
         // only { 2 } and is then doubled to { 2, 2 }.
         float[] positive = values.Where(v => v > 0f).ToArray();
