@@ -11,18 +11,6 @@ static class DesignerGdiTextLines
     /// </summary>
     static readonly Dictionary<string, string[]> Cache = new(StringComparer.Ordinal); static readonly object Gate = new(); const float Dpi = 96;
     const int CacheLimit = 2048;
-    /// <summary>
-    /// The visual lines GDI+ breaks the text into at the given width. Results are cached by every
-    /// argument; a full cache is emptied before the next entry is added.
-    /// </summary>
-    internal static string[] Lines(string text, string family, double sizePt, bool bold, bool italic, double widthMm)
-    {
-        var key = string.Join('\u001f', text, family, sizePt.ToString("R", System.Globalization.CultureInfo.InvariantCulture), bold, italic, widthMm.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
-        lock (Gate) if (Cache.TryGetValue(key, out var cached)) return cached;
-        var lines = Measure(text, family, sizePt, bold, italic, widthMm);
-        lock (Gate) { if (Cache.Count >= CacheLimit) Cache.Clear(); Cache[key] = lines; }
-        return lines;
-    }
     static string[] Measure(string text, string family, double sizePt, bool bold, bool italic, double widthMm)
     {
         // Normalisation to form C is attempted. Text that cannot be normalised is measured as

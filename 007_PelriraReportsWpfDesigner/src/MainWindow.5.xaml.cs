@@ -223,7 +223,7 @@ public partial class MainWindow : Window
                 {
                     // Longest keys go first so a short phrase inside a longer one is not replaced
                     // before the longer phrase matches.
-                    foreach (var pair in translations.OrderByDescending(static pair => pair.Key.Length))
+                    foreach (var pair in translations.OrderByDescending(static pair => pair.Key.Length).Where(pair => (IsEnglish ? pair.Key : pair.Value).Length > 0))
                         toolTip = IsEnglish
                             ? toolTip.Replace(pair.Key, pair.Value, StringComparison.Ordinal)
                             : toolTip.Replace(pair.Value, pair.Key, StringComparison.Ordinal);
@@ -263,7 +263,7 @@ public partial class MainWindow : Window
             // another instance placed there.
             Clipboard.SetData(StringTable.GetString416(), JsonSerializer.Serialize(clipboard));
         }
-        catch (System.Runtime.InteropServices.COMException)
+        catch (Exception exception) when (exception is System.Runtime.InteropServices.COMException or ArgumentException)
         {
             // The internal clipboard remains available even when another process owns the system clipboard.
         }
@@ -279,7 +279,7 @@ public partial class MainWindow : Window
             clipboard.Clear();
             return false;
         }
-        catch (System.Runtime.InteropServices.COMException)
+        catch (Exception exception) when (exception is System.Runtime.InteropServices.COMException or ArgumentException)
         {
             // If the system clipboard cannot be opened, the internal list decides whether paste is
             // offered.
@@ -302,7 +302,7 @@ public partial class MainWindow : Window
                 clipboard.AddRange(JsonSerializer.Deserialize<List<ReportObject>>(json) ?? []);
             }
         }
-        catch (Exception exception) when (exception is System.Runtime.InteropServices.COMException or JsonException) { }
+        catch (Exception exception) when (exception is System.Runtime.InteropServices.COMException or ArgumentException or JsonException) { }
         // Clipboard read or parse failures fall through to whatever the internal list already
         // holds.
         if (clipboard.Count == 0 || document.ObjectsLocked) return;

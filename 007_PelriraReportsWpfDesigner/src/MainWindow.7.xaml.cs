@@ -68,7 +68,7 @@ public partial class MainWindow : System.Windows.Window
                 // Every property whose name ends in "Color" gets the palette button, with no check
                 // of its type.
                 bool special = Property.Name.EndsWith("Color", StringComparison.Ordinal)
-                    || Property.Name == nameof(ReportObject.ImageDataBase64)
+                    || Property.Name == nameof(ReportObject.ImagePath)
                     || Property.Name == StringTable.GetString261()
                     || Property.Name == StringTable.GetString275();
                 return special ? Visibility.Visible : Visibility.Collapsed;

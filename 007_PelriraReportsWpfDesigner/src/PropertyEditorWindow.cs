@@ -120,7 +120,7 @@ internal sealed class PropertyEditorWindow : Window
         }
         // The picker stores only the chosen file path in the text; the image bytes are not read
         // here.
-        if (property.Name == nameof(ReportObject.ImageDataBase64))
+        if (property.Name == nameof(ReportObject.ImagePath))
         {
             var browse = new Button { Content = "Bild wählen...", HorizontalAlignment = HorizontalAlignment.Left };
             browse.Click += (_, _) =>

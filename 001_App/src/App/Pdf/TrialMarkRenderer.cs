@@ -24,7 +24,7 @@ static class TrialMarkRenderer
         try {
             base_graphics.CompositingMode = CompositingMode.SourceOver;
 
-            using FontFamily family = new FontFamily(StringTable.GetString228());
+            using FontFamily family = StringTable.GetString228().Length > 0 ? new FontFamily(StringTable.GetString228()) : FontFamily.GenericSansSerif;
             // Geometry is in CSS pixels, while the GDI+ graphics unit here is scaled by 100/96.
             float size = (float)(geometry.FontSize * 100.0 / 96.0);
             // AddString places the top of the line box at the point, so the ascent is subtracted
