@@ -391,13 +391,20 @@ public sealed class EngineRenderingTests : IDisposable
     {
         var document = new MauiPrintDocument(new[] { Design("Page one"), Design("Page two"), Design("Page three") });
         var options = new PrintJobOptions { FromPage = 2, ToPage = 3 };
-        var path = Path.Combine(directory, "range.pdf");
-        document.SavePdf(path, options);
-
-        using var pdf = PdfDocument.Open(path);
-        Assert.Equal(2, pdf.NumberOfPages);
-        Assert.Contains("Page two", PageText(pdf.GetPage(1)));
-        Assert.Contains("Page three", PageText(pdf.GetPage(2)));
+        // A bare file name saves in the current folder; a unique name keeps parallel tests apart.
+        var path = $"range-{Guid.NewGuid():N}.pdf";
+        try
+        {
+            document.SavePdf(path, options);
+            using var pdf = PdfDocument.Open(path);
+            Assert.Equal(2, pdf.NumberOfPages);
+            Assert.Contains("Page two", PageText(pdf.GetPage(1)));
+            Assert.Contains("Page three", PageText(pdf.GetPage(2)));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
 
         var jobs = PrintJobPlanner.Plan(options, document.PageCount, cutByPage: true);
         Assert.Equal(new[] { (2, 2), (3, 3) }, jobs.Select(job => (job.Options.FromPage, job.Options.ToPage!.Value)));

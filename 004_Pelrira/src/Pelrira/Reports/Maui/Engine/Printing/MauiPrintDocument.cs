@@ -159,10 +159,10 @@ public sealed class MauiPrintDocument
             throw new InvalidOperationException(StringTable.gi());
         }
 
-        // A path with no directory part gets a fallback value so that the directory call has
-        // something to work with.
+        // The full path gives a bare file name the current folder; only a root path has no
+        // directory part and gets the fallback value.
         Directory.CreateDirectory(
-            Path.GetDirectoryName(path) ?? StringTable.Text2());
+            Path.GetDirectoryName(Path.GetFullPath(path)) ?? StringTable.Text2());
 
         using FileStream stream = File.Create(path);
 
@@ -186,7 +186,7 @@ public sealed class MauiPrintDocument
         Helpers.ThrowIfNull(printOptions, null);
 
         Directory.CreateDirectory(
-            Path.GetDirectoryName(path) ?? StringTable.Text2());
+            Path.GetDirectoryName(Path.GetFullPath(path)) ?? StringTable.Text2());
 
         using FileStream stream = File.Create(path);
 
