@@ -195,7 +195,7 @@ namespace Pelrira.BarCode.Skia
 
             // Both sizes are in mm. Height is 3.6 mm per 10 points plus y plus a 1 mm margin;
             // width allows 260 bar widths of 0.6 mm each. At point 10 and x, y = 0 this gives 4.6
-            // mm by 156 mm.
+            // mm by 156 mm. An image turns them into pixels at dpi.
             float hosei = 3.6F * pPoint / 10F + pY + 1F;
             float sizeW = (0.6F * pPoint / 10F) * 260F + pX;
 
@@ -206,8 +206,8 @@ namespace Pelrira.BarCode.Skia
             {
                 // The bitmap is allocated larger than the barcode needs. SaveRotateImage crops it
                 // to rX by hosei afterwards.
-                sizeW *= 5F;
-                hosei *= 3F;
+                sizeW = cm.CmTo(pG, sizeW / 10F);
+                hosei = cm.CmTo(pG, hosei / 10F);
                 pG = new MauiGraphics((int)sizeW, (int)hosei);
             }
             else
@@ -273,11 +273,11 @@ namespace Pelrira.BarCode.Skia
                     // control half is written so that the data stays exactly 20 positions long.
                     if (l == 19 && bt36[idx].Length > 3)
                     {
-                        for (int ib = 0; ib < b4i[0].Length; ib++)
+                        for (int ib = 0; ib < 3; ib++)
                         {
-                            WriteBar(b4i[0].Substring(ib, 1), rX);
+                            WriteBar(bt36[idx].Substring(ib, 1), rX);
                             rX += sW * 2F;
-                            tDataBarStr += b4i[0].Substring(ib, 1);
+                            tDataBarStr += bt36[idx].Substring(ib, 1);
                         }
                         l++;
                         break;
@@ -467,8 +467,8 @@ namespace Pelrira.BarCode.Skia
 
                 if (l == 19 && bt36[idx].Length > 3)
                 {
-                    barStr.Append(b4i[0]);
-                    tDataBarStr += b4i[0];
+                    barStr.Append(bt36[idx].Substring(0, 3));
+                    tDataBarStr += bt36[idx].Substring(0, 3);
                     l++;
                     break;
                 }
@@ -571,8 +571,8 @@ namespace Pelrira.BarCode.Skia
                 barX += barWidth * 2f; // 2倍で配置
             }
 
-            // 体験版テキスト
-            string trialText = Util.GetTrialTextSvgElement(x, y - 5f);
+            // 体験版テキスト: baseline on the foot of the bars, so it lies over them inside the view box
+            string trialText = Util.GetTrialTextSvgElement(x, y + svgHeight);
             sb.Append(trialText);
 
             sb.AppendLine("</svg>");

@@ -368,15 +368,15 @@ public class YubinCustomer
                 _Graphics.PageUnit = oldPageUnit;
                 throw new InvalidBarCodeCharException(strKigou);
             }
-            // Only one slot is left but a letter needs two, so just its first symbol is drawn and
-            // encoding stops there.
+            // Only one slot is left but a letter needs two, so just its first symbol (its control
+            // code) is drawn and encoding stops there.
             if (intCount == 19 && baKisoStr[tmpNO].Length > 3)
             {
-                for (n = 0; n <= strBlackLong.Length - 1; n++)
+                for (n = 0; n <= 2; n++)
                 {
-                    FillBarCodeBar(strBlackLong.Substring(n, 1), tmpLeft);
+                    FillBarCodeBar(baKisoStr[tmpNO].Substring(n, 1), tmpLeft);
                     tmpLeft = tmpLeft + tmpBarWidth * 2;
-                    baDrawMode = baDrawMode + strBlackLong.Substring(n, 1);
+                    baDrawMode = baDrawMode + baKisoStr[tmpNO].Substring(n, 1);
                 }
 
                 intCount++;
@@ -656,6 +656,18 @@ public class YubinCustomer
             {
                 throw new InvalidBarCodeCharException(strKigou);
             }
+            else if (intCount == 19 && baKisoStr[tmpNO].Length > 3)
+            {
+                // As in Draw: only the letter's control code fills the 20th slot.
+                for (n = 0; n <= 2; n++)
+                {
+                    FillBarCodeBar_XML(baKisoStr[tmpNO].Substring(n, 1), tmpLeft);
+                    tmpLeft += tmpBarWidth * 2;
+                    baDrawMode += baKisoStr[tmpNO].Substring(n, 1);
+                }
+                intCount++;
+                break;
+            }
             else
             {
                 for (n = 0; n <= baKisoStr[tmpNO].Length - 1; n++)
@@ -698,7 +710,6 @@ public class YubinCustomer
         //作成したバーコードデザインより合計値を算出
         int intTumeCount = 0;
         int ji = 0;
-        // With 21 slots this also reads a fourth group of three past the 60 data bars.
         while (ji < intCount * 3)
         {
             int jj;

@@ -118,28 +118,46 @@ public class BarCodeSkiaTests : IDisposable
         // Bars: 1 long, 2 upper, 3 lower, 4 timing. Digits, '-', then control codes CC1..CC8 (values 11..18).
         string[] bars = ["144", "114", "132", "312", "123", "141", "321", "213", "231", "411", "414",
                          "324", "342", "234", "432", "243", "423", "441", "111"];
-        const string code = "150-0013A";
+        const string code = "1234567-1-2-3-4-5-6T";  // T (CC2 and 9) in the 20th place keeps only CC2
         var values = new List<int>();
         foreach (char c in code)
         {
             if (c == '-') values.Add(10);
             else if (char.IsDigit(c)) values.Add(c - '0');
-            else values.AddRange([11, c - 'A']);  // A..J: CC1 and 0..9
+            else values.AddRange([11 + (c - 'A') / 10, (c - 'A') % 10]);  // A..J: CC1, K..T: CC2, U..Z: CC3, then 0..9
         }
         while (values.Count < 20) values.Add(14);  // padded with CC4
+        values = values.Take(20).ToList();
         int check = (19 - values.Sum() % 19) % 19;
         string expected = "13" + string.Concat(values.Select(v => bars[v])) + bars[check] + "31";
 
+        static string Classify(XDocument svg)
+        {
+            var rects = svg.Descendants().Where(e => e.Name.LocalName == "rect" && (string?)e.Attribute("fill") != "none")
+                .Select(e => (X: F(e, "x"), Y: F(e, "y"), H: F(e, "height"))).OrderBy(r => r.X).ToList();
+            double full = rects.Max(r => r.H), timing = rects.Min(r => r.H), top = rects.Min(r => r.Y);
+            return string.Concat(rects.Select(r =>
+                Math.Abs(r.H - full) < 0.01 ? '1' : Math.Abs(r.H - timing) < 0.01 ? '4' : Math.Abs(r.Y - top) < 0.01 ? '2' : '3'));
+        }
         using var recording = new MemoryStream();
-        using (var svg = SKSvgCanvas.Create(SKRect.Create(2000, 200), recording))
-            new YubinCustomer(svg).Draw(code, 10, 10, 10f);
+        using (var canvas = SKSvgCanvas.Create(SKRect.Create(2000, 200), recording))
+            new YubinCustomer(canvas).Draw(code, 10, 10, 10f);
         recording.Position = 0;
-        var rects = XDocument.Load(recording).Descendants().Where(e => e.Name.LocalName == "rect")
-            .Select(e => (X: F(e, "x"), Y: F(e, "y"), H: F(e, "height"))).OrderBy(r => r.X).ToList();
-        double full = rects.Max(r => r.H), timing = rects.Min(r => r.H), top = rects.Min(r => r.Y);
-        string actual = string.Concat(rects.Select(r =>
-            Math.Abs(r.H - full) < 0.01 ? '1' : Math.Abs(r.H - timing) < 0.01 ? '4' : Math.Abs(r.Y - top) < 0.01 ? '2' : '3'));
-        Assert.Equal(expected, actual);
+        Assert.Equal(expected, Classify(XDocument.Load(recording)));
+
+        // The SVG output: the same bars, and the trial text inside its view box.
+        var svg = XDocument.Parse(new YubinCustomer().WriteSVGToString(code, 0, 0, 10f));
+        Assert.Equal(expected, Classify(svg));
+        Assert.InRange(F(svg.Descendants().Single(e => e.Name.LocalName == "text"), "y"), 1, F(svg.Root!, "height"));
+
+        // The 600 dpi image file holds the whole symbol: bars 0.6 mm wide at a 1.2 mm pitch, 3.6 mm tall.
+        string path = Path.Combine(dir, "postal.png");
+        new YubinCustomer(path, SKEncodedImageFormat.Png).Draw(code, 0, 0, 10f);
+        using var png = SKBitmap.Decode(path);
+        Assert.InRange(png.Height * 25.4 / 600, 4.5, 4.8);  // with the 1 mm margin under the bars
+        bool Dark(int i, double mm) => png.GetPixel((int)((i * 1.2 + 0.3) * 600 / 25.4), (int)(mm * 600 / 25.4)).Alpha > 128;
+        Assert.Equal(expected, string.Concat(Enumerable.Range(0, 67).Select(i =>
+            !Dark(i, 1.8) ? ' ' : Dark(i, 0.8) ? (Dark(i, 3.3) ? '1' : '2') : Dark(i, 3.3) ? '3' : '4')));
     }
 
     private static double F(XElement e, string name) => double.Parse((string)e.Attribute(name)!, System.Globalization.CultureInfo.InvariantCulture);

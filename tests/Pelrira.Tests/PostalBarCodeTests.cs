@@ -23,8 +23,9 @@ public class PostalBarCodeTests : IDisposable
     };
 
     const string Code = "1600023-1-2-3C";
+    const string LetterLast = "1234567-1-2-3-4-5-6T"; // T (CC2+9) in the 20th place keeps only CC2
 
-    // Start, 20 symbols (A-J = CC1+0..9, padded with CC4), check digit, stop.
+    // Start, 20 symbols (A-J = CC1+0..9, K-T = CC2+0..9, U-Z = CC3+0..5, padded with CC4), check digit, stop.
     static string Expected(string code)
     {
         var values = new List<int>();
@@ -35,6 +36,7 @@ public class PostalBarCodeTests : IDisposable
             else { values.Add(11 + (c - 'A') / 10); values.Add((c - 'A') % 10); }
         }
         while (values.Count < 20) values.Add(14);
+        values = values.Take(20).ToList();
         int check = (19 - values.Sum() % 19) % 19;
         return "FD" + string.Concat(values.Select(v => Table[v])) + Table[check] + "DF";
     }
@@ -76,18 +78,18 @@ public class PostalBarCodeTests : IDisposable
     public void Draw_with_file_constructor_writes_the_image()
     {
         var path = Path.Combine(dir, "code.png");
-        new YubinCustomer(path, ImageFormat.Png).Draw(Code, 5, 5, 10);
+        new YubinCustomer(path, ImageFormat.Png).Draw(LetterLast, 5, 5, 10);
 
         using var img = new Bitmap(path);
         Assert.Equal(ImageFormat.Png, img.RawFormat);
-        Assert.Equal(Expected(Code), ReadBars(img, 600 / 25.4f, 0)); // 600 dpi, from the corner
+        Assert.Equal(Expected(LetterLast), ReadBars(img, 600 / 25.4f, 0)); // 600 dpi, from the corner
     }
 
     [Fact]
     public void WriteSVG_with_file_constructor_writes_the_table_bars_in_mm()
     {
         var path = Path.Combine(dir, "code");
-        new YubinCustomer(path + ".png", ImageFormat.Png).WriteSVG(Code, 0, 0, 10, path);
+        new YubinCustomer(path + ".png", ImageFormat.Png).WriteSVG(LetterLast, 0, 0, 10, path);
 
         var lines = XDocument.Load(path + ".svg").Descendants(XName.Get("line", "http://www.w3.org/2000/svg"))
             .Select(l => new[] { "x1", "y1", "y2" }.Select(a => float.Parse(l.Attribute(a)!.Value.Replace("mm", ""), CultureInfo.InvariantCulture)).ToArray())
@@ -96,7 +98,7 @@ public class PostalBarCodeTests : IDisposable
         for (int i = 0; i < lines.Count; i++)
             if (i == 0 || lines[i][0] - lines[i - 1][0] > 0.3f)
                 bars += lines[i][1] < 0.1f ? (lines[i][2] > 3.5f ? "F" : "A") : (lines[i][2] > 3.5f ? "D" : "T");
-        Assert.Equal(Expected(Code), bars);
+        Assert.Equal(Expected(LetterLast), bars);
         Assert.InRange(lines.Max(l => l[0]), 66 * 1.2f + 0.5f, 66 * 1.2f + 0.6f); // bars 0.6 mm wide, 1.2 mm apart
     }
 
