@@ -219,7 +219,7 @@ namespace Pelrira.BarCode.Skia
                 {
                     // Rotates about the bottom-left corner of the bar area. It is undone at the
                     // end through RestoreState, so both steps must stay paired.
-                    pG.Rotate(pX, pY + hosei, pAngle);
+                    pG.Rotate(pX, pY + cm.CmTo(pG, 3.6F * pPoint / 100F), pAngle);
                 }
             }
 

@@ -155,9 +155,19 @@ public class BarCodeSkiaTests : IDisposable
         new YubinCustomer(path, SKEncodedImageFormat.Png).Draw(code, 0, 0, 10f);
         using var png = SKBitmap.Decode(path);
         Assert.InRange(png.Height * 25.4 / 600, 4.5, 4.8);  // with the 1 mm margin under the bars
-        bool Dark(int i, double mm) => png.GetPixel((int)((i * 1.2 + 0.3) * 600 / 25.4), (int)(mm * 600 / 25.4)).Alpha > 128;
-        Assert.Equal(expected, string.Concat(Enumerable.Range(0, 67).Select(i =>
-            !Dark(i, 1.8) ? ' ' : Dark(i, 0.8) ? (Dark(i, 3.3) ? '1' : '2') : Dark(i, 3.3) ? '3' : '4')));
+        // Reads bar i through dark(i, mm down from the top of 3.6 mm bars at point 10).
+        static string Bars(Func<int, double, bool> dark) => string.Concat(Enumerable.Range(0, 67).Select(i =>
+            !dark(i, 1.8) ? ' ' : dark(i, 0.3) ? (dark(i, 3.3) ? '1' : '2') : dark(i, 3.3) ? '3' : '4'));
+        Assert.Equal(expected, Bars((i, mm) => png.GetPixel((int)((i * 1.2 + 0.3) * 600 / 25.4), (int)(mm * 600 / 25.4)).Alpha > 128));
+
+        // Turned 90° on a 96 dpi canvas at point 25, about the bars' bottom-left corner (400, y + 9 mm) as the other classes turn.
+        foreach (int y in new[] { 30, 200 })
+        {
+            using var page = White(1600, 1600);
+            using (var canvas = new SKCanvas(page)) new YubinCustomer(canvas) { RotateAngle = 90 }.Draw(code, 400, y, 25f);
+            const double px = 2.5 * 96 / 25.4;
+            Assert.Equal(expected, Bars((i, mm) => page.GetPixel((int)(400 + (3.6 - mm) * px), (int)(y + (3.6 + i * 1.2 + 0.3) * px)).Red < 128));
+        }
     }
 
     private static double F(XElement e, string name) => double.Parse((string)e.Attribute(name)!, System.Globalization.CultureInfo.InvariantCulture);
