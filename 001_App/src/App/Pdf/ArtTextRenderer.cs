@@ -144,7 +144,8 @@ internal static class ArtTextRenderer
             try
             {
                 int style = item.ArtTextBold ? (int)FontStyle.Bold : 0;
-                string text = item.Text!;
+                string? text = item.Text;
+                if (string.IsNullOrEmpty( text )) return;
                 Point[] points = new Point[text.Length];
                 SizeF[] sizes = new SizeF[text.Length];
                 string[] characters = new string[text.Length];
