@@ -200,10 +200,11 @@ namespace App.Pdf {
       //Add image
       int index;
       Object existing;
-      // Image swapping runs only when filename differs from its initial value and the object's
-      // ToString matches the image marker.
+      // Image swapping runs only when filename differs from its initial value, the object's
+      // ToString matches the image marker and the object is not already in the document.
       if (filename!=StringTable.GetString003()
-        && value.ToString()==StringTable.GetString014()){
+        && value.ToString()==StringTable.GetString014()
+        && IndexOf( value)==-1){
         ImageCount++;
         // The counter is incremented first, so temporary files are numbered from 1; Save rebuilds
         // the same names with i+1.
