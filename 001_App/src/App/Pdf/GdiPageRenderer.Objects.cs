@@ -162,7 +162,7 @@ internal static class LineRenderer
         startAngle = (float)Math.Atan2( startRelY, startRelX ) * 180 / (float)Math.PI;
         float endAngle = (float)Math.Atan2( endRelY, endRelX ) * 180 / (float)Math.PI;
         float sweep = endAngle < 0 && startAngle >= 0
-            ? (endAngle - startAngle) % 360
+            ? (360 + endAngle - startAngle) % 360
             : (360 - (startAngle - endAngle)) % 360;
 
         // A negative sagitta draws the complementary arc: it starts where the first arc ended and
