@@ -1503,9 +1503,11 @@ namespace App.Pdf {
 
         private void PathSegment(System.Drawing.PointF[] points, byte type) {
             if (type == (byte)System.Drawing.Drawing2D.PathPointType.Bezier) {
-                // A Bezier run emits one cubic from its points 1 to 3. The run is assumed to begin
-                // with the previous end point at index 0.
-                Curve(points[1].X, points[1].Y, points[2].X, points[2].Y, points[3].X, points[3].Y);
+                // A Bezier run emits one cubic for each three points after index 0. The run is
+                // assumed to begin with the previous end point at index 0.
+                for (int i = 1; i + 2 < points.Length; i += 3) {
+                    Curve(points[i].X, points[i].Y, points[i + 1].X, points[i + 1].Y, points[i + 2].X, points[i + 2].Y);
+                }
                 return;
             }
             if (type == (byte)System.Drawing.Drawing2D.PathPointType.Line) {
