@@ -40,6 +40,11 @@ namespace App.Pdf
     /// </summary>
     public static void WrapText(ref string text, int maxWidth)
     {
+        if (maxWidth < 1)
+        {
+            maxWidth = 1;
+        }
+
         int width = 0;
         string remaining = text.ToString();
         string result = StringTable.GetString003();
@@ -73,6 +78,8 @@ namespace App.Pdf
             }
             else
             {
+                    bool atLineStart = width == 0;
+
                     if (IsEncodable(current))
                 {
                     width++;
@@ -84,7 +91,7 @@ namespace App.Pdf
 
                     // A wide character that would overflow stays in remaining and starts the next
                     // line.
-                    if (width <= maxWidth)
+                    if (width <= maxWidth | atLineStart)
                 {
                     result += current;
                     remaining = remaining.ToString().Substring(1);
@@ -219,9 +226,9 @@ namespace App.Pdf
             result = result.Substring(0, result.Length - 2);
         }
 
-        // More than maxLines + 1 pieces when split on '\n' means the extra line is present, so the
+        // More than maxLines pieces when split on '\n' means the extra line is present, so the
         // text is cut at the last break.
-        if (result.Split('\n').Length > maxLines + 1)
+        if (result.Split('\n').Length > maxLines)
         {
             result = result.Substring(0, result.LastIndexOf(StringTable.GetString006()) + 1);
         }
