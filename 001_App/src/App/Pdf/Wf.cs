@@ -942,7 +942,7 @@ namespace App.Pdf {
 			}
 
 			// Derive the PostScript name from the family name when that table is present
-			if (tables_[StringTable.GetString052()] != null && postScriptNameCandidate.Length > 0)
+			if (postScriptName_.Length == 0 && tables_[StringTable.GetString052()] != null && postScriptNameCandidate.Length > 0)
 			{
 				postScriptName_ = postScriptNameCandidate.Replace(StringTable.GetString025(), StringTable.GetString053());
 				return;
