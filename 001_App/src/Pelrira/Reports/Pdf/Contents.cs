@@ -882,12 +882,13 @@ namespace Pelrira.Reports.Pdf
         }
         /// <summary>
         /// Draws the arc as six cubic segments around the ellipse centre. The translate to the
-        /// centre is not inside a q/Q, so it stays in effect for every later operator on this page.
+        /// centre is inside a q/Q, so it does not affect later operators on this page.
         /// The angles are corrected for an elliptical parameter so they follow GDI's angle
         /// convention. The radius is width/2, and y is scaled by height/width.
         /// </summary>
         public void DrawArc(Pen pen, float ix, float iy, float width, float height, float startAngle, float arcAngle)
         {
+            _StatePush();
             _SetPen(pen);
             float x_center = ix + width / 2;
             float y_center = iy + height / 2;
@@ -940,6 +941,8 @@ namespace Pelrira.Reports.Pdf
                     y[j] = y5[j];
                 }
             }
+            _Stroke();
+            _StatePop();
         }
 
         protected void _CM(float a, float b, float c, float d, float e, float f)
@@ -1188,7 +1191,7 @@ namespace Pelrira.Reports.Pdf
 
                 points = new PointF[n];
                 Array.Copy(ps, start, points, 0, points.Length);
-
+                _Move(points[0].X, points[0].Y);
                 _DrawGraphicsSubPath(points, type);
             }
 
@@ -1199,14 +1202,17 @@ namespace Pelrira.Reports.Pdf
         }
 
         /// <summary>
-        /// A Bezier run is read as a single curve from points 1-3, with point 0 taken as the
-        /// current point. Other point types are skipped.
+        /// A Bezier run is read as consecutive curves of three points each, starting at point 1,
+        /// with point 0 taken as the current point. Other point types are skipped.
         /// </summary>
         private void _DrawGraphicsSubPath(PointF[] points, byte type)
         {
             if (type == (byte)System.Drawing.Drawing2D.PathPointType.Bezier)
             {
-                _CubicBezier(points[1].X, points[1].Y, points[2].X, points[2].Y, points[3].X, points[3].Y);
+                for (int j = 1; j + 2 < points.Length; j += 3)
+                {
+                    _CubicBezier(points[j].X, points[j].Y, points[j + 1].X, points[j + 1].Y, points[j + 2].X, points[j + 2].Y);
+                }
             }
             else if (type == (byte)System.Drawing.Drawing2D.PathPointType.Line)
             {
@@ -1507,9 +1513,8 @@ namespace Pelrira.Reports.Pdf
         /// <returns></returns>
         public static string FormatPrint(float f)
         {
-            // This uses the current culture. In a culture that uses a decimal comma, it would
-            // write commas into PDF operators.
-            return f.ToString("0.0000");
+            // This uses the invariant culture, so the decimal separator is always a point.
+            return f.ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
