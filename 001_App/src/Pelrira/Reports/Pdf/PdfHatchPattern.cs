@@ -31,12 +31,12 @@ namespace Pelrira.Reports.Pdf {
 		public override void Write(PdfOutputStream ps) {
 			// The stream is encoded as ASCII because its content is ASCII only, and /Length must
 			// equal this byte count.
-			byte[] contentBytes = Encoding.ASCII.GetBytes(content_);
+			byte[] contentBytes = Encoding.ASCII.GetBytes(content_.TrimEnd('\n'));
 
 			StartObject(ps);
 			ps.WriteLine("<< /Type /Pattern /PatternType 1 /PaintType 1 /TilingType 1 /BBox [0 0 8 8] /XStep 8 /YStep 8 /Resources << >> /Matrix [" + matrix_ + "] /Length " + contentBytes.Length + " >>");
 			ps.WriteLine("stream");
-			ps.Write(contentBytes, 0, contentBytes.Length);
+			ps.WriteLine(content_.TrimEnd('\n'));
 			ps.WriteLine("endstream");
 			EndObject(ps);
 		}
