@@ -14,7 +14,7 @@ namespace Pelrira.Reports.Pdf {
 		}
 
 		public PdfOutputStream(string filename) {
-			stream_ = File.OpenWrite(filename);
+			stream_ = File.Create(filename);
 		}
 
 		/// <summary>
