@@ -46,7 +46,7 @@ internal static class GdiPdfTextLayoutRenderer
         contents.Rotate((float)o.Rotation, x * 0.12f, (y + h) * 0.12f);
       if (o.FillEnabled)
       {
-        using var fill = new SolidBrush(Parse(o.FillColor));
+        using var fill = new SolidBrush(o.FillColor == null ? Color.Transparent : Parse(o.FillColor));
         // Opacity is set before each fill, stroke and text, since the PDF state carries it
         // forward.
         contents.SetGdiTextOpacity(fill.Color.A);
@@ -143,8 +143,9 @@ internal static class GdiPdfTextLayoutRenderer
   {
     if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var color))
       return Color.FromArgb(color);
-    // A null value fails at this point; a text colour is required.
-    var h = value!.TrimStart('#');
+    // An unset colour falls back to black.
+    if (value == null) return Color.Black;
+    var h = value.TrimStart('#');
     if (h.Length == 8 && h.All(Uri.IsHexDigit)) return Color.FromArgb((int)Convert.ToUInt32(h, 16));
     return ColorTranslator.FromHtml(value);
   }
