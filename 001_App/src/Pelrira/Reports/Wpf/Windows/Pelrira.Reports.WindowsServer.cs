@@ -25,7 +25,7 @@ static class GdiArtTextRenderer {
         // Starting from the item's box in pixels means the result is never smaller than the box,
         // only grown by ink that spills past it.
         RectangleF bounds = new RectangleF(0, 0, (float)item.Width * dpi / 25.4f, (float)item.Height * dpi / 25.4f);
-        DrawCore(graphics, local, (path, pen) => {
+        if (!string.IsNullOrEmpty(item.Text)) DrawCore(graphics, local, (path, pen) => {
             RectangleF pathBounds = path.GetBounds(graphics.Transform, pen);
             bounds = RectangleF.Union(bounds, pathBounds);
         });
