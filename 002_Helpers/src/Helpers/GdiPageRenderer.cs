@@ -63,7 +63,7 @@ namespace Helpers
                     // A zero-size box or unmeasurable text would give an infinite or zero scale,
                     // so nothing is drawn.
                     if (width <= 0 || height <= 0) return;
-                    using var refFont = new System.Drawing.Font(font.Name, 50, System.Drawing.GraphicsUnit.World);
+                    using var refFont = new System.Drawing.Font(font.Name, 50, font.Style, System.Drawing.GraphicsUnit.World);
                     var measured = g.MeasureString(text, refFont);
                     if (measured.Width <= 0 || measured.Height <= 0) return;
                     // font.Height is taken as points and turned into millimetres, then rounded to
