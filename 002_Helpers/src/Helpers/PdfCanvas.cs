@@ -1238,7 +1238,7 @@ namespace Helpers
             string str = ResourceStrings.Text26();
             for(int i=0;i<values.Length;i++) 
             {
-                str += FormatNumber(values[i]*0.6f);
+                str += FormatNumber(values[i]*width*0.6f);
                 if( i+1 < values.Length ) 
                 {
                     str += ResourceStrings.Text27();
