@@ -102,7 +102,7 @@ namespace Helpers
                     }
                 if (IsElasticOverflowing(obj))
                 {
-                    using (var fixedFont = new Font(font.Name, 50F, GraphicsUnit.World))
+                    using (var fixedFont = new Font(font.Name, 50F, font.Style, GraphicsUnit.World))
                     {
                         // The text is measured at a fixed 50-unit size. The scale factors then
                         // stretch that measured size so it exactly fills the box.
@@ -114,7 +114,7 @@ namespace Helpers
                         // With a fixed font height, only the width is stretched. The height stays
                         // at the font's own line height, and the block is shifted inside the box
                         // according to the vertical alignment.
-                        var targetHeight = Dot(font.Height) / 72F * 25.4F;
+                        var targetHeight = font.GetHeight(graphics.DpiY);
                         if (obj.FixedFontHeight)
                         {
                             var alignment = obj.VerticalAlignment;
