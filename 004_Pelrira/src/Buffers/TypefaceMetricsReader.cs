@@ -209,8 +209,8 @@ internal sealed class  TypefaceMetricsReader
                 advances,
                 topSideBearings,
                 unitsPerEm,
-                typeface.GetTableData(TagGlyf),
-                typeface.GetTableData(TagLoca),
+                typeface.TryGetTableData(TagGlyf, out byte[]? glyf) ? glyf : null,
+                typeface.TryGetTableData(TagLoca, out byte[]? loca) ? loca : null,
                 head.Length > 51 && ReadUInt16(head, 50) == 1);
         }
         catch (Exception)
