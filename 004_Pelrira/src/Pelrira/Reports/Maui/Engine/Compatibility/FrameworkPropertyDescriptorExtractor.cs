@@ -18,7 +18,7 @@ public static class FrameworkPropertyDescriptorExtractor
     /// matches, fields and methods included.
     /// </summary>
     private static readonly Regex DescriptorRegex = new(
-        @"(?<attrs>(?:\[[^\]]+\])*)\s*public\s+(?<type>[\w<>,\.\?\[\]]+)\s+(?<name>\w+)\s*", // NOSONAR
+        @"(?<attrs>(?:\[[^\]]+\]\s*)*)\s*public\s+(?<type>[\w<>,\.\?\[\]]+)\s+(?<name>\w+)\s*", // NOSONAR
         RegexOptions.Compiled | RegexOptions.Singleline);
 
     private static readonly Regex CategoryRegex = new(
