@@ -171,6 +171,6 @@ public static class MauiPropertyEditorExtractor
     /// vocabulary.
     /// </summary>
     private static string Normalize(string value) => value.StartsWith("Format::", StringComparison.Ordinal)
-        ? value[5..]
+        ? value["Format::".Length..]
         : value == "CustomType" ? "Item" : value;
 }
