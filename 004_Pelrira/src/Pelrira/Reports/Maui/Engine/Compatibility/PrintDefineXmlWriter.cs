@@ -125,7 +125,7 @@ public static class PrintDefineXmlWriter
 
     private static XElement EditElement(string name, ReportObject o, string fontName, string lineName, string hatchName)
     {
-        var element = new XElement(name, new XAttribute(StringTable.Text61(), o.Name), new XAttribute(StringTable.Text19(), FormatDouble(o.X)), new XAttribute(StringTable.Text20(), FormatDouble(o.Y)), new XAttribute(StringTable.Text21(), FormatDouble(o.Width)), new XAttribute(StringTable.Text22(), FormatDouble(o.Height)), new XAttribute(StringTable.Text1559(), NormalizeAngle(o.Rotation).ToString(StringTable.Text652(), CultureInfo.InvariantCulture)), new XAttribute(StringTable.Text1138(), o.Kind == ReportObjectKind.Image ? o.ImagePath : o.Text));
+        var element = new XElement(name, new XAttribute(StringTable.Text61(), o.Name), new XAttribute(StringTable.Text19(), FormatDouble(o.X)), new XAttribute(StringTable.Text20(), FormatDouble(o.Y)), new XAttribute(StringTable.Text21(), FormatDouble(o.Width)), new XAttribute(StringTable.Text22(), FormatDouble(o.Height)), new XAttribute(StringTable.Text1559(), NormalizeAngle(o.Rotation).ToString(StringTable.Text652(), CultureInfo.InvariantCulture)), new XAttribute(StringTable.Text1138(), o.Kind == ReportObjectKind.Image ? o.ImagePath ?? string.Empty : o.Text));
         ApplyCommonEditAttributes(element, o);
         if (o.Kind is ReportObjectKind.Text or ReportObjectKind.Barcode) element.SetAttributeValue(StringTable.Text198(), fontName);
         // Shapes and lines always reference a line resource; other kinds only when they have a
