@@ -53,7 +53,7 @@ public sealed class ReportsXmlDocument
 
         // Only the root's local name decides the kind, so namespaces are ignored; a missing root
         // gives Unknown.
-        ReportsXmlKind kind = document.Root?.Name.LocalName switch
+        ReportsXmlKind kind = document.Root?.Name.LocalName.ToLowerInvariant() switch
         {
             "printdefine" => ReportsXmlKind.PrintDefine,
             "printdata" => ReportsXmlKind.PrintData,
