@@ -132,7 +132,7 @@ public static partial class PrintDataStore
                 bool isDefectOrBarcode = isDefectValue || isBarcodeValue;
                 var rawValue = new XElement(Tokens.NPDataValue,
                     new XAttribute(Tokens.ANo, value.Name),
-                    new XAttribute(Tokens.AAttrType, value.Type.StartsWith("data:", StringComparison.Ordinal) ? value.Type[7..] : value.Type),
+                    new XAttribute(Tokens.AAttrType, value.Type.StartsWith("data:", StringComparison.Ordinal) ? value.Type[5..] : value.Type),
                     new XAttribute(Tokens.AIndex, isItemReference ? value.IndexY!.Value : value.Index),
                     new XAttribute(Tokens.ADrawing, value.Drawing && !isDefectOrBarcode),
                     isDefectOrBarcode ? Tokens.TBarcode : ResolveDisplayValue(value.Value, HasValueOfKind(finalDefinition, value, ReportObjectKind.Image, Tokens.DImage) ? XmlTypes.Image : value.Type));
@@ -159,7 +159,7 @@ public static partial class PrintDataStore
 
     private static bool IsStaticValue(ReportDocument? definition, PrintDataValue value)
     {
-        string type = value.Type.StartsWith("data:", StringComparison.Ordinal) ? value.Type[7..] : value.Type;
+        string type = value.Type.StartsWith("data:", StringComparison.Ordinal) ? value.Type[5..] : value.Type;
         if (type == Tokens.VAttr || type == Tokens.VCompany || type == Tokens.VAttrLower || type == Tokens.VCompanyLower || type == Tokens.VAttrCap)
             return true;
         if (type != Tokens.VAttrAny || definition is null)
@@ -170,7 +170,7 @@ public static partial class PrintDataStore
 
     private static bool HasValueOfKind(ReportDocument? definition, PrintDataValue value, ReportObjectKind kind, string? type)
     {
-        string rawType = value.Type.StartsWith("data:", StringComparison.Ordinal) ? value.Type[7..] : value.Type;
+        string rawType = value.Type.StartsWith("data:", StringComparison.Ordinal) ? value.Type[5..] : value.Type;
         if (rawType == type)
             return true;
         if (rawType != Tokens.VAttrAny || definition is null)
