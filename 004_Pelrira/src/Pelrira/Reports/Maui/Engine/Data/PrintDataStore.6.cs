@@ -10,7 +10,7 @@ public static partial class PrintDataStore
     {
         var result = new Dictionary<(ReportObject Template, int RowNumber), ReportObject>();
         var seen = new HashSet<(ReportObject Template, int RowNumber)>();
-        foreach (var attribute in page.DynamicAttributes.Where(s => string.Equals(s.Type, "application/ecmascript", StringComparison.Ordinal) && string.Equals(s.ElementName, "SetObjectProperty", StringComparison.Ordinal) && !string.IsNullOrEmpty(s.Selector)))
+        foreach (var attribute in page.DynamicAttributes.Where(s => string.Equals(s.Type, "application/ecmascript", StringComparison.Ordinal) && (string.Equals(s.ElementName, "SetObjectProperty", StringComparison.Ordinal) || string.Equals(s.ElementName, "SetObjectRepeatRowProperty", StringComparison.Ordinal)) && !string.IsNullOrEmpty(s.Selector)))
         {
             void WriteDiagnostic(string reason) => diagnostics.Add($"Attribute {page.Index}.{attribute.Name} was not applied: {reason}");
 
