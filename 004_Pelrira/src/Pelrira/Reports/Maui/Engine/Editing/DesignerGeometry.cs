@@ -363,10 +363,10 @@ public static class DesignerGeometry
             return value;
         }
 
-        // Truncate rounds toward zero, so for negative values the floor/ceiling pair is not the
-        // one on either side of the value. Example: -7 with grid 10 gives floor 0 and ceiling 10,
-        // and the result is 0. For positive values, 15 with grid 10 is a tie and goes to 10.
-        var floor = Math.Truncate(value / gridSize) * gridSize;
+        // Floor rounds down, so the floor/ceiling pair is always the one on either side of the
+        // value. Example: -7 with grid 10 gives floor -10 and ceiling 0, and the result is -10.
+        // For positive values, 15 with grid 10 is a tie and goes to 10.
+        var floor = Math.Floor(value / gridSize) * gridSize;
         var ceiling = floor + gridSize;
         return RoundCoordinate(value - floor <= ceiling - value ? floor : ceiling);
     }
