@@ -146,7 +146,7 @@ public static class LegacyPropertyLocalization
     public static string DisplayName(string propertyName)
     {
         return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.Equals("ja", StringComparison.OrdinalIgnoreCase) &&
-            JapaneseNames.TryGetValue(propertyName, out var label)
+            JapaneseNames.TryGetValue(propertyName, out var label) && !string.IsNullOrEmpty(label)
             ? label
             : propertyName;
     }
