@@ -35,6 +35,7 @@ public sealed class FontResolver
 		("Black", SKFontStyleWeight.Black), ("黒", SKFontStyleWeight.Black),
 		("ExtraBold", SKFontStyleWeight.ExtraBold), ("超太", SKFontStyleWeight.ExtraBold),
 		("Semibold", SKFontStyleWeight.SemiBold), ("Demibold", SKFontStyleWeight.SemiBold), ("太", SKFontStyleWeight.SemiBold),
+		("Bold", SKFontStyleWeight.Bold),
 		("Medium", SKFontStyleWeight.Medium), ("Light", (SKFontStyleWeight)350), ("細", (SKFontStyleWeight)350),
 		("ExtraLight", SKFontStyleWeight.Light), ("超細", SKFontStyleWeight.ExtraLight),
 		("Thin", SKFontStyleWeight.ExtraLight), ("極細", SKFontStyleWeight.Thin)
@@ -182,8 +183,8 @@ public sealed class FontResolver
 		var trimmed = (family ?? string.Empty).Trim();
 		// The checks are exact and case-sensitive after trimming, and the first matching group
 		// decides the result.
-		if (trimmed is "MS P明朝" or "MS明朝" or "ＭＳ 明朝" or "メイリオ" or "Meiryo" or "游ゴシック" or "Yu Gothic") return "MS P明朝";
-		if (trimmed is "MS ゴシック" or "MS Gothic" or "ＭＳ ゴシック" or "メイリオ UI" or "Meiryo UI" or "游ゴシック UI" or "Yu Gothic UI") return "ＭＳ ゴシック";
+		if (trimmed is "MS P明朝" or "MS明朝" or "ＭＳ 明朝") return "MS P明朝";
+		if (trimmed is "MS ゴシック" or "MS Gothic" or "ＭＳ ゴシック" or "メイリオ" or "Meiryo" or "游ゴシック" or "Yu Gothic" or "メイリオ UI" or "Meiryo UI" or "游ゴシック UI" or "Yu Gothic UI") return "ＭＳ ゴシック";
 		if (trimmed is "Arial" or "Helvetica" or "Liberation Sans" or "メイリオ Fixed" or "Meiryo UI Fixed") return "Arial";
 		if (trimmed is "Times New Roman" or "Times" or "Liberation Serif") return "Times New Roman";
 		if (trimmed is "Courier New" or "Courier" or "Liberation Mono" or "ヒラギノ角ゴシック" or "Hiragino Kaku Gothic ProN" or "Hiragino Sans" or "Hiragino Kaku Gothic Pro" or "Noto Sans CJK JP" or "Source Han Sans" or "Source Han Sans JP" or "Source Han Sans Normal" or "Roboto Condensed") return "ＭＳ ゴシック";
@@ -261,7 +262,8 @@ public sealed class FontResolver
 			return file ?? ResolveWithFallback(familyName, "登録済みのフォントファイルを読み込めません。");
 		}
 
-		if (string.IsNullOrWhiteSpace(familyName)) return SKTypeface.FromFamilyName(FallbackFamily);
+		if (string.IsNullOrWhiteSpace(familyName))
+			return (fontData.TryGetValue(FallbackFamily, out var fallbackData) ? SKTypeface.FromData(fallbackData) : null) ?? SKTypeface.FromFamilyName(FallbackFamily);
 		if (IsHidden(familyName))
 			return ResolveWithFallback(familyName, "指定フォントを利用できません。");
 		// FromFamilyName(familyName) は通常 Typeface を返すが、OS にインストールされていない
