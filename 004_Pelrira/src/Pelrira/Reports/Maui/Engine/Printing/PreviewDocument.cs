@@ -168,15 +168,17 @@ public sealed class PreviewDocument
             }
 
             _ = GetPage(pageNumber);
-            // A finished entry that faulted or was canceled can still sit in the map until its own
-            // finally runs; it is dropped here so a fresh request starts a new render instead of
-            // rethrowing the old failure.
+            // A finished entry that faulted or was canceled, or a running one whose cancellation was
+            // requested, can still sit in the map until its own finally runs; it is dropped here so a
+            // fresh request starts a new render instead of rethrowing the old failure.
             if (inflight.TryGetValue(key, out pending)
-                && pending.Task.IsCompleted
-                && pending.Task.Status != TaskStatus.RanToCompletion)
+                && (pending.Cancellation.IsCancellationRequested
+                    || (pending.Task.IsCompleted
+                        && pending.Task.Status != TaskStatus.RanToCompletion)))
             {
                 inflight.Remove(key);
-                pending.Cancellation.Dispose();
+                if (pending.Task.IsCompleted)
+                    pending.Cancellation.Dispose();
                 pending = null;
             }
 
@@ -242,11 +244,12 @@ public sealed class PreviewDocument
                 key.Dpi,
                 null,
                 cancellationToken);
-            // A render that finished after its last waiter left is discarded rather than cached.
-            cancellationToken.ThrowIfCancellationRequested();
-
             lock (cacheGate)
             {
+                // A render that finished after its last waiter left, or after ClearCache, is
+                // discarded rather than cached. Cancel runs under cacheGate too, so a render that
+                // was dropped from inflight for a fresh request never stores its result.
+                cancellationToken.ThrowIfCancellationRequested();
                 // New renderer diagnostics are merged into the captured page with ordinal
                 // de-duplication, so rendering the same page at several DPI values does not repeat
                 // messages.
@@ -256,8 +259,6 @@ public sealed class PreviewDocument
                     page.Diagnostics.Add(diagnostic);
                 }
                 var node = cacheLru.AddFirst(key);
-                // If ClearCache ran mid-render, this still stores the result, since clearing only
-                // cancels the token and the check above may already have passed.
                 cache[key] = new CacheEntry(image, node);
                 cachedBytes += EstimateCachedBytes(image);
                 completedRenders++;
@@ -324,7 +325,7 @@ public sealed class PreviewDocument
             cacheLru.Clear();
             cachedBytes = 0;
             // In-flight renders are canceled so results started before the clear are not added
-            // afterward, except those already past their final cancellation check.
+            // afterward.
             foreach (var pending in inflight.Values)
                 pending.Cancellation.Cancel();
         }
