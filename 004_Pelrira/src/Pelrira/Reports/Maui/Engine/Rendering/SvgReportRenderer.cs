@@ -88,7 +88,7 @@ namespace Pelrira.Reports.Maui.Engine.Rendering
         private static string SanitizeId(string text)
         {
             // Text without this marker is returned unchanged and never parsed.
-            if (text.IndexOf("5PT", StringComparison.Ordinal) < 0) return text;
+            if (text.IndexOf("5pt", StringComparison.Ordinal) < 0) return text;
             var doc = XDocument.Parse(text, LoadOptions.PreserveWhitespace);
             var mediaBox = false;
             foreach (var image in doc.Descendants().Where(x => x.Name.LocalName == "image" && x.Parent?.Name.LocalName == "a").ToList())
@@ -140,7 +140,7 @@ namespace Pelrira.Reports.Maui.Engine.Rendering
         /// <summary>Tam rapor sayfalarını tarayıcıda açılabilir HTML belgesi oluşturur.</summary>
         public string RenderHtml(IReadOnlyList<ReportDocument> pages)
         {
-            var sb = new System.Text.StringBuilder("<!doctype html><html><head><meta charset=\"utf-8\"><style>@media print {.rp-page+.rp-page{break-after:page}}</style></head><body style=\"margin:0;background:#d9dde3\">");
+            var sb = new System.Text.StringBuilder("<!doctype html><html><head><meta charset=\"utf-8\"><style>@media print {.rp-page+.rp-page{break-before:page}}</style></head><body style=\"margin:0;background:#d9dde3\">");
             // Each page's svg root is given a class and a style to look like a centred sheet on a
             // grey background.
             foreach (var page in pages) sb.Append(Render(page).Replace("<svg ", "<svg class=\"rp-page\" style=\"display:block;margin:8mm auto;box-shadow:0 0 8px #00000033;background:#fff\" "));
