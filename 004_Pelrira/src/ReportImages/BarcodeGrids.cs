@@ -79,7 +79,7 @@ internal static class BarcodeGrids
             }
 
             // PDF417 rows are three modules tall, so each grid row is one PDF417 row. With a
-            // module width of 2, a path at y=12 falls in row 2.
+            // module width of 2, a rect at y=12 falls in row 2.
             var widthForSqueeze = obj.BarcodeKind == BarcodeKind.Pdf417 ? nativeModuleWidth * 3 : nativeModuleWidth;
             // The negated comparison also rejects NaN.
             if (!(nativeModuleWidth > 0))
@@ -94,7 +94,7 @@ internal static class BarcodeGrids
             var rows = 0;
 
             var rects = new List<(int col, int row, int width, int height)>();
-            foreach (var el in svg.Descendants().Where(e => e.Name.LocalName == "path"))
+            foreach (var el in svg.Descendants().Where(e => e.Name.LocalName == "rect"))
             {
                 var x = ParseDouble(el, "x");
                 var y = ParseDouble(el, "y");
