@@ -170,7 +170,7 @@ internal static class BarcodeLayoutBuilder
         }
 
         return new BarcodeLayout2(dpi, vx, vy, rects,
-            vx, (double)(vy + 3.6f * point / 10f * (float)(dpi / 600.0)),
+            vx, (double)(vy + lm),
             DimensionScaler.A(obj.Rotation));
     }
 }
