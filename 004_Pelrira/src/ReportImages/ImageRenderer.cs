@@ -463,8 +463,8 @@ internal static class ImageRenderer
 
         // Fit mode keeps the aspect ratio. For example, a 400 by 200 image in a 100 by 100 box
         // gives 100 by 50.
-        var scale = Math.Min(width / imageWidth, height / imageHeight);
-        return (imageWidth * scale, imageHeight * scale);
+        var scale = Math.Min(Math.Abs(width) / imageWidth, Math.Abs(height) / imageHeight);
+        return (imageWidth * scale * (width < 0 ? -1 : 1), imageHeight * scale * (height < 0 ? -1 : 1));
     }
 
     private static (float Left, float Top) GetDrawnPosition(
