@@ -531,10 +531,12 @@ namespace Pelrira.BarCode.Skia
                     textAreaSpace = 12.0f;
                     if (pFont != null) textAreaSpace = pFont.Size;
                 }
-                // The surface size is fixed, because the final width is only known after drawing.
-                // SaveRotateImage is given (int)size to crop it, so a barcode wider than 1024
-                // pixels is cut off.
-                pG = new MauiGraphics(1024, 1024);
+                // The surface is at least 1024 wide and is widened to an upper bound of the bars,
+                // because the final width is only known after drawing. SaveRotateImage is given
+                // (int)size to crop it.
+                float maxAdj = Math.Max(this.KuroBarChousei, this.ShiroBarChousei);
+                float maxW = this.pX + isoOutput.Length * (7 * (this.pMinLineWidth + maxAdj) + 3 * (this.pMinLineWidth * 3.0f + maxAdj));
+                pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(maxW)), 1024);
             }
             else if (this.pAngle != 0.0f)
             {
@@ -1067,11 +1069,11 @@ namespace Pelrira.BarCode.Skia
             // inside the SVG.
             float totalW = x + width;
             float totalH = y + svgHeight;
-            sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", totalW, totalH);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", totalW, totalH);
 
             // 背景色
             string bgColor = Util.ColorToSvgString(this._backColor);
-            sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", totalW, totalH, bgColor);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", totalW, totalH, bgColor);
 
             // 前景色
             string strokeColor = Util.ColorToSvgString(this._foreColor);
@@ -1108,7 +1110,7 @@ namespace Pelrira.BarCode.Skia
                         // occurs, the bars no longer add up to width.
                         if (lineW < 1.0f) lineW = 1.0f;
 
-                        sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                             currentX, y, lineW, height, strokeColor);
                         currentX += lineW;
                     }
@@ -1146,7 +1148,7 @@ namespace Pelrira.BarCode.Skia
                     for (int i = 0; i < displayStr.Length; i++)
                     {
                         float cX = x + i * charSpace;
-                        sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             cX, textYPos, fontFamily, fontSizePt, fontWeight, fontStyle, textDecoration, strokeColor, System.Security.SecurityElement.Escape(displayStr.Substring(i, 1)));
                     }
                 }
@@ -1161,7 +1163,7 @@ namespace Pelrira.BarCode.Skia
                         if (gapIndex < gapPositions.Count)
                         {
                             float cX = gapPositions[gapIndex];
-                            sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                                 cX, textYPos, fontFamily, fontSizePt, fontWeight, fontStyle, textDecoration, strokeColor, System.Security.SecurityElement.Escape(displayStr.Substring(i, 1)));
                         }
                     }
