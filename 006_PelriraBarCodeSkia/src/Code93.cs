@@ -1,5 +1,6 @@
 using SkiaSharp;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -562,9 +563,11 @@ namespace Pelrira.BarCode.Skia
                     textHeight = 12;
                     if (pFont != null) textHeight = pFont.Size;
                 }
-                // The working bitmap has a fixed size, and only the measured barcode width is
-                // passed on when saving.
-                pG = new MauiGraphics(1024, (int)(1024));
+                // The working bitmap is at least 1024 square and is widened to fit the barcode.
+                // Only the measured barcode width is passed on when saving.
+                float maxModuleWidth = pMinLineWidth + Math.Max(0f, Math.Max(KuroBarChousei, ShiroBarChousei));
+                int bmpWidth = Math.Max(1024, (int)Math.Ceiling((9 * (code_data.Length + 3) + 10) * maxModuleWidth));
+                pG = new MauiGraphics(bmpWidth, (int)(1024));
             }
             else if (pAngle != 0)
             {
@@ -1271,13 +1274,13 @@ namespace Pelrira.BarCode.Skia
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
+            sb.AppendFormat(CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
                 svgWidth, svgHeight);
 
 
             // Background Rect
             string bg = Util.ColorToSvgString(_backColor);
-            sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", svgWidth, svgHeight, bg);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", svgWidth, svgHeight, bg);
 
             // Foreground fill
             string fg = Util.ColorToSvgString(_foreColor);
@@ -1292,7 +1295,7 @@ namespace Pelrira.BarCode.Skia
                 float rectW = ratio * a;
                 if (j % 2 == 0)
                 {
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                         drawXcurrent, y, rectW, height, fg);
                 }
                 drawXcurrent += rectW;
@@ -1309,7 +1312,7 @@ namespace Pelrira.BarCode.Skia
                     float rectW = ratio * a;
                     if (j % 2 == 0)
                     {
-                        sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                             drawXcurrent, y, rectW, height, fg);
                     }
                     drawXcurrent += rectW;
@@ -1323,7 +1326,7 @@ namespace Pelrira.BarCode.Skia
                 float rectW = ratio * a;
                 if (j % 2 == 0)
                 {
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                         drawXcurrent, y, rectW, height, fg);
                 }
                 drawXcurrent += rectW;
@@ -1336,7 +1339,7 @@ namespace Pelrira.BarCode.Skia
                 float rectW = ratio * a;
                 if (j % 2 == 0)
                 {
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                         drawXcurrent, y, rectW, height, fg);
                 }
                 drawXcurrent += rectW;
@@ -1349,7 +1352,7 @@ namespace Pelrira.BarCode.Skia
                 float rectW = ratio * a;
                 if (i % 2 == 0)
                 {
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                         drawXcurrent, y, rectW, height, fg);
                 }
                 drawXcurrent += rectW;
@@ -1370,7 +1373,7 @@ namespace Pelrira.BarCode.Skia
                         float tx = x + i * step;
                         string chPart = code_data.Substring(i, 1);
 
-                        sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             tx, textTopY, fontName, fontSize, fontWeight, fontStyle, textDecoration, fg, System.Security.SecurityElement.Escape(chPart));
                     }
                 }
@@ -1389,7 +1392,7 @@ namespace Pelrira.BarCode.Skia
                     {
                         string chPart = code_data.Substring(i, 1);
 
-                        sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             tx, textTopY, fontName, fontSize, fontWeight, fontStyle, textDecoration, fg, System.Security.SecurityElement.Escape(chPart));
 
                         int digit = asc.IndexOf(chPart);
