@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Numerics;
 using System.Text;
@@ -887,14 +888,14 @@ namespace Pelrira.BarCode.Skia {
       StringBuilder sb = new StringBuilder();
 
       sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-      sb.AppendFormat(
+      sb.AppendFormat(CultureInfo.InvariantCulture,
           "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" " +
           "width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
           svgWidth, svgHeight);
 
       // 背景色の描画
       string bgColor = Util.ColorToSvgString(_backColor);
-      sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", svgWidth, svgHeight, bgColor);
+      sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", svgWidth, svgHeight, bgColor);
 
       string foreColorSvg = Util.ColorToSvgString(_foreColor);
 
@@ -906,7 +907,7 @@ namespace Pelrira.BarCode.Skia {
           int val = pattern[i][j] - '0';
           float barWidth = val * nwidth;
           if ((j & 1) == 0) {
-            sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", bufX, bufY, barWidth, row_h[i], foreColorSvg);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", bufX, bufY, barWidth, row_h[i], foreColorSvg);
           }
           bufX += barWidth;
         }
@@ -923,7 +924,7 @@ namespace Pelrira.BarCode.Skia {
 
         for (int j = 0; j < htext.Length; j++) {
           float charX = x + j * charWidth;
-          sb.AppendFormat(
+          sb.AppendFormat(CultureInfo.InvariantCulture,
               "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
               charX, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColorSvg,
               System.Security.SecurityElement.Escape(htext.Substring(j, 1)));
