@@ -1,5 +1,6 @@
 using SkiaSharp;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -1317,11 +1318,11 @@ namespace Pelrira.BarCode.Skia
 
             var sb = new StringBuilder();
             sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", svgTotalWidth, svgTotalHeight);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", svgTotalWidth, svgTotalHeight);
             
             // Background
             string bgStr = Util.ColorToSvgString(_backColor);
-            sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", svgTotalWidth, svgTotalHeight, bgStr);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", svgTotalWidth, svgTotalHeight, bgStr);
 
             string fgStr = Util.ColorToSvgString(_foreColor);
 
@@ -1332,7 +1333,7 @@ namespace Pelrira.BarCode.Skia
             {
                 if ((i % 2) == 0)
                 {
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, unitWidth, height, fgStr);
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, unitWidth, height, fgStr);
                 }
                 curX += unitWidth;
             }
@@ -1349,7 +1350,7 @@ namespace Pelrira.BarCode.Skia
                 {
                     float w1 = unitWidth;
                     if ((cdl[i2] & I >> j1) > 0) w1 = unitWidth * 2.5f;
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, w1, height, fgStr);
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, w1, height, fgStr);
                     curX += w1;
                     
                     float w2 = unitWidth;
@@ -1361,10 +1362,10 @@ namespace Pelrira.BarCode.Skia
             }
 
             // Stop pattern is B W 1 (2.5, 1, 1)
-            sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, unitWidth * 2.5f, height, fgStr);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, unitWidth * 2.5f, height, fgStr);
             curX += unitWidth * 2.5f;
             curX += unitWidth;
-            sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, unitWidth, height, fgStr);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, unitWidth, height, fgStr);
 
             // Text if Any
             if (pTw)
@@ -1379,11 +1380,11 @@ namespace Pelrira.BarCode.Skia
                     {
                         if (i1 > 0)
                         {
-                            sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                            sb.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                                  x + tTxtX + (tX - x - tTxtX) / 2,
                                  tY, fontName, txtSize, fontWeight, fontStyle, fontDecoration, fgStr, System.Security.SecurityElement.Escape(Cd.Substring(i1 - 1, 1)));
                         }
-                        sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                              tX,
                              tY, fontName, txtSize, fontWeight, fontStyle, fontDecoration, fgStr, System.Security.SecurityElement.Escape(Cd.Substring(i1, 1)));
 
@@ -1406,7 +1407,7 @@ namespace Pelrira.BarCode.Skia
                             tX += w2;
                         }
                     }
-                    sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                                  x + tTxtX + (tX - x - tTxtX) / 2,
                                  tY, fontName, txtSize, fontWeight, fontStyle, fontDecoration, fgStr, System.Security.SecurityElement.Escape(Cd.Substring(Cd.Length - 1, 1)));
 
@@ -1419,7 +1420,7 @@ namespace Pelrira.BarCode.Skia
                     for (int i1 = 0; i1 < Cd.Length; i1++)
                     {
                         float curCx = x + i1 * cx;
-                        sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             curCx, tY, fontName, txtSize, fontWeight, fontStyle, fontDecoration, fgStr, System.Security.SecurityElement.Escape(Cd.Substring(i1, 1)));
                     }
                 }
