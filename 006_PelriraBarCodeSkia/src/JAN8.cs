@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using SkiaSharp;
 
 namespace Pelrira.BarCode.Skia{
@@ -723,11 +724,13 @@ namespace Pelrira.BarCode.Skia{
                 pY = 0;
             }
 
+            MauiGraphics savedG = pG;
             pDrawDelicate();
 
             if (pImgFilePath != null)
             {
                 cm = tm;
+                pG = savedG;
             }
 
         }
@@ -750,9 +753,9 @@ namespace Pelrira.BarCode.Skia{
                     TextHeight = 12;
                     if (pFont != null) TextHeight = pFont.Size;
                 }
-                // The delicate image is drawn on a fixed 1024 × 1024 surface. It is saved using
-                // the width reached by x, so longer bars are cut off at 1024.
-                pG = new MauiGraphics(1024, 1024);
+                // The delicate image is drawn on a surface at least 1024 wide, widened to the 67
+                // modules. It is saved using the width reached by x.
+                pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(67 * (pMinLineWidth + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024);
             }
 
             if (cm.IsNumeric(code) == false)
@@ -1096,11 +1099,13 @@ namespace Pelrira.BarCode.Skia{
             // unchanged.
             if (pCode == "") return; //空白の場合なにもしない
 
+            MauiGraphics savedG = pG;
             pDrawDirect();
 
             if (pImgFilePath != null)
             {
                 cm = tm;
+                pG = savedG;
             }
         }
 
@@ -1667,11 +1672,11 @@ namespace Pelrira.BarCode.Skia{
 
             // SVGヘッダー
             svg.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            svg.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n", svgWidth, svgHeight);
+            svg.AppendFormat(CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n", svgWidth, svgHeight);
 
             // 背景
             string bgColor = Util.ColorToSvgString(_backColor);
-            svg.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n", svgWidth, svgHeight, bgColor);
+            svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n", svgWidth, svgHeight, bgColor);
 
             string barColor = Util.ColorToSvgString(_foreColor);
 
@@ -1682,12 +1687,12 @@ namespace Pelrira.BarCode.Skia{
             float guardStartY = y;
             float barHeight = height;
             float guardHeight = height + textHeight;
-            svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 guardStartX, guardStartY, moduleWidth, guardHeight, barColor);
             // 0 (space)
             currentX += moduleWidth * 2;
             // 1
-            svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, guardStartY, moduleWidth, guardHeight, barColor);
             currentX += moduleWidth;
 
@@ -1701,7 +1706,7 @@ namespace Pelrira.BarCode.Skia{
                 {
                     if ((Pattern0[nowNumberPattern] & (patternBit >> i)) != 0)
                     {
-                        svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+                        svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                             currentX, y, moduleWidth, barHeight, barColor);
                     }
                     currentX += moduleWidth;
@@ -1713,7 +1718,7 @@ namespace Pelrira.BarCode.Skia{
             {
                 if (i % 2 != 0)  // 奇数位置は黒バー
                 {
-                    svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+                    svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                         currentX, y, moduleWidth, guardHeight, barColor);
                 }
                 currentX += moduleWidth;
@@ -1729,7 +1734,7 @@ namespace Pelrira.BarCode.Skia{
                 {
                     if ((Pattern1[nowNumberPattern] & (patternBit >> i)) != 0)
                     {
-                        svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+                        svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                             currentX, y, moduleWidth, barHeight, barColor);
                     }
                     currentX += moduleWidth;
@@ -1738,12 +1743,12 @@ namespace Pelrira.BarCode.Skia{
 
             // 終了ガード (101) - 3モジュール
             // 1
-            svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, guardStartY, moduleWidth, guardHeight, barColor);
             // This skips the end guard's first bar and gap to reach its last bar.
             currentX += moduleWidth * 2;
             // 1
-            svg.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            svg.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, guardStartY, moduleWidth, guardHeight, barColor);
             currentX += moduleWidth;
 
@@ -1765,7 +1770,7 @@ namespace Pelrira.BarCode.Skia{
                     for (int h = 0; h < processedCode.Length; h++)
                     {
                         float charX = x + h * charSpacing;
-                        svg.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        svg.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             charX, textY, fontName, fontSize, fontWeight, fontStyle, textDecoration, barColor, System.Security.SecurityElement.Escape(processedCode.Substring(h, 1)));
                     }
                 }
@@ -1781,7 +1786,7 @@ namespace Pelrira.BarCode.Skia{
                     for (int h = 0; h < 4; h++)
                     {
                         float charX = barStartX + h * charSpacing + leftOffset;
-                        svg.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        svg.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             charX, textY, fontName, fontSize, fontWeight, fontStyle, textDecoration, barColor, System.Security.SecurityElement.Escape(sLeft.Substring(h, 1)));
                     }
 
@@ -1791,7 +1796,7 @@ namespace Pelrira.BarCode.Skia{
                     for (int h = 0; h < 4; h++)
                     {
                         float charX = barRightStart + h * charSpacing + rightOffset;
-                        svg.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        svg.AppendFormat(CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             charX, textY, fontName, fontSize, fontWeight, fontStyle, textDecoration, barColor, System.Security.SecurityElement.Escape(sRight.Substring(h, 1)));
                     }
                 }
