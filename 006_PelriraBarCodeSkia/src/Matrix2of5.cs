@@ -885,6 +885,7 @@ namespace Pelrira.BarCode.Skia
                 // The gap after the start and after each digit is one narrow white element,
                 // including its white adjustment.
                 x += snarrow;
+                cTwide++;
 
                 for (int strx = 0; strx < str.Length; strx++)
                 {
@@ -930,6 +931,7 @@ namespace Pelrira.BarCode.Skia
                         }
                     }
                     x += snarrow;
+                    cTwide++;
                 }
 
                 //描画ストップコードを描く
