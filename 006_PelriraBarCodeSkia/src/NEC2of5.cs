@@ -965,12 +965,12 @@ public class NEC2of5 : IBarCodeSkia
 
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-        sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", totalWidth, totalHeight);
+        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", totalWidth, totalHeight);
 
         string backStr = Util.ColorToSvgString(_backColor);
         // The background rectangle covers the whole canvas, including the offset margin and the
         // text area.
-        sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", totalWidth, totalHeight, backStr);
+        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", totalWidth, totalHeight, backStr);
 
         string foreStr = Util.ColorToSvgString(_foreColor);
 
@@ -982,7 +982,7 @@ public class NEC2of5 : IBarCodeSkia
             if ((start & (int)(0x0004 >> i)) != 0) bw = unitWidth * 2.5f;
             if ((i % 2) == 0)
             {
-                sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, bw, height, foreStr);
+                sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, bw, height, foreStr);
             }
             curX += bw;
         }
@@ -999,7 +999,7 @@ public class NEC2of5 : IBarCodeSkia
                 if ((ch & (int)(0x0010 >> i)) != 0) bw = unitWidth * 2.5f;
                 if ((i % 2) == 0)
                 {
-                    sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, bw, height, foreStr);
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, bw, height, foreStr);
                 }
                 curX += bw;
             }
@@ -1012,7 +1012,7 @@ public class NEC2of5 : IBarCodeSkia
             if ((stop & (int)(0x0004 >> i)) != 0) bw = unitWidth * 2.5f;
             if ((i % 2) == 0)
             {
-                sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, bw, height, foreStr);
+                sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n", curX, y, bw, height, foreStr);
             }
             curX += bw;
         }
@@ -1028,7 +1028,7 @@ public class NEC2of5 : IBarCodeSkia
                 for (var j = 0; j < s.Length; j++)
                 {
                     float charPosX = x + j * pitch;
-                    sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                         charPosX, textY, ffName, tpPt, fws, fst, fidec, foreStr, SecurityElement.Escape(s.Substring(j, 1)));
                 }
             }
@@ -1044,7 +1044,7 @@ public class NEC2of5 : IBarCodeSkia
                 tempX += unitWidth;
                 for (var j = 0; j < s.Length; j++)
                 {
-                    sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                         tempX, textY, ffName, tpPt, fws, fst, fidec, foreStr, SecurityElement.Escape(s.Substring(j, 1)));
 
                     string dch = s.Substring(j, 1);
