@@ -700,9 +700,10 @@ namespace Pelrira.BarCode.Skia
 						fontHeight = pFont.Size;
 				}
 
-				// The canvas is fixed at 1024 x 1024 because the final width is only known after
-				// drawing. The image is then cut to (int)PageNo wide on saving.
-				pG = new MauiGraphics(1024, 1024);
+				// The canvas is sized to an upper bound (at least 1024 x 1024) because the final
+				// width is only known after drawing. The image is then cut to (int)PageNo wide on saving.
+				pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling((pCode.Length + 2) * (4 * (pMinLineWidth * 3 + Math.Max(0, pKuroBarChousei)) + 5 * (pMinLineWidth * 3 + Math.Max(0, pShiroBarChousei)))) + 1),
+					Math.Max(1024, (int)Math.Ceiling(pHeight + fontHeight) + 1));
 			}
 			else if (pAngle != 0)
 			{
@@ -1373,12 +1374,12 @@ namespace Pelrira.BarCode.Skia
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
 			sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-			sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
 				svgWidth, svgHeight);
 
 			// 背景色
 			string bgColorStr = Util.ColorToSvgString(_backColor);
-			sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n",
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n",
 				svgWidth, svgHeight, bgColorStr);
 
 			// バーの色
@@ -1404,7 +1405,7 @@ namespace Pelrira.BarCode.Skia
 
 					if (bitPos % 2 == 0)
 					{
-						sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
 							currentX, y, currentWidth, height, barColorStr);
 					}
 
@@ -1436,7 +1437,7 @@ namespace Pelrira.BarCode.Skia
 					{
 						float charX = x + i * DrawPtn;
 
-						sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
 							charX, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, barColorStr,
 							System.Security.SecurityElement.Escape(codeToDisplay.Substring(i, 1)));
 					}
@@ -1453,7 +1454,7 @@ namespace Pelrira.BarCode.Skia
 							(!pDispStartStopCode && i >= startAt && i < endAt))
 						{
 
-							sb.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+							sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
 								currentXText, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, barColorStr,
 								System.Security.SecurityElement.Escape(codeTable.Substring(i, 1)));
 						}
