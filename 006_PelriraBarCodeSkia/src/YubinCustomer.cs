@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using SkiaSharp;
 
 namespace Pelrira.BarCode.Skia
@@ -148,6 +149,7 @@ namespace Pelrira.BarCode.Skia
         public void Draw(string code, float x, float y, float point, string imgFilePath)
         {
             Common tCm = null;
+            MauiGraphics tG = pG;
             pX = x;
             pY = y;
             pCode = code;
@@ -181,7 +183,7 @@ namespace Pelrira.BarCode.Skia
 
             pDraw();
 
-            if (pImgFilePath != null) cm = tCm;
+            if (pImgFilePath != null) { cm = tCm; pG = tG; }
         }
 
         /// <summary>
@@ -543,10 +545,10 @@ namespace Pelrira.BarCode.Skia
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", actualDrawWidth, actualDrawHeight);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", actualDrawWidth, actualDrawHeight);
 
             string bkColor = Util.ColorToSvgString(_backColor);
-            sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", actualDrawWidth, actualDrawHeight, bkColor);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", actualDrawWidth, actualDrawHeight, bkColor);
 
             float barX = x;
 
@@ -565,7 +567,7 @@ namespace Pelrira.BarCode.Skia
 
                 float barWidth = barHeightInch;
 
-                sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                sb.AppendFormat(CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                     barX, drawY, barWidth, drawH, barColor);
 
                 barX += barWidth * 2f; // 2倍で配置
