@@ -400,17 +400,15 @@ public partial class MainWindow : Window
     void ClampToWorkArea(bool recenter)
     {
         var area = SystemParameters.WorkArea;
-        var dpi = VisualTreeHelper.GetDpi(this);
-        // Work area is in device pixels; dividing by the DPI scale gives WPF units, e.g. 2560 px
-        // at scale 2 is 1280 units. Scales below 1 are treated as 1.
-        var workWidth = area.Width / Math.Max(1, dpi.DpiScaleX);
-        var workHeight = area.Height / Math.Max(1, dpi.DpiScaleY);
+        // Work area is already reported in WPF units, so it is used as is.
+        var workWidth = area.Width;
+        var workHeight = area.Height;
         Width = Math.Clamp(Width, MinWidth, Math.Max(MinWidth, workWidth));
         Height = Math.Clamp(Height, MinHeight, Math.Max(MinHeight, workHeight));
         if (recenter)
         {
-            Left = area.Left / Math.Max(1, dpi.DpiScaleX) + Math.Max(0, (workWidth - Width) / 2);
-            Top = area.Top / Math.Max(1, dpi.DpiScaleY) + Math.Max(0, (workHeight - Height) / 2);
+            Left = area.Left + Math.Max(0, (workWidth - Width) / 2);
+            Top = area.Top + Math.Max(0, (workHeight - Height) / 2);
         }
     }
 
