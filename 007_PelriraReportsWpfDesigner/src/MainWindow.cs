@@ -384,10 +384,15 @@ public partial class MainWindow : Window
             MessageBox.Show(this, StringTable.GetString317(), StringTable.GetString314(), MessageBoxButton.OK, MessageBoxImage.Warning);
             return;
         }
-        // This path silently ignores an object zoom below 0.1 and does not check the page zoom or
-        // margin limits.
-        if ((row.Property.Name == StringTable.GetString253() || row.Property.Name == StringTable.GetString252()) && value is double objectZoom && objectZoom < 0.1)
+        // This path rejects an object zoom below 0.1, a page zoom below 1 and a margin not above
+        // zero with the same warning as a failed conversion.
+        if ((row.Property.Name == StringTable.GetString253() || row.Property.Name == StringTable.GetString252()) && value is double objectZoom && objectZoom < 0.1
+            || (row.Property.Name == StringTable.GetString226() || row.Property.Name == StringTable.GetString228()) && value is double pageZoom && pageZoom < 1
+            || row.Property.Name == StringTable.GetString229() && value is double margin && margin <= 0)
+        {
+            MessageBox.Show(this, StringTable.GetString317(), StringTable.GetString314(), MessageBoxButton.OK, MessageBoxImage.Warning);
             return;
+        }
 
         var targets = PropertyTargets().ToArray();
         if (targets.Length == 0)
