@@ -970,8 +970,15 @@ namespace Postal.BarCode
             if (Trancparent && pFont != null )
             {
                 // Font room is only added for transparent output, at Size points per line times
-                // pLopp. This relies on CustomDpi being positive because g is null.
-                iFont = (int ) PointsToPageUnits(null , pFont.Size);
+                // pLopp. Without a positive CustomDpi the bitmap resolution Scale is used.
+                if (CustomDpi > 0)
+                {
+                    iFont = (int ) PointsToPageUnits(null , pFont.Size);
+                }
+                else
+                {
+                    iFont = (int)(pFont.Size / 72f * Scale);
+                }
             }
 
             // ExtraWidth is in DistUnit and widens the bitmap only; pX below does not include it.
