@@ -47,7 +47,7 @@ namespace Helpers
             WriteHeader(writer);
             writer.WriteLine(ResourceStrings.Text468() + matrix_ + ResourceStrings.Text469() + bytes.Length + ResourceStrings.Text470());
             writer.WriteLine(ResourceStrings.Text302());
-            writer.Write(bytes, 0, bytes.Length);
+            writer.WriteText(content_);
             writer.WriteLine(ResourceStrings.Text377());
             WriteFooter(writer);
         }

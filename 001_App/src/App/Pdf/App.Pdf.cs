@@ -1103,7 +1103,7 @@ namespace App.Pdf
         /// </summary>
         public PdfStream(string path)
         {
-            stream_ = File.OpenWrite(path);
+            stream_ = File.Create(path);
         }
         public void WriteText(string text)
         {

@@ -165,7 +165,7 @@ namespace App.Pdf {
 			this.WriteHeader(buffer);
 			buffer.WriteLine(StringTable.GetString390()+matrix_+StringTable.GetString391()+stream.Length + StringTable.GetString392());
 			buffer.WriteLine(StringTable.GetString212());
-			buffer.Write(stream,0,stream.Length);
+			buffer.WriteText(content_);
 			buffer.WriteLine(StringTable.GetString298());
 			this.WriteFooter(buffer);
 		}
