@@ -1066,11 +1066,12 @@ namespace Helpers
         }            
         /// <summary>
         /// The arc is drawn as six equal Bezier segments around a center translated to the middle
-        /// of the bounding box. The translation is not undone here, and the path is not stroked or
-        /// closed.
+        /// of the bounding box, and stroked. The translation is undone by the state restore; the
+        /// path is not closed.
         /// </summary>
         public void DrawArc(Pen pen,float X,float Y,float width,float height,float clockwiseAngle,float sweepClockwiseAngle)
         {
+            SaveState();
             SetBorder(pen);
             float x = (X + width / 2);
             float y = (Y + height / 2);
@@ -1141,6 +1142,8 @@ namespace Helpers
                     arcy[j]=by[j];
                 }
             }            
+            OutlinePath();
+            RestoreState();
         }
         /// <summary>
         /// The six values form the matrix [a b c d e f] and are concatenated to the current
@@ -1389,7 +1392,7 @@ namespace Helpers
             ClosePath();
         }
         /// <summary>
-        /// Each GDI+ subpath is walked run by run by point type. Only the first run gets a MoveTo.
+        /// Each GDI+ subpath is walked run by run by point type. Each subpath starts with a MoveTo.
         /// A closed flag is applied only from the final subpath, and the line it adds goes back to
         /// the path's very first point.
         /// </summary>
@@ -1427,6 +1430,7 @@ namespace Helpers
 
                 drawPoints = new PointF[count];
                 Array.Copy(points,startIndex,drawPoints,0,drawPoints.Length);
+                MoveTo(drawPoints[0].X,drawPoints[0].Y);
                 DrawPath(drawPoints,type);
             }
             if( isClosed ) 
@@ -1435,19 +1439,20 @@ namespace Helpers
             }
         }
         /// <summary>
-        /// For a Bezier run, only points 1 to 3 are emitted, so each run is assumed to hold exactly
-        /// one curve whose start point comes from the preceding point. Longer Bezier runs lose
-        /// their later curves.
+        /// A Bezier run is emitted as one curve for each three points after point 0, whose start
+        /// point comes from the preceding point.
         /// </summary>
         private void DrawPath(PointF[] points,byte type ) 
         {
             if( type == (int)PathPointType.Bezier )
             {
-                BezierTo(
-                    points[1].X,points[1].Y,
-                    points[2].X,points[2].Y,
-                    points[3].X,points[3].Y);
-                        
+                for(int i=1;i+2<points.GetLength(0);i+=3)
+                {
+                    BezierTo(
+                        points[i].X,points[i].Y,
+                        points[i+1].X,points[i+1].Y,
+                        points[i+2].X,points[i+2].Y);
+                }
             }
             else if( type == (int)PathPointType.Line )
             {

@@ -1191,12 +1191,11 @@ namespace App.Pdf {
         /// <param name = "startAngle">開始角度（度）</param>
         /// <param name = "sweepAngle">掃引角度（度）</param>
         public void StrokeArc(System.Drawing.Pen pen, float x, float y, float width, float height, float startAngle, float sweepAngle) {
+            SaveGraphicsState();
             Write(pen);
             float centerX = x + width / 2f;
             float centerY = y + height / 2f;
-            // The translation to the centre is concatenated into the current matrix and never
-            // undone here or in Ellipse. Callers that draw more afterward need a save and restore
-            // around the call, as the Saved and Guarded methods do.
+            // The translation to the centre is undone by the restore at the end of this method.
             Translate(centerX, centerY);
             double radius = width / 2d;
             double[] px = new double[5];
@@ -1262,6 +1261,8 @@ namespace App.Pdf {
                     py[i] = rotatedY[i];
                 }
             }
+            Stroke();
+            RestoreGraphicsState();
         }
 
         /// <summary>
@@ -1477,8 +1478,7 @@ namespace App.Pdf {
             int start, end;
             bool closed;
             iterator.NextSubpath(out start, out end, out closed);
-            // Only the first subpath gets a move. Later subpaths continue from the previous point,
-            // so separate figures in one GraphicsPath are joined by a line.
+            // Each subpath starts with a move, so separate figures in one GraphicsPath stay apart.
             int count = iterator.NextPathType(out type, out start, out end);
             segment = new System.Drawing.PointF[count];
             Array.Copy(points, start, segment, 0, segment.Length);
@@ -1492,6 +1492,7 @@ namespace App.Pdf {
                 }
                 segment = new System.Drawing.PointF[count];
                 Array.Copy(points, start, segment, 0, segment.Length);
+                Move(segment[0].X, segment[0].Y);
                 PathSegment(segment, type);
             }
             // Only the closed flag of the last subpath read is checked, and the closing line goes
@@ -1844,7 +1845,7 @@ namespace App.Pdf {
         /// <param name = "f">The f<see cref = "float"/></param>
         /// <returns>The <see cref = "string"/></returns>
         public static string FormatNumber(float f) {
-            return f.ToString(StringTable.GetString299());
+            return f.ToString(StringTable.GetString299(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
