@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
+using System.Reflection;
 using Pelrira.Reports.Maui.Engine.Core;
 using Pelrira.Reports.Maui.Engine.Rendering;
 using Pelrira.Reports.WindowsServer;
@@ -36,6 +38,10 @@ public class WindowsServerTests
 
     private static bool IsInk(Color color) => color.A > 128 && color.R < 100 && color.G < 100 && color.B < 100;
 
+    // The App.Pdf writer is internal; its static helpers are reached by name.
+    private static object? AppPdf(string type, string method, params object?[] args)
+        => typeof(GdiPageRenderer).Assembly.GetType("App.Pdf." + type)!.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!.Invoke(null, args);
+
     // RenderImagePdf embeds this raster for each page; the PDF around it cannot be written (the
     // writer's dictionary names are hidden texts, see the README), so the raster is checked here.
     [Fact]
@@ -46,6 +52,36 @@ public class WindowsServerTests
         Assert.Equal((int)Math.Ceiling(60 * 150 / 25.4), raster.Width);
         Assert.True(IsInk(At(raster, 20, 15)));
         Assert.Equal(Color.White.ToArgb(), At(raster, 5, 5).ToArgb());
+    }
+
+    [Fact]
+    public void An_arc_line_bends_through_its_bulge()
+    {
+        // From (30, 30) up to (30, 10) with a 5 mm bulge to the left: the short arc through
+        // (25, 20), not the long one round the right through (50, 20).
+        var line = Box(ReportObjectKind.Line, 30, 30, 0, -20);
+        line.LineThickness = 5;
+
+        using var raster = new GdiPageRenderer().RenderDocumentFlagged(Page(line), 150);
+
+        Assert.True(IsInk(At(raster, 25, 20)));
+        Assert.Equal(Color.White.ToArgb(), At(raster, 50, 20).ToArgb());
+    }
+
+    // Numbers in the page content keep a decimal point in a culture that writes a decimal comma.
+    [Fact]
+    public void Page_content_numbers_ignore_the_culture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.DoesNotContain(",", (string)AppPdf("PdfGraphics2D", "FormatNumber", 0.5f)!);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -124,6 +160,23 @@ public class WindowsServerTests
                 Assert.Contains(pixels, pixel => pixel.A > 128);
                 break;
         }
+    }
+
+    // The exporter rasterizes art text over its measured bounds: with no text, that is the box
+    // itself plus a pixel of slack (0.1 mm at 254 dpi).
+    [Theory]
+    [InlineData("")]
+    [InlineData(null)]
+    public void An_art_text_without_text_measures_as_its_box(string? text)
+    {
+        var item = Box(ReportObjectKind.ArtText);
+        item.Text = text!;
+        item.FontFamily = "DejaVu Sans";
+
+        var bounds = (RectangleF)AppPdf("ArtTextRenderer", "MeasureBounds", item, 254f)!;
+
+        Assert.Equal(20.2f, bounds.Width, 0.01f);
+        Assert.Equal(10.2f, bounds.Height, 0.01f);
     }
 
     [Fact]
