@@ -166,9 +166,9 @@ internal static partial class TrueTypeSubsetter
       internal bool SyntheticItalic{get;}
    }
 
-   private static byte[]? ReadFontProgram(Font font,out int weight,out bool symbolic)
+   private static byte[]? ReadFontProgram(Font font,out int weight,out bool italic)
    {
-      weight=400;symbolic=false;
+      weight=400;italic=false;
       // The face is created at 100 pixels. Only bold and italic are kept, because underline and
       // strikeout are drawn as lines afterwards.
       using var face=new Font(font.FontFamily,100,font.Style&(FontStyle.Bold|FontStyle.Italic),GraphicsUnit.Pixel);
@@ -199,7 +199,7 @@ internal static partial class TrueTypeSubsetter
       weight=ReadUInt16(os2,4);
       // This reads bit 0 of the OS/2 word at 0x3E, or bit 1 of the head word at offset 44. The
       // head check needs at least 46 bytes.
-      symbolic=(ReadUInt16(os2,0x3e)&1)!=0 || tables[ResourceStrings.Text40()].Length>=46 && (ReadUInt16(tables[ResourceStrings.Text40()],44)&2)!=0;
+      italic=(ReadUInt16(os2,0x3e)&1)!=0 || tables[ResourceStrings.Text40()].Length>=46 && (ReadUInt16(tables[ResourceStrings.Text40()],44)&2)!=0;
       return AssembleFont(tables);
          }finally{NativeGdi.SelectObject(dc,old); }
          }finally{ if(dc!=IntPtr.Zero)NativeGdi.DeleteDC(dc); NativeGdi.DeleteObject(hf); }
