@@ -1016,17 +1016,13 @@ namespace Pelrira.Reports.Pdf
             stream_.WriteLine("[{0}] 0 d", FormatPrint(onoff * sisu * 0.6f));
         }
 
-        /// <summary>
-        /// The array overload ignores sisu, so custom and dash-dot patterns do not grow with pen
-        /// width.
-        /// </summary>
         private void _SetLineDash(float[] onoff, float sisu)
         {
             string str = "[";
 
             for (int i = 0; i < onoff.Length; i++)
             {
-                str += FormatPrint(onoff[i] * 0.6f);
+                str += FormatPrint(onoff[i] * sisu * 0.6f);
                 if (i + 1 < onoff.Length)
                 {
                     str += " ";
