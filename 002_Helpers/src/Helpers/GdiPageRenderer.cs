@@ -66,9 +66,8 @@ namespace Helpers
                     using var refFont = new System.Drawing.Font(font.Name, 50, font.Style, System.Drawing.GraphicsUnit.World);
                     var measured = g.MeasureString(text, refFont);
                     if (measured.Width <= 0 || measured.Height <= 0) return;
-                    // font.Height is taken as points and turned into millimetres, then rounded to
-                    // drawing units like the box.
-                    var refTextHeight = ToHundredthsMm(font.Height) / 72f * 25.4f;
+                    // The font's line height in the 600 dpi drawing units of the box.
+                    var refTextHeight = font.GetHeight(g);
                     // With a fixed font height, leftover space goes below, is split evenly, or is
                     // zero, depending on the vertical alignment.
                     var verticalSpace=reportObject.FixedFontHeight ? (reportObject.VerticalAlignment==ResourceStrings.Text112() ? height-refTextHeight : reportObject.VerticalAlignment==ResourceStrings.Text111() || reportObject.VerticalAlignment==ResourceStrings.Text73() ? (height-refTextHeight)/2 : 0) : 0;

@@ -42,7 +42,7 @@ internal static class ReportObjectRenderer
 				contents.RotateAround((float)obj.Rotation, x*0.12F, (y+height)*0.12F);
 			if(obj.FillEnabled)
 			{
-				using var fill=new SolidBrush(ParseColor(obj.FillColor));
+				using var fill=new SolidBrush(obj.FillColor==null? Color.Transparent: ParseColor(obj.FillColor));
 				contents.SetExtGState(fill.Color.A);
 				contents.FillRectangle(fill, x*0.12F, y*0.12F, width*0.12F, height*0.12F);
 			}
@@ -65,10 +65,10 @@ internal static class ReportObjectRenderer
 				if(width<=0 || height<=0) return;
 				// Measured at a fixed 50-unit size. The scale factors below stretch this to the
 				// box.
-				using var refFont=new Font(font.Name, 50F, GraphicsUnit.World);
+				using var refFont=new Font(font.Name, 50F, font.Style, GraphicsUnit.World);
 				SizeF refSize=g.MeasureString(text, refFont);
 				if(refSize.Width<=0 || refSize.Height<=0) return;
-				float relativeHeight=ToDeviceUnits(font.Height)/72F*25.4F;
+				float relativeHeight=font.GetHeight(g);
 				float plotY=obj.FixedFontHeight
 					? (obj.VerticalAlignment==StringTable.GetString063()? height-relativeHeight: obj.VerticalAlignment==StringTable.GetString065() || obj.VerticalAlignment==StringTable.GetString064()? (height-relativeHeight)/2.0F: 0F)
 					: 0F;
@@ -149,7 +149,9 @@ internal static class ReportObjectRenderer
 	static Color ParseColor(string value)
 	{
 		// A plain integer is read as packed ARGB. Eight hex digits are read as AARRGGBB. Anything
-		// else is parsed as an HTML colour.
+		// else is parsed as an HTML colour. An unset colour falls back to black.
+		if(value==null)
+			return Color.Black;
 		if(int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int raw))
 			return Color.FromArgb(raw);
 		string hex=value.TrimStart('#');

@@ -129,7 +129,7 @@ internal static class TextRenderer
         // box.
         if (IsElasticAllowed(reportObject))
         {
-            using var font2 = new Font(font.Name, 50, GraphicsUnit.World);
+            using var font2 = new Font(font.Name, 50, font.Style, GraphicsUnit.World);
             var size1 = graphics.MeasureString(
                 text, font2);
             // Stops on an empty box or text that measures zero, since the scale factors below
@@ -140,8 +140,8 @@ internal static class TextRenderer
             {
                 return;
             }
-            // Converts the font height from points to millimetres: a 72 pt height gives 25.4.
-            var fontHeightMM = ToPixels(font.Height, ref graphics) / 72 * 25.4f;
+            // The font's line height in device pixels, the units of the box.
+            var fontHeightMM = font.GetHeight(graphics.DpiY);
             // A fixed font height keeps glyphs at font height and shifts them inside the box by
             // vertical alignment, instead of stretching to the full height.
             if (reportObject.FixedFontHeight)

@@ -68,10 +68,10 @@ internal static class GdiPdfTextLayoutRenderer
       if (GdiTextLayoutRenderer.IsElastic(o))
       {
         if (w <= 0 || h <= 0) return;
-        using var measure = new Font(font.Name, 50F, GraphicsUnit.World);
+        using var measure = new Font(font.Name, 50F, font.Style, GraphicsUnit.World);
         var size = g.MeasureString(drawText, measure);
         if (size.Width <= 0 || size.Height <= 0) return;
-        float ptHeight = Pixel(font.Height) / 72f * 25.4F;
+        float ptHeight = font.GetHeight(g);
         float top = o.FixedFontHeight ? o.VerticalAlignment switch
         { "Bottom" => h - ptHeight, "Middle" or "Center" => (h - ptHeight) / 2, _ => 0 } : 0;
         float scaleX = w / size.Width;

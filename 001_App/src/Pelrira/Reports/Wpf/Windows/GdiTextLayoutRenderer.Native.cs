@@ -113,12 +113,12 @@ internal static class GdiTextLayoutRenderer
     {
       // Text is measured at a fixed 50-unit world size and later stretched, so the scale factors
       // are ratios to this reference size.
-      using var measure = new Font(font.Name, 50F, GraphicsUnit.World);
+      using var measure = new Font(font.Name, 50F, font.Style, GraphicsUnit.World);
       var size = g.MeasureString(text, measure);
       // Zero-sized boxes or unmeasurable text would give infinite or zero scales, so nothing is
       // drawn.
       if (w <= 0 || h <= 0 || size.Width <= 0 || size.Height <= 0) return;
-      float height = Pixel(font.Height) / 72f * 25.4F;
+      float height = font.GetHeight(g.DpiY);
       if (o.FixedFontHeight)
         g.TranslateTransform(0, o.VerticalAlignment is "Bottom" ? h - height : o.VerticalAlignment is "Center" or "Middle" ? (h - height) / 2 : 0);
       float scaleX = w / size.Width;
