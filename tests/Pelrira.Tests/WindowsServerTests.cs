@@ -179,6 +179,30 @@ public class WindowsServerTests
         Assert.Equal(10.2f, bounds.Height, 0.01f);
     }
 
+    private static ReportObject ElasticText(bool bold, bool fixedFontHeight)
+        => new() { Kind = ReportObjectKind.Text, Width = 40, Height = 15, Text = "Elastic text spills WWW", FontFamily = "DejaVu Sans", FontSizePt = 12, FontBold = bold, FixedFontHeight = fixedFontHeight, Elastic = true, TextColor = "Black", StrokeWidth = 0 };
+
+    // The ink of the object drawn at the origin, in millimetres, on a 60 x 20 mm area.
+    private static RectangleF InkMm(ReportObject item)
+    {
+        using var bitmap = new GdiPageRenderer().RenderOriginBitmap(item, 300, new RectangleF(0, 0, 60, 20));
+        var ink = Enumerable.Range(0, bitmap.Width).SelectMany(x => Enumerable.Range(0, bitmap.Height).Select(y => new Point(x, y))).Where(p => bitmap.GetPixel(p.X, p.Y).A > 128).ToList();
+        return RectangleF.FromLTRB(ink.Min(p => p.X) * 25.4f / 300, ink.Min(p => p.Y) * 25.4f / 300, ink.Max(p => p.X) * 25.4f / 300, ink.Max(p => p.Y) * 25.4f / 300);
+    }
+
+    // Elastic text is stretched to its box from a measure taken in its own (here bold) style.
+    [Fact]
+    public void Elastic_bold_text_is_stretched_to_its_box_not_past_it()
+        => Assert.InRange(InkMm(ElasticText(bold: true, fixedFontHeight: false)).Right, 30f, 40.2f);
+
+    // With a fixed font height the text keeps the font's own line height (font.Height is pixels, not points).
+    [Fact]
+    public void Fixed_font_height_text_keeps_its_font_line_height()
+    {
+        using var font = new Font("DejaVu Sans", 12);
+        Assert.InRange(InkMm(ElasticText(bold: false, fixedFontHeight: true)).Height, 2.5f, font.GetHeight(25.4f));
+    }
+
     [Fact]
     public void RectangleObjectRaster_takes_only_rectangles()
         => Assert.Throws<ArgumentException>(() => RectangleObjectRaster.Render(Box(ReportObjectKind.Ellipse)));
