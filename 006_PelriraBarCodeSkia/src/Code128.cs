@@ -299,11 +299,13 @@ namespace Pelrira.BarCode.Skia
                 this.pY = 0;
             }
 
+            MauiGraphics savedG = pG;
             this.pDrawBars(false);
 
             if (this.pImgFilePath != null)
             {
                 cm = cSub;
+                pG = savedG;
             }
         }
 
@@ -361,11 +363,13 @@ namespace Pelrira.BarCode.Skia
 
             // An empty code draws nothing and leaves ImageStream unchanged.
             if (this.pCode == "") return;
+            MauiGraphics savedG = pG;
             this.pDrawBars(true);
 
             if (this.pImgFilePath != null)
             {
                 cm = cSub;
+                pG = savedG;
             }
         }
 

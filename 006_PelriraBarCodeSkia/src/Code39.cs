@@ -504,11 +504,13 @@ namespace Pelrira.BarCode.Skia
                 this.pY = 0;
             }
 
+            MauiGraphics savedG = pG;
             this.pDrawDelicate();
 
             if (this.pImgFilePath != null)
             {
                 cm = cSub;
+                pG = savedG;
             }
         }
 
@@ -723,11 +725,13 @@ namespace Pelrira.BarCode.Skia
             // An empty code draws nothing and leaves ImageStream unchanged. A null code throws at
             // ToUpper instead.
             if (this.pCode == "") return;
+            MauiGraphics savedG = pG;
             this.pDrawDirect();
 
             if (this.pImgFilePath != null)
             {
                 cm = cSub;
+                pG = savedG;
             }
         }
 

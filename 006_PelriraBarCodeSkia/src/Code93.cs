@@ -533,11 +533,13 @@ namespace Pelrira.BarCode.Skia
                 pX = 0;
                 pY = 0;
             }
+            MauiGraphics savedG = pG;
             pDrawDelicate();
 
             if (pImgFilePath != null)
             {
                 cm = cmOld;
+                pG = savedG;
             }
         }
         private void pDrawDelicate()
@@ -818,10 +820,12 @@ namespace Pelrira.BarCode.Skia
             // comparison with ToUpper later.
             if (pCode == "") return;
 
+            MauiGraphics savedG = pG;
             pDrawDirect();
             if (pImgFilePath != null)
             {
                 cm = cmOld;
+                pG = savedG;
             }
         }
         private void pDrawDirect()

@@ -436,10 +436,12 @@ namespace Pelrira.BarCode.Skia
             if (pCode == "")
                 return;
 
+            MauiGraphics savedG = pG;
             pDrawDirect();
             if (pImgFilePath != null)
             {
                 cm = copy;
+                pG = savedG;
             }
         }
 
@@ -675,10 +677,12 @@ namespace Pelrira.BarCode.Skia
                 pX = 0;
                 pY = 0;
             }
+            MauiGraphics savedG = pG;
             pDrawDelicate();
             if (pImgFilePath != null)
             {
                 cm = copy;
+                pG = savedG;
             }
         }
 
@@ -953,14 +957,12 @@ namespace Pelrira.BarCode.Skia
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            // The numbers are formatted with the current culture, so a culture that uses a comma
-            // decimal separator writes commas into the attributes.
-            sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n",
                 svgWidth, svgHeight);
 
             string backColorHex = Util.ColorToSvgString(_backColor);
             // The background covers the whole document, offset included, in BackColor.
-            sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n",
                 svgWidth, svgHeight, backColorHex);
 
             string foreColorHex = Util.ColorToSvgString(_foreColor);
@@ -975,7 +977,7 @@ namespace Pelrira.BarCode.Skia
                         float valX = colX * bestModuleSize + x;
                         float valY = rowY * bestModuleSize + y;
 
-                        sb.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{2}\" fill=\"{3}\"/>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{2}\" fill=\"{3}\"/>\n",
                             valX, valY, bestModuleSize, foreColorHex);
                     }
                 }

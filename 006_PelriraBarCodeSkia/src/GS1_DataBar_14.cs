@@ -553,10 +553,12 @@ namespace Pelrira.BarCode.Skia {
         pY = 0f;
       }
 
+      MauiGraphics savedG = pG;
       pDrawDelicate();
 
       if (pImgFilePath != null) {
         cm = saveCommon;
+        pG = savedG;
       }
     }
 
@@ -573,8 +575,8 @@ namespace Pelrira.BarCode.Skia {
           if (this.pFont != null) textheight = pFont.Size;
         }
         //------------------
-        // pG bitmap に
-        pG = new MauiGraphics(1024, 1024);
+        // pG bitmap に (at least 1024 wide, widened to the 96 modules)
+        pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(96 * pMinLineWidth)), 1024);
       } else if (pAngle != 0f) {
         pG.Rotate(pX, pY + pHeight, pAngle);
       }
@@ -681,10 +683,12 @@ namespace Pelrira.BarCode.Skia {
       pCode = code;
       pMinLineWidth = 1f;
       if (pCode == "") return;
+      MauiGraphics savedG = pG;
       pDrawDirect();
 
       if (pImgFilePath != null) {
         cm = saveCommon;
+        pG = savedG;
       }
     }
 

@@ -653,11 +653,13 @@ namespace Pelrira.BarCode.Skia
                 pX = 0;
                 pY = 0;
             }
+            MauiGraphics savedG = pG;
             pDrawDelicate();
             // 変更後は戻す
             if (pImgFilePath != null)
             {
                 cm = cmBak;
+                pG = savedG;
             }
 
         }
@@ -674,9 +676,10 @@ namespace Pelrira.BarCode.Skia
                     txtHeight = 12;
                     if (pFont != null) txtHeight = pFont.Size;
                 }
-                // A fixed 1024 by 1024 surface is used because the final width is known only after
-                // drawing. It is then saved cropped to (int)pPosX.
-                pG = new MauiGraphics(1024, 1024);
+                // The surface is at least 1024 wide and is widened to an upper bound of the bars
+                // (every element wide), because the final width is known only after drawing. It is
+                // then saved cropped to (int)pPosX.
+                pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling((5 * Cd.Length + 12) * (pMinLineWidth * 3 + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024);
             }
             else if (pAngle != 0)
             {
@@ -913,12 +916,14 @@ namespace Pelrira.BarCode.Skia
             // 線幅最小
             pMinLineWidth = 1;
             if (pCode == "") return;
+            MauiGraphics savedG = pG;
             pDrawDirect();
 
             // 変更後は戻す
             if (pImgFilePath != null)
             {
                 cm = cmBak;
+                pG = savedG;
             }
             else
             {

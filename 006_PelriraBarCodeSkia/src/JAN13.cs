@@ -457,10 +457,12 @@ namespace Pelrira.BarCode.Skia {
 				pY = 0;
 			}
 
+			MauiGraphics savedG = pG;
 			pDrawDelicate();
 
 			if (pImgFilePath != null) {
 				cm = cmOld;
+				pG = savedG;
 			}
 		}
 		private void pDrawDelicate() {
@@ -477,9 +479,9 @@ namespace Pelrira.BarCode.Skia {
 					if (pFont != null) textHeight = pFont.Size;
 				}
 				if (!pKintou) { moji = cm.CmTo(pG, TEXTMARGIN_X); }
-				// A fixed 1024 x 1024 surface is used here. The saved image is later cropped to
-				// the drawn width, pos, plus the left margin moji the bars are shifted by.
-				pG = new MauiGraphics(1024, 1024);
+				// The surface is at least 1024 wide and is widened to the 95 modules plus moji. The
+				// saved image is later cropped to the drawn width, pos, plus the left margin moji.
+				pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(moji + 95 * (pMinLineWidth + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024);
 			}
 
 			if (!cm.IsNumeric(code)) {
@@ -704,10 +706,12 @@ namespace Pelrira.BarCode.Skia {
 			pMinLineWidth = 1;
 			if (pCode == "") return;
 
+			MauiGraphics savedG = pG;
 			pDrawDirect();
 
 			if (pImgFilePath != null) {
 				cm = cmOld!;
+				pG = savedG;
 			}
 		}
 
@@ -1097,11 +1101,11 @@ namespace Pelrira.BarCode.Skia {
 
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-			sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n", endX, totalHeight);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n", endX, totalHeight);
 
 			// Background
 			string bgColor = Util.ColorToSvgString(_backColor);
-			sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n", endX, totalHeight, bgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n", endX, totalHeight, bgColor);
 
 			string fgColor = Util.ColorToSvgString(_foreColor);
 
@@ -1110,10 +1114,10 @@ namespace Pelrira.BarCode.Skia {
 			float barY = height + lblHeight;
 
 			// Start Guard Bars (101)
-			sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
 			// Guard 101: a bar, one module of space skipped by the double step, then a bar.
 			startX += moduleWidth * 2;
-			sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
 			startX += moduleWidth;
 
 			// Left side C1
@@ -1128,7 +1132,7 @@ namespace Pelrira.BarCode.Skia {
 					// Each set bit becomes its own one-module rectangle, with no merging. Wide
 					// bars are therefore drawn as touching rectangles.
 					if ((pattern & (bit >> j)) != 0) {
-						sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, height, fgColor);
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, height, fgColor);
 					}
 					startX += moduleWidth;
 				}
@@ -1136,9 +1140,9 @@ namespace Pelrira.BarCode.Skia {
 
 			// Center Guard Bars (01010)
 			startX += moduleWidth;
-			sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
 			startX += moduleWidth * 2;
-			sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
 			startX += moduleWidth * 2;
 
 			// Right side C2
@@ -1148,16 +1152,16 @@ namespace Pelrira.BarCode.Skia {
 				int bit = 0b01000000;
 				for (int j = 0; j < 7; j++) {
 					if ((pattern & (bit >> j)) != 0) {
-						sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, height, fgColor);
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, height, fgColor);
 					}
 					startX += moduleWidth;
 				}
 			}
 
 			// End Guard Bars (101)
-			sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
 			startX += moduleWidth * 2;
-			sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
+			sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", startX, y, moduleWidth, barY, fgColor);
 
 			// Text
 			if (pTw) {
@@ -1171,12 +1175,12 @@ namespace Pelrira.BarCode.Skia {
 
 					for (int i = 0; i < codeWithCheckDigit.Length; i++) {
 						float charX = x + i * charWidth;
-						sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
 							charX, tw, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, System.Security.SecurityElement.Escape(codeWithCheckDigit.Substring(i, 1)));
 					}
 				} else {
 					// Standard text
-					sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+					sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
 						x - fontSize * 0.3f, tw, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, c0.ToString());
 
 					// C1 text
@@ -1190,7 +1194,7 @@ namespace Pelrira.BarCode.Skia {
 
 					for (int i = 0; i < 6; i++) {
 						float charX = l_c1 + i * ptw1;
-						sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
 							charX, tw, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, System.Security.SecurityElement.Escape(c1.Substring(i, 1)));
 					}
 
@@ -1198,7 +1202,7 @@ namespace Pelrira.BarCode.Skia {
 					float l_c2 = x + qzNudge + moduleWidth * 50 + nudge;
 					for (int i = 0; i < 6; i++) {
 						float charX = l_c2 + i * ptw1;
-						sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
 							charX, tw, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, System.Security.SecurityElement.Escape(c2.Substring(i, 1)));
 					}
 				}

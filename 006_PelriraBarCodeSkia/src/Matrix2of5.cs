@@ -474,11 +474,13 @@ namespace Pelrira.BarCode.Skia
                 pX = 0;
                 pY = 0;
             }
+            MauiGraphics savedG = pG;
             pDrawDelicate();
 
             if (pImgFilePath != null)
             {
                 cm = ncm;
+                pG = savedG;
             }
         }
 
@@ -499,10 +501,10 @@ namespace Pelrira.BarCode.Skia
                     if (pFont != null)
                         sp = pFont.Size;
                 }
-                // The symbol width is not known until it has been drawn, so a fixed 1024 by 1024
-                // surface is used, and the save below is given the final x as the width. A symbol
-                // wider than the surface is clipped.
-                pG = new MauiGraphics(1024, 1024);
+                // The symbol width is not known until it has been drawn, so the surface is at least
+                // 1024 wide and widened to an upper bound (six elements a character, each at most
+                // wide), and the save below is given the final x as the width.
+                pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(6 * (str.Length + 2) * (pMinLineWidth * 3 + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024);
             }
             else
             {
@@ -712,6 +714,7 @@ namespace Pelrira.BarCode.Skia
             if (pCode == "")
                 return;
 
+            MauiGraphics savedG = pG;
             pDrawDirect();
 
             // Restores the settings cloned before the call. If pDrawDirect throws, this line is
@@ -719,6 +722,7 @@ namespace Pelrira.BarCode.Skia
             if (pImgFilePath != null)
             {
                 cm = ncm;
+                pG = savedG;
             }
             else
             {
@@ -1112,10 +1116,10 @@ namespace Pelrira.BarCode.Skia
             float totalH = y + height + textAreaHeight;
             System.Text.StringBuilder svg = new System.Text.StringBuilder();
             svg.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            svg.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", totalW, totalH);
+            svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0}\" height=\"{1}\" viewBox=\"0 0 {0} {1}\">\n", totalW, totalH);
 
             string bgStr = Util.ColorToSvgString(_backColor);
-            svg.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", totalW, totalH, bgStr);
+            svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0}\" height=\"{1}\" fill=\"{2}\"/>\n", totalW, totalH, bgStr);
 
             string fgStr = Util.ColorToSvgString(_foreColor);
             float cx = x;
@@ -1126,7 +1130,7 @@ namespace Pelrira.BarCode.Skia
                 float wNow = ((sB & (b >> i)) != 0) ? unitWidth * 2.5f : unitWidth;
                 if (i % 2 == 0)
                 {
-                    svg.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                    svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                         cx, y, wNow, height, fgStr);
                 }
                 cx += wNow;
@@ -1143,7 +1147,7 @@ namespace Pelrira.BarCode.Skia
                     float wNow = ((tcB[i] & (b >> j)) != 0) ? unitWidth * 2.5f : unitWidth;
                     if (j % 2 == 0)
                     {
-                        svg.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                        svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                             cx, y, wNow, height, fgStr);
                     }
                     cx += wNow;
@@ -1157,7 +1161,7 @@ namespace Pelrira.BarCode.Skia
                 float wNow = ((fB & (b >> i)) != 0) ? unitWidth * 2.5f : unitWidth;
                 if (i % 2 == 0)
                 {
-                    svg.AppendFormat("  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
+                    svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"{4}\"/>\n",
                         cx, y, wNow, height, fgStr);
                 }
                 cx += wNow;
@@ -1175,7 +1179,7 @@ namespace Pelrira.BarCode.Skia
                     {
                         float px = x + i * pi;
                         // Each digit is XML-escaped even though only 0 to 9 get this far.
-                        svg.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             px, ty, fName, fSp, fWeight, fStyle, fDec, fgStr, System.Security.SecurityElement.Escape(str.Substring(i, 1)));
                     }
                 }
@@ -1192,7 +1196,7 @@ namespace Pelrira.BarCode.Skia
                     tx += unitWidth;
                     for (int i = 0; i < str.Length; i++)
                     {
-                        svg.AppendFormat("  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        svg.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0}\" y=\"{1}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             tx, ty, fName, fSp, fWeight, fStyle, fDec, fgStr, System.Security.SecurityElement.Escape(str.Substring(i, 1)));
 
                         string s = str.Substring(i, 1);

@@ -8,8 +8,8 @@ using System.Security;
 public class NEC2of5 : IBarCodeSkia
 {
     /// <summary>
-    /// Set by the canvas constructor or replaced with a fresh image surface on each file-mode draw,
-    /// so every draw writes to whatever surface was set most recently.
+    /// Set by the canvas constructor; a file-mode draw uses a fresh image surface and then puts the
+    /// canvas back.
     /// </summary>
     private MauiGraphics pG = null;
     private PelriraFont pFont = null;
@@ -413,8 +413,9 @@ public class NEC2of5 : IBarCodeSkia
             pX = 0;
             pY = 0;
         }
+        MauiGraphics savedG = pG;
         pDrawDelicate();
-        if (pImgFilePath != null) { cm = cmOld; }
+        if (pImgFilePath != null) { cm = cmOld; pG = savedG; }
     }
     private void pDrawDelicate()
     {
@@ -431,9 +432,10 @@ public class NEC2of5 : IBarCodeSkia
                 th = 12;
                 if (pFont != null) th = pFont.Size;
             }
-            // File mode draws on a fixed 1024 by 1024 surface. Only count pixels of width are
-            // passed on when saving.
-            pG = new MauiGraphics(1024, 1024);
+            // File mode draws on a surface at least 1024 wide, widened to an upper bound (six
+            // elements a character, each at most wide). Only count pixels of width are passed on
+            // when saving.
+            pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(6 * (s.Length + 2) * (pMinLineWidth * 3 + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024);
         }
         else
         {
@@ -616,8 +618,9 @@ public class NEC2of5 : IBarCodeSkia
         pMinLineWidth = 1f;
         // An empty code draws nothing and leaves no image or stream.
         if (pCode == "") return;
+        MauiGraphics savedG = pG;
         pDrawDirect();
-        if (pImgFilePath != null) { cm = cmOld; }
+        if (pImgFilePath != null) { cm = cmOld; pG = savedG; }
     }
     private void pDrawDirect()
     {

@@ -664,11 +664,13 @@ namespace Pelrira.BarCode.Skia
 				pY = 0;
 			}
 
+			MauiGraphics savedG = pG;
 			pDrawDelicate();
 
 			if (pImgFilePath != null)
 			{
 				cm = o_cm;
+				pG = savedG;
 			}
 
 		}
@@ -924,11 +926,13 @@ namespace Pelrira.BarCode.Skia
 			if (pCode == "")
 				return;
 
+			MauiGraphics savedG = pG;
 			pDrawDirect();
 
 			if (pImgFilePath != null)
 			{
 				cm = o_cm;
+				pG = savedG;
 			}
 		}
 

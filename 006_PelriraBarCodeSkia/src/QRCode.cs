@@ -564,11 +564,13 @@ namespace Pelrira.BarCode.Skia
                 pY = 0;
             }
 
+            MauiGraphics savedG = pG;
             pDrawDelicate();
 
             if ((pImgFilePath != null))
             {
                 cm = tCm;
+                pG = savedG;
             }
         }
 
@@ -766,11 +768,13 @@ namespace Pelrira.BarCode.Skia
             if (pCode == "")
                 return;
 
+            MauiGraphics savedG = pG;
             pDrawDirect();
 
             if ((pImgFilePath != null))
             {
                 cm = tCm;
+                pG = savedG;
             }
             else
             {
@@ -825,8 +829,8 @@ namespace Pelrira.BarCode.Skia
             if (cm.flgStopLicense)
                 throw new Exception("ライセンス違反：停止されたライセンスを使用しないでください。");
 
-            // In image mode a fresh surface of the requested size replaces pG. Any canvas passed
-            // to the constructor is no longer used for later draws.
+            // In image mode a fresh surface of the requested size replaces pG for this draw; the
+            // public wrapper puts the constructor's canvas back afterwards.
             if ((pImgFilePath != null))
             {
                 pG = new MauiGraphics((int)pWidth, (int)pHeight);

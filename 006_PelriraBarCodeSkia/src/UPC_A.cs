@@ -714,12 +714,14 @@ namespace Pelrira.BarCode.Skia
                 pY = 0;
             }
 
+            MauiGraphics savedG = pG;
             pDrawDelicate();
 
             // 戻す
             if (pImgFilePath != null)
             {
                 cm = tmpCm;
+                pG = savedG;
             }
         }
 
@@ -752,9 +754,10 @@ namespace Pelrira.BarCode.Skia
                     topMarginPix = cm.CmTo(pG, TEXTMARGIN_X);
                 }
 
-                // The final width is not known in advance, so drawing goes onto a fixed 1024
-                // square canvas. The saved image is cropped to the final Base width.
-                pG = new MauiGraphics(1024, 1024); //一旦大きなキャンバスを確保
+                // The final width is not known in advance, so drawing goes onto a canvas at least
+                // 1024 wide, widened to the 95 modules and margins. The saved image is cropped to
+                // the final Base width.
+                pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(topMarginPix * 2 + 95 * (pMinLineWidth + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024); //一旦大きなキャンバスを確保
             }
 
             if (!cm.IsNumeric(String_Renamed))
@@ -1098,6 +1101,7 @@ namespace Pelrira.BarCode.Skia
             if (pCode == "")
                 return;
 
+            MauiGraphics savedG = pG;
             pDrawDirect();
 
             // 戻す
@@ -1106,6 +1110,7 @@ namespace Pelrira.BarCode.Skia
                 // The restore is skipped if drawing throws, so a failed bitmap call keeps any
                 // changed dpi.
                 cm = tmpCm;
+                pG = savedG;
             }
         }
 
@@ -1720,12 +1725,12 @@ namespace Pelrira.BarCode.Skia
             // SVG文書の生成
             var sb = new StringBuilder();
             sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n",
                 barcodeEndX, barcodeY);
 
             // 背景
             string bgColor = Util.ColorToSvgString(_backColor);
-            sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n",
                 barcodeEndX, barcodeY, bgColor);
 
             // バーの描画
@@ -1735,13 +1740,13 @@ namespace Pelrira.BarCode.Skia
             float barHeightWithMargin = height + leftMarginPt;
 
             // スタートガード（左側）
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, y, modWidth, barHeightWithMargin, fgColor);
             // Guard pattern is dark-light-dark: skip two modules after the first bar, then one
             // after the second.
             currentX += modWidth * 2;
 
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, y, modWidth, barHeightWithMargin, fgColor);
             currentX += modWidth;
 
@@ -1756,7 +1761,7 @@ namespace Pelrira.BarCode.Skia
                 {
                     if ((pattern & (bitMask >> bit)) != 0)
                     {
-                        sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                             currentX, y, modWidth, barHeight, fgColor);
                     }
                     currentX += modWidth;
@@ -1765,10 +1770,10 @@ namespace Pelrira.BarCode.Skia
 
             // センターガード
             currentX += modWidth;
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, y, modWidth, barHeightWithMargin, fgColor);
             currentX += modWidth * 2;
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, y, modWidth, barHeightWithMargin, fgColor);
             currentX += modWidth * 2;
 
@@ -1783,7 +1788,7 @@ namespace Pelrira.BarCode.Skia
                 {
                     if ((pattern & (bitMask >> bit)) != 0)
                     {
-                        sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                             currentX, y, modWidth, barHeight, fgColor);
                     }
                     currentX += modWidth;
@@ -1791,10 +1796,10 @@ namespace Pelrira.BarCode.Skia
             }
 
             // エンドガード（右側）
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, y, modWidth, barHeightWithMargin, fgColor);
             currentX += modWidth * 2;
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n",
                 currentX, y, modWidth, barHeightWithMargin, fgColor);
 
             // テキスト描画
@@ -1809,7 +1814,7 @@ namespace Pelrira.BarCode.Skia
                     for (int i = 0; i < String_Renamed.Length; i++)
                     {
                         float textX = x + (i * textStep);
-                        sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             textX, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, System.Security.SecurityElement.Escape(String_Renamed.Substring(i, 1)));
                     }
                 }
@@ -1817,7 +1822,7 @@ namespace Pelrira.BarCode.Skia
                 {
                     // 通常モード：左グループと右グループで分割
                     // 左グループ最初の文字
-                    sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                         x - fontSize * 0.3f, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, code.Substring(0, 1));
 
                     // 左グループ
@@ -1827,7 +1832,7 @@ namespace Pelrira.BarCode.Skia
                     for (int i = 0; i < 5; i++)
                     {
                         float charX = leftGroupX + (i * step) + charOffset;
-                        sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             charX, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, System.Security.SecurityElement.Escape(str1.Substring(i + 1, 1)));
                     }
 
@@ -1836,13 +1841,13 @@ namespace Pelrira.BarCode.Skia
                     for (int i = 0; i < 5; i++)
                     {
                         float charX = rightGroupX + (i * step) + charOffset;
-                        sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                             charX, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, System.Security.SecurityElement.Escape(str2.Substring(i, 1)));
                     }
 
                     // 右グループ最後の文字
                     float lastCharX = barcodeStartX + width + (fontSize * 0.15f);
-                    sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                         lastCharX, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, str2.Substring(5, 1));
                 }
             }

@@ -510,12 +510,14 @@ namespace Pelrira.BarCode.Skia
         pY = 0;
       }
 
+      MauiGraphics savedG = pG;
       pDrawDelicate();
       if(pImgFilePath != null)
       {
         // Restores the settings saved before drawing to an image; this is skipped if pDrawDelicate
         // throws.
         cm = cc;
+        pG = savedG;
       }
     }
 
@@ -543,9 +545,9 @@ namespace Pelrira.BarCode.Skia
           markin = cm.CmTo(pG, TEXTMARGIN_X);
         }
 
-        // A fixed 1024x1024 canvas is used; codes wider or taller than this at the given line
-        // width are clipped.
-        this.pG = new MauiGraphics(1024, 1024);
+        // The canvas is at least 1024 wide and is widened to the 51 modules and margins; codes
+        // taller than 1024 are clipped.
+        this.pG = new MauiGraphics(Math.Max(1024, (int)Math.Ceiling(markin * 2 + 51 * (pMinLineWidth + Math.Max(0, Math.Max(KuroBarChousei, ShiroBarChousei))))), 1024);
       }
 
       if(!cm.IsNumeric(fig))
@@ -788,10 +790,12 @@ namespace Pelrira.BarCode.Skia
       if(pCode == "")
         return;
 
+      MauiGraphics savedG = pG;
       pDrawDirect();
       if(pImgFilePath != null)
       {
         cm = cc;
+        pG = savedG;
       }
     }
 
@@ -1240,10 +1244,10 @@ namespace Pelrira.BarCode.Skia
 
       System.Text.StringBuilder sb = new System.Text.StringBuilder();
       sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-      sb.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n", viewWidth, startY);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<svg xmlns=\"http://www.w3.org/2000/svg\" version=\"1.1\" width=\"{0:F2}\" height=\"{1:F2}\" viewBox=\"0 0 {0:F2} {1:F2}\">\n", viewWidth, startY);
 
       string backColHex = Util.ColorToSvgString(_backColor);
-      sb.AppendFormat("  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n", viewWidth, startY, backColHex);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"0\" y=\"0\" width=\"{0:F2}\" height=\"{1:F2}\" fill=\"{2}\"/>\n", viewWidth, startY, backColHex);
 
       string foreColHex = Util.ColorToSvgString(_foreColor);
       float currentX = textStartX;
@@ -1251,11 +1255,11 @@ namespace Pelrira.BarCode.Skia
       float longHeight = height + barLeftAreaW;
 
       // 開始コード（黒・白・黒）
-      sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
       // The start guard draws its two dark modules and steps over the light one between them,
       // leaving the light modules to the background.
       currentX += unitW * 2;
-      sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
       currentX += unitW;
 
       // 数字コード
@@ -1274,7 +1278,7 @@ namespace Pelrira.BarCode.Skia
           // rather than a merged run.
           if (((codeVal & (0x40 >> j)) >> (6 - j)) != 0)
           {
-            sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, shortHeight, foreColHex);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, shortHeight, foreColHex);
           }
           currentX += unitW;
         }
@@ -1282,11 +1286,11 @@ namespace Pelrira.BarCode.Skia
 
       // 終了コード（白・黒・白・黒・白・黒）
       currentX += unitW;
-      sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
       currentX += unitW * 2;
-      sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
       currentX += unitW * 2;
-      sb.AppendFormat("  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
+      sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <rect x=\"{0:F2}\" y=\"{1:F2}\" width=\"{2:F2}\" height=\"{3:F2}\" fill=\"{4}\"/>\n", currentX, y, unitW, longHeight, foreColHex);
 
       // 下部数字の描画
       if (pTw)
@@ -1301,14 +1305,14 @@ namespace Pelrira.BarCode.Skia
           for (int i = 0; i < upceFull.Length; i++)
           {
             float txtX = x + (i * space);
-            sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                 txtX, txtY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColHex, System.Security.SecurityElement.Escape(upceFull.Substring(i, 1)));
           }
         }
         else
         {
           // 左側の 0
-          sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+          sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
               x - (fontSize * 0.3f), txtY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColHex, "0");
 
           // 中央の 6桁
@@ -1321,13 +1325,13 @@ namespace Pelrira.BarCode.Skia
           for (int i = 0; i < 6; i++)
           {
             float cx = digitsStartX + (i * unitGap) + marginOffset;
-            sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
                 cx, txtY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColHex, System.Security.SecurityElement.Escape(fig.Substring(i, 1)));
           }
 
           // 右端のチェックデジット
           float rightDigitX = textStartX + width + (fontSize * 0.15f);
-          sb.AppendFormat("  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
+          sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
               rightDigitX, txtY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColHex, chk1);
         }
       }

@@ -875,14 +875,12 @@ public class YubinCustomer
         {
             //線の描画
             _objXmlWriter.WriteStartElement("line");
-            // ToString uses the current culture, so a comma decimal separator would give numbers
-            // an SVG reader cannot parse.
-            _objXmlWriter.WriteAttributeString(DrawingAttribute.X1.Name, (bar_X + slope).ToString() + "mm");
-            _objXmlWriter.WriteAttributeString(DrawingAttribute.Y1.Name, bar_Y.ToString() + "mm");
-            _objXmlWriter.WriteAttributeString(DrawingAttribute.X2.Name, (bar_X + slope).ToString() + "mm");
-            _objXmlWriter.WriteAttributeString(DrawingAttribute.Y2.Name, (bar_Y + bar_Height).ToString() + "mm");
+            _objXmlWriter.WriteAttributeString(DrawingAttribute.X1.Name, (bar_X + slope).ToString(System.Globalization.CultureInfo.InvariantCulture) + "mm");
+            _objXmlWriter.WriteAttributeString(DrawingAttribute.Y1.Name, bar_Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "mm");
+            _objXmlWriter.WriteAttributeString(DrawingAttribute.X2.Name, (bar_X + slope).ToString(System.Globalization.CultureInfo.InvariantCulture) + "mm");
+            _objXmlWriter.WriteAttributeString(DrawingAttribute.Y2.Name, (bar_Y + bar_Height).ToString(System.Globalization.CultureInfo.InvariantCulture) + "mm");
             _objXmlWriter.WriteAttributeString(DrawingAttribute.Stroke.Name, "black");
-            _objXmlWriter.WriteAttributeString(DrawingAttribute.StrokeWidth.Name, tmpPen.ToString() + "mm");
+            _objXmlWriter.WriteAttributeString(DrawingAttribute.StrokeWidth.Name, tmpPen.ToString(System.Globalization.CultureInfo.InvariantCulture) + "mm");
             _objXmlWriter.WriteEndElement();
         }
     }
