@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Xml.Linq;
 using Pelrira.BarCode.Skia;
@@ -79,6 +80,109 @@ public class BarCodeSkiaTests : IDisposable
             else barcode.DrawDelicate(code, 40, 20, 3, 120);
         }
         Assert.Equal(expected, Read(bmp, format));
+    }
+
+    [Theory]
+    // The image of a symbol wider than 1024 pixels holds all of it.
+    [InlineData("Code39", "ABCDEFGHIJ0123456789", 3, BarcodeFormat.CODE_39, "ABCDEFGHIJ0123456789")]
+    [InlineData("Code93", "ABCDEFGHIJ0123456789", 6, BarcodeFormat.CODE_93, "ABCDEFGHIJ0123456789")]
+    [InlineData("NW7", "A0123456789012345678B", 5, BarcodeFormat.CODABAR, "0123456789012345678")]
+    [InlineData("ITF", "01234567890123456789", 7, BarcodeFormat.ITF, "01234567890123456789")]
+    [InlineData("JAN8", "4901234", 16, BarcodeFormat.EAN_8, "49012347")]
+    [InlineData("JAN13", "490123456789", 12, BarcodeFormat.EAN_13, "4901234567894")]
+    [InlineData("UPC_A", "01234567890", 12, BarcodeFormat.UPC_A, "012345678905")]
+    [InlineData("UPC_E", "0123456", 20, BarcodeFormat.UPC_E, "01234565")]
+    [InlineData("GS1_DataBar_14", "0123456789012", 12, BarcodeFormat.RSS_14, "01234567890128")]
+    public void DelicateImageWiderThan1024ReadsBack(string kind, string code, float minLineWidth, BarcodeFormat format, string expected)
+    {
+        string path = Path.Combine(dir, "wide.png");
+        using (var page = White(10, 10))
+        using (var canvas = new SKCanvas(page)) Make1D(kind, canvas).DrawDelicate(code, 0, 0, minLineWidth, 100, path);
+        using var bmp = OnWhite(File.ReadAllBytes(path), 200);
+        Assert.True(bmp.Width > 1024 + 400);
+        Assert.Equal(expected, Read(bmp, format));
+    }
+
+    [Theory]
+    [InlineData("JAN8", "4901234")]
+    [InlineData("YubinCustomer", "1600023-1-2-3C")]
+    [InlineData("Code39", "CODE-39")]
+    [InlineData("Code93", "CODE93")]
+    [InlineData("Code128", "Code128-x")]
+    [InlineData("ITF", "12345678")]
+    [InlineData("JAN13", "490123456789")]
+    [InlineData("UPC_A", "01234567890")]
+    [InlineData("UPC_E", "0123456")]
+    [InlineData("NW7", "A123456B")]
+    [InlineData("GS1_DataBar_14", "0123456789012")]
+    [InlineData("Matrix2of5", "0123456789")]
+    [InlineData("NEC2of5", "0123456789")]
+    public void CanvasInstanceStillDrawsOnItsCanvasAfterAnImageFile(string kind, string code)
+    {
+        string path = Path.Combine(dir, "file.png");
+        using var bmp = White(760, 200);
+        using (var canvas = new SKCanvas(bmp))
+        {
+            if (kind == "YubinCustomer")
+            {
+                var postal = new YubinCustomer(canvas);
+                postal.Draw(code, 0, 0, 10f, path);
+                postal.Draw(code, 40, 20, 10f);
+            }
+            else
+            {
+                var barcode = Make1D(kind, canvas);
+                barcode.Draw(code, 0, 0, 600, 120, path);
+                barcode.DrawDelicate(code, 0, 0, 2, 120, path);
+                barcode.Draw(code, 40, 20, 600, 120);
+            }
+        }
+        Assert.Contains(Enumerable.Range(0, bmp.Width * bmp.Height), i => bmp.GetPixel(i % bmp.Width, i / bmp.Width).Red < 128);
+    }
+
+    [Theory]
+    [InlineData("Code39", "CODE-39")]
+    [InlineData("Code93", "CODE93")]
+    [InlineData("ITF", "12345678")]
+    [InlineData("JAN8", "4901234")]
+    [InlineData("JAN13", "490123456789")]
+    [InlineData("UPC_A", "01234567890")]
+    [InlineData("UPC_E", "0123456")]
+    [InlineData("NW7", "A123456B")]
+    [InlineData("GS1_DataBar_14", "0123456789012")]
+    [InlineData("Matrix2of5", "0123456789")]
+    [InlineData("NEC2of5", "0123456789")]
+    [InlineData("DataMatrix", "Pelrira DataMatrix")]
+    [InlineData("YubinCustomer", "1600023-1-2-3C")]
+    public void SvgNumbersKeepTheDecimalPointInACommaCulture(string kind, string code)
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            using var page = White(10, 10);
+            using var canvas = new SKCanvas(page);
+            string svg = kind switch
+            {
+                "YubinCustomer" => new YubinCustomer().WriteSVGToString(code, 10.5f, 20.25f, 10f),
+                "DataMatrix" => new DataMatrix().WriteSVGToString(code, 10.5f, 20.25f, 333.3f, 333.3f),
+                _ => Make1D(kind, canvas).WriteSVGToString(code, 10.5f, 20.25f, 333.3f, 80.5f),
+            };
+            Assert.DoesNotMatch(@"\d,\d", svg);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void Matrix2of5WithAWhiteAdjustmentFillsTheGivenWidth()
+    {
+        using var bmp = White(900, 120);
+        using (var canvas = new SKCanvas(bmp)) new Matrix2of5(canvas) { ShiroBarChousei = 2 }.Draw("0123456789", 20, 20, 600, 80);
+        var dark = Enumerable.Range(0, bmp.Width).Where(x => bmp.GetPixel(x, 25).Red < 128).ToList();
+        Assert.Equal((20, 619), (dark.First(), dark.Last()));
     }
 
     /// <summary>Bars and spaces of one pixel row, from the first dark pixel to the last, as N (narrow) or W (wide).</summary>

@@ -103,6 +103,23 @@ public class PostalBarCodeTests : IDisposable
     }
 
     [Fact]
+    public void WriteSVG_keeps_the_decimal_point_in_a_comma_culture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var path = Path.Combine(dir, "code");
+            new YubinCustomer(path + ".png", ImageFormat.Png).WriteSVG(LetterLast, 0, 0, 10, path);
+            Assert.DoesNotMatch(@"\d,\d", File.ReadAllText(path + ".svg"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public void Draw_after_WriteSVG_still_draws_on_callers_graphics()
     {
         var path = Path.Combine(dir, "code.svg");
