@@ -200,7 +200,7 @@ internal sealed class  TypefaceMetricsReader
                 topSideBearings[glyph] = (short) ReadUInt16(vmtx, bearingOffset);
             }
 
-            var substitutes = ReadVerticalSubstitutes(typeface.GetTableData(TagGSub));
+            var substitutes = ReadVerticalSubstitutes(typeface.TryGetTableData(TagGSub, out byte[]? gsub) ? gsub : null);
             // A missing table yields an empty map rather than null data.
             var advances    = ReadVerticalAdvances(typeface.TryGetTableData(TagGpos, out byte[]? gpos) ? gpos : null);
 
@@ -223,7 +223,7 @@ internal sealed class  TypefaceMetricsReader
     /// Collects single substitutions from lookups of every feature tagged "vert"; lookups run in
     /// ascending index order and the first mapping found for a glyph wins.
     /// </summary>
-    private static Dictionary<ushort, ushort>  ReadVerticalSubstitutes(byte[] gsub)
+    private static Dictionary<ushort, ushort>  ReadVerticalSubstitutes(byte[]? gsub)
     {
         var substitutes = new Dictionary<ushort, ushort>();
 

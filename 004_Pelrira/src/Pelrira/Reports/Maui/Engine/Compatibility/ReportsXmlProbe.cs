@@ -30,7 +30,7 @@ public static class ReportsXmlProbe
                 continue;
             }
 
-            return reader.LocalName switch
+            return reader.LocalName.ToLowerInvariant() switch
             {
                 "printdefine" => ReportsXmlKind.PrintDefine,
                 "printdata" => ReportsXmlKind.PrintData,
