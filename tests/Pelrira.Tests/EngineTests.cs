@@ -100,6 +100,20 @@ public sealed class EngineModelTests : IDisposable
     }
 
     [Fact]
+    public void FrameworkPropertyExtractorKeepsEveryStackedAttribute()
+    {
+        var property = Assert.Single(FrameworkPropertyDescriptorExtractor.Extract("[Category(Category = \"Layout\")]\n[Description(Description = \"Width\")]\npublic double Width { get; set; }"));
+        Assert.Equal(("Layout", "Width"), (property.Category, property.Description));
+    }
+
+    [Fact]
+    public void MauiEditorExtractorDropsANestedFormatPrefix()
+    {
+        var editor = Assert.Single(MauiPropertyEditorExtractor.Extract("SetPropertyEditWidget(labels[\"Paper\"], GetClassProperty(p), MAUI::Format::Format::Size"));
+        Assert.Equal("Size", editor.EditorKind);
+    }
+
+    [Fact]
     public void ResolveAppliesValuesToTheDesignObjects()
     {
         var data = Data(
@@ -163,6 +177,17 @@ public sealed class EngineModelTests : IDisposable
         Assert.Equal("Invoice 43", value.GetProperty("Value").GetString());
         Assert.Equal(PrintDataStore.SaveJson(data), File.ReadAllBytes(path));
         Assert.Null(data.Format);
+    }
+
+    [Fact]
+    public void SaveXmlStripsTheDataPrefixOfAValueType()
+    {
+        var page = new PrintDataPage { Index = 1 };
+        page.Values.Add(new PrintDataValue { Name = "code", Type = "data:BAR" });
+
+        var value = XDocument.Parse(Encoding.UTF8.GetString(PrintDataStore.SaveXml(new PrintDataDocument { Pages = { page } }))).Descendants("Value").Single();
+
+        Assert.Equal(("BAR", "BARCODE"), ((string?)value.Attribute("Type"), value.Value));
     }
 
     [Fact]
@@ -243,6 +268,8 @@ public sealed class EngineModelTests : IDisposable
         Assert.Equal(ReportsXmlKind.PrintDefine, ReportsXmlProbe.Detect(new MemoryStream(design)));
         Assert.Equal(ReportsXmlKind.PrintData, ReportsXmlProbe.Detect(new MemoryStream(printXml)));
         Assert.Equal(ReportsXmlKind.Unknown, ReportsXmlProbe.Detect(new MemoryStream(Encoding.UTF8.GetBytes("<other/>"))));
+        Assert.Equal(ReportsXmlKind.PrintDefine, ReportsXmlDocument.Load(new MemoryStream(Encoding.UTF8.GetBytes("<PrintDefine/>"))).Kind);
+        Assert.True(ReportFileInspector.Inspect(PrintDataStore.SaveXml(new PrintDataDocument { Pages = { new PrintDataPage { Index = 1 } } })).IsPrintData);
     }
 
     [Fact]
