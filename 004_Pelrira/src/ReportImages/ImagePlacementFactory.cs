@@ -36,16 +36,17 @@ internal static class ImagePlacementFactory {
         } else { // вписать с сохранением пропорций
             // The two aspect ratios are compared by cross-multiplying, which avoids dividing by
             // the element size.
-            var scaledHeight = (float)w * pixelHeight;
-            var scaledWidth = (float)h * pixelWidth;
+            // Compared unsigned; each side keeps the sign of its own frame side.
+            var scaledHeight = Math.Abs((float)w * pixelHeight);
+            var scaledWidth = Math.Abs((float)h * pixelWidth);
             // The image is wider in proportion than the element, so it fills the width and the
             // height is reduced to keep its proportions.
             if (scaledHeight < scaledWidth) {
-                imageHeight = scaledHeight / pixelWidth;
+                imageHeight = (h < 0 ? -scaledHeight : scaledHeight) / pixelWidth;
                 imageWidth = w;
             } else {
                 imageHeight = h;
-                imageWidth = scaledWidth / pixelHeight;
+                imageWidth = (w < 0 ? -scaledWidth : scaledWidth) / pixelHeight;
             }
         }
         float imageX = x;

@@ -23,11 +23,10 @@ public static class DesignerKeyboardGeometry
             if (snap)
             {
                 // Rounds to the nearest grid line, with ties going to the lower one. With a grid
-                // of 5, 12.5 gives 10 and 12.6 gives 15. Truncate moves toward zero, so for
-                // negative values "low" is the upper neighbour.
+                // of 5, 12.5 gives 10 and 12.6 gives 15; -8 gives -10.
                 double snapped(double value)
                 {
-                    var low = Math.Truncate(value / amount) * amount;
+                    var low = Math.Floor(value / amount) * amount;
                     return DesignerGeometry.RoundCoordinate(value - low <= low + amount - value ? low : low + amount);
                 }
                 foreach (var item in editable)
