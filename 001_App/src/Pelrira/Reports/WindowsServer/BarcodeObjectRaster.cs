@@ -21,10 +21,10 @@ public sealed class BarcodeObjectRaster : IDisposable
 
     /// <summary>
     /// PostalCustomer height comes from the postal customer point value rather than the stored height; a
-    /// value of 10 gives 3.6 × 25.4 / 600 ≈ 0.152 mm.
+    /// value of 10 gives the 3.6 mm full bar.
     /// </summary>
     internal static double GetHeightMm(ReportObject item) => item.Kind == ReportObjectKind.Barcode && item.BarcodeKind == BarcodeKind.PostalCustomer
-        ? 3.6 * item.PostalCustomerPoint / 10d * 25.4 / 600.0
+        ? 3.6 * item.PostalCustomerPoint / 10d
         : item.Height;
 
     /// <param name="item">A Barcode object.</param>
