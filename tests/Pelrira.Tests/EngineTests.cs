@@ -387,6 +387,8 @@ public sealed class EngineRenderingTests : IDisposable
 
         var html = renderer.RenderHtml(new[] { Design("One"), Design("Two") });
         Assert.Equal(2, html.Split("<svg ").Length - 1);
+        // Printing breaks before every page but the first.
+        Assert.Contains(".rp-page+.rp-page{break-before:page}", html);
 
         var svgz = Path.Combine(directory, "page.svgz");
         renderer.SaveSvgz(new[] { Design("Zipped") }, svgz);
@@ -411,6 +413,51 @@ public sealed class EngineRenderingTests : IDisposable
         Assert.Same(image, preview.RenderPage(1, 72));
         var statistics = preview.GetCacheStatistics();
         Assert.Equal((1L, 1L), (statistics.CacheHits, statistics.CacheMisses));
+    }
+
+    [Fact]
+    public void PreviewDocument_RendersAPageAgainAfterItsRenderWasCanceled()
+    {
+        var design = new ReportDocument { Paper = PaperKind.A5Portrait };
+        // A text never traced before makes the render wait for the barcode library lock held
+        // below, so it is still running when ClearCache cancels it; the next request must start
+        // a new render rather than join the canceled one.
+        design.Objects.Add(new ReportObject { Kind = ReportObjectKind.Barcode, Name = "code", X = 10, Y = 10, Width = 60, Height = 20, BarcodeKind = BarcodeKind.Code39, Text = Guid.NewGuid().ToString("N")[..10].ToUpperInvariant() });
+        var preview = PreviewDocument.FromDesign(design);
+        Task<PreviewPageImage> again;
+        lock (ReportImages.BarcodeEncoder.LibraryLock)
+        {
+            _ = preview.RenderPageAsync(1, 72);
+            Thread.Sleep(200);
+            preview.ClearCache();
+            again = preview.RenderPageAsync(1, 72);
+        }
+        Assert.Equal(419, again.GetAwaiter().GetResult().WidthPixels);
+    }
+
+    [Fact]
+    public void ImageObject_WithANegativeWidthIsMirroredOnlyAcrossAndStaysInItsFrame()
+    {
+        using var bitmap = new SKBitmap(40, 20);
+        bitmap.Erase(SKColors.Blue);
+        using var png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+        var design = new ReportDocument { Paper = PaperKind.A5Portrait };
+        // The frame spans x 30..50 and y 50..70 mm; the image fits it 20 by 10 mm at its top.
+        design.Objects.Add(new ReportObject { Kind = ReportObjectKind.Image, Name = "logo", X = 50, Y = 50, Width = -20, Height = 20, ImageDataBase64 = Convert.ToBase64String(png.ToArray()), StrokeWidth = 0 });
+        using var page = SKBitmap.Decode(PreviewDocument.FromDesign(design).RenderPage(1, 72).PngBytes);
+        // At 72 dpi one millimetre is 72 / 25.4 pixels: (40, 55) mm is inside, (40, 45) above.
+        Assert.Equal(SKColors.Blue, page.GetPixel(113, 156));
+        Assert.Equal(SKColors.White, page.GetPixel(113, 128));
+    }
+
+    [Fact]
+    public void FontResolver_GivesTheEmbeddedFaceForNoFamilyAndAGothicForMeiryo()
+    {
+        var resolver = new Pelrira.Reports.Maui.Engine.Fonts.FontResolver();
+        using var face = resolver.Resolve("");
+        using var fallback = resolver.Resolve(resolver.FallbackFamily);
+        Assert.Equal(fallback.FamilyName, face.FamilyName);
+        Assert.Equal("ＭＳ ゴシック", Pelrira.Reports.Maui.Engine.Fonts.FontResolver.ResolveAlias("Meiryo"));
     }
 
     [Fact]
@@ -843,6 +890,7 @@ public class EngineApiTests : IDisposable
         Assert.Equal(10, DesignerGeometry.Snap(14.9, true, 10));
         Assert.Equal(20, DesignerGeometry.Snap(15.1, true, 10));
         Assert.Equal(14.9, DesignerGeometry.Snap(14.9, false, 10));
+        Assert.Equal(-10, DesignerGeometry.Snap(-7, true, 10));
 
         // A box turned a quarter: pulling its right handle straight down lengthens it.
         var rotated = Box(0, 0, 20, 10);
@@ -888,9 +936,12 @@ public class EngineApiTests : IDisposable
         var free = Box(3, 3, 10, 10);
         var locked = Box(3, 3, 10, 10);
         locked.Locked = true;
-        var document = new ReportDocument { GridMm = 5, SnapToGrid = true, Objects = [free, locked] };
+        // The line's far end moves to -3, whose nearest grid line is -5.
+        var line = new ReportObject { Kind = ReportObjectKind.Line, X = 3, Y = 3, Width = -11, Height = 0 };
+        var document = new ReportDocument { GridMm = 5, SnapToGrid = true, Objects = [free, locked, line] };
         DesignerKeyboardGeometry.Change(document, document.Objects, DesignerDirection.Right, resize: false);
         Assert.Equal((10d, 5d), (free.X, free.Y));
+        Assert.Equal((10d, -15d), (line.X, line.Width));
         Assert.Equal(3, locked.X);
         document.SnapToGrid = false;
         DesignerKeyboardGeometry.Change(document, [free], DesignerDirection.Left, resize: true);
@@ -906,6 +957,18 @@ public class EngineApiTests : IDisposable
         Assert.Equal(PropertyEditorKind.Choice, PropertyInspectorSchema.InferEditorKind(typeof(BarcodeKind), nameof(ReportObject.BarcodeKind)));
         Assert.Equal(PropertyEditorKind.MultilineText, PropertyInspectorSchema.InferEditorKind(typeof(string), nameof(ReportObject.Text)));
         Assert.Equal(PropertyEditorKind.Color, PropertyInspectorSchema.InferEditorKind(typeof(string), nameof(ReportObject.StrokeColor)));
+        // In Japanese a name whose label is empty keeps its own name.
+        var culture = System.Globalization.CultureInfo.CurrentUICulture;
+        System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("ja-JP");
+        try
+        {
+            Assert.Equal("透明度", LegacyPropertyLocalization.DisplayName("Alpha"));
+            Assert.Equal(nameof(ReportObject.Y), LegacyPropertyLocalization.DisplayName(nameof(ReportObject.Y)));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentUICulture = culture;
+        }
     }
 
     [Fact]
