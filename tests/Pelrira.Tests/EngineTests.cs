@@ -21,7 +21,7 @@ using ZXing;
 namespace Pelrira.Tests;
 
 /// <summary>
-/// The engine's document model and file formats (issue 4). The engine's texts are not shipped
+/// The engine's document model and file formats. The engine's texts are not shipped
 /// (every hidden text reads empty), so the designs here name their coordinate unit through the
 /// engine's own millimetre-unit accessor, and the jobs that need hidden XML or JSON names are
 /// tested only where they do not need them.

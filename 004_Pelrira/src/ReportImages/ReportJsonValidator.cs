@@ -50,11 +50,11 @@ internal static class ReportJsonValidator
         }
 
         ValidateObject(element, DocumentProperties, RequiredDocumentProperties, path, isReportObject: false);
-        // A string Version that IsModernVersion accepts is rejected here; non-string or absent
+        // A string Version that IsNewerThanSupported finds newer is rejected here; non-string or absent
         // values pass this check, though a missing Version already failed the required check.
         if (element.TryGetProperty("Version", out var versionElement)
             && versionElement.ValueKind == JsonValueKind.String
-            && JsonDesignStore.IsModernVersion(versionElement.GetString()))
+            && JsonDesignStore.IsNewerThanSupported(versionElement.GetString()))
         {
             Invalid(path + "/Version", "サポートされていないバージョン '" + versionElement.GetString() + "' です。");
         }

@@ -95,7 +95,7 @@ public static partial class PrintDataStore
             throw new InvalidDataException($"Unsupported print data format '{document.Format}'.");
         }
 
-        if (JsonDesignStore.IsModernVersion(document.Version))
+        if (JsonDesignStore.IsNewerThanSupported(document.Version))
         {
             throw new InvalidDataException($"Print data version '{document.Version}' is newer than this engine supports.");
         }

@@ -92,7 +92,7 @@ public static class JsonDesignStore
         JsonObject? root;
         try { root = JsonNode.Parse(json) as JsonObject; }
         catch (JsonException exception) { throw new InvalidDataException($"{StringTable.Text32()}{(exception.LineNumber ?? 0) + 1}{StringTable.Text33()}{(exception.BytePositionInLine ?? 0) + 1}{StringTable.Text34()}", exception); }
-        if (root?[StringTable.Text35()] is JsonValue versionValue && versionValue.TryGetValue<string>(out var version) && IsModernVersion(version))
+        if (root?[StringTable.Text35()] is JsonValue versionValue && versionValue.TryGetValue<string>(out var version) && IsNewerThanSupported(version))
             throw new InvalidDataException(StringTable.Text36() + version + StringTable.Text37());
         List<ReportJsonSupport.SubstitutedValue> substitutedValues = [];
         bool repaired = false;
@@ -114,7 +114,7 @@ public static class JsonDesignStore
         return NormalizeObjectSemantics(document, preserveArtText);
     }
 
-    internal static bool IsModernVersion(string? version)
+    internal static bool IsNewerThanSupported(string? version)
     {
         if (string.IsNullOrEmpty(version)) return false;
         string[] parts = version.Split('.');
