@@ -569,7 +569,7 @@ namespace Pelrira.BarCode.Skia
                 // Only the measured barcode width is passed on when saving.
                 float maxModuleWidth = pMinLineWidth + Math.Max(0f, Math.Max(KuroBarChousei, ShiroBarChousei));
                 int bmpWidth = Math.Max(1024, (int)Math.Ceiling((9 * (code_data.Length + 3) + 10) * maxModuleWidth));
-                pG = new MauiGraphics(bmpWidth, (int)(1024));
+                pG = new MauiGraphics(bmpWidth, 1024);
             }
             else if (pAngle != 0)
             {

@@ -225,7 +225,7 @@ namespace Pelrira.BarCode.Skia
             {
                 if (TextWrite)
                 {
-                    txtHeight = (float)12;
+                    txtHeight = 12;
                     if (pFont != null) txtHeight = pFont.Size;
                 }
                 pG = new MauiGraphics((int)(pWidth), (int)(pHeight + txtHeight));
@@ -946,7 +946,7 @@ namespace Pelrira.BarCode.Skia
             {
                 if (TextWrite)
                 {
-                    txtHeight = (float)12;
+                    txtHeight = 12;
                     if (pFont != null) txtHeight = pFont.Size;
                 }
                 pG = new MauiGraphics((int)pWidth, (int)(pHeight + txtHeight));

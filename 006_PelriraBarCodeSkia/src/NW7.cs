@@ -771,7 +771,7 @@ namespace Pelrira.BarCode.Skia
 
 			// tmpCodeの文字数分実行
 			float PageNo = (float)pX;
-			float widthUnit = (float)1;
+			float widthUnit = 1;
 
 			for (int i = 0; i < codeTable.Length; i++)
 			{

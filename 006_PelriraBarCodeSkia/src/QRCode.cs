@@ -11,7 +11,7 @@ namespace Pelrira.BarCode.Skia
         private float pX, pY, pHeight, pWidth;
 
         private MauiGraphics pG = null;
-        private float pMinLinePitch = (float)2.0;
+        private float pMinLinePitch = 2.0f;
         private string pCode = "", stringEncoding, errorCorrect, encodeMode;
         private float pAngle = 0;
         private float _scale = 1;
@@ -60,7 +60,7 @@ namespace Pelrira.BarCode.Skia
             errorCorrect = "M"; encodeMode = "B"; version = 0; stringEncoding = "utf-8";
             structureAppendN = 0; structureAppendM = 0; structureAppendParity = 0;
             cm = new Common();
-            cm.dpi = (float)600.0;
+            cm.dpi = 600f;
             _imgFilePath = imgFilePath;
             _imgFormat = imgFormat;
         }
@@ -558,7 +558,7 @@ namespace Pelrira.BarCode.Skia
                 tCm = cm.Clone();
                 if (cm.dpi == 0.0f)
                 {
-                    cm.dpi = (float)600.0;
+                    cm.dpi = 600f;
                 }
                 pX = 0;
                 pY = 0;
@@ -747,7 +747,7 @@ namespace Pelrira.BarCode.Skia
                 tCm = cm.Clone();
                 if (cm.dpi == 0.0f)
                 {
-                    cm.dpi = (float)600.0;
+                    cm.dpi = 600f;
                 }
                 pX = 0;
                 pY = 0;

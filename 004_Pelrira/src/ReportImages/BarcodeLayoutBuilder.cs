@@ -170,7 +170,7 @@ internal static class BarcodeLayoutBuilder
         }
 
         return new BarcodeLayout2(dpi, vx, vy, rects,
-            vx, (double)(vy + lm),
+            vx, vy + lm,
             DimensionScaler.A(obj.Rotation));
     }
 }

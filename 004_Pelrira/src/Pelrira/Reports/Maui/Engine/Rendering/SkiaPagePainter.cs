@@ -244,7 +244,7 @@ public static class SkiaPagePainter
                     else if (System.Math.Abs(obj.Rotation) > 0.001)
                     {
                         float pivotY = obj.Kind == ReportObjectKind.Barcode && obj.BarcodeKind == BarcodeKind.PostalCustomer
-                            ? (float)(3.6 * (double)obj.PostalCustomerPoint / 10.0 * 72.0 / 25.4)
+                            ? (float)(3.6 * obj.PostalCustomerPoint / 10.0 * 72.0 / 25.4)
                             : height;
                         canvas.RotateDegrees((float)obj.Rotation, x, y + pivotY);
                     }
