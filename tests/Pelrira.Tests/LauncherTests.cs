@@ -18,7 +18,7 @@ public class LauncherTests : IDisposable
         Directory.CreateDirectory(App);
         Directory.CreateDirectory(ProgramFiles);
         foreach (var file in new[] { Launcher, Launcher + ".config" })
-            File.Copy(Built("005_ReportsWebDotNet10Launcher", file), Path.Combine(App, file));
+            File.Copy(Built("ReportsWebDotNet10Launcher", file), Path.Combine(App, file));
     }
 
     public void Dispose() => Directory.Delete(dir, true);

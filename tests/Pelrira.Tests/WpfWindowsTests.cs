@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Pelrira.Tests;
 
-// 002_Helpers (Pelrira.Reports.Wpf.Windows, net10.0 build): the report factory's PDF backend and
+// Pelrira.Reports.Wpf.Windows (Pelrira.Reports.Wpf.Windows, net10.0 build): the report factory's PDF backend and
 // the designer's print path. No printer is installed here, so pages print into bitmaps.
 public class WpfWindowsTests
 {
