@@ -31,7 +31,7 @@ internal static class ReportObjectRenderer
 			| (obj.FontUnderline ? FontStyle.Underline : FontStyle.Regular)
 			| (obj.FontStrikeout ? FontStyle.Strikeout : FontStyle.Regular);
 		using var font=new Font(string.IsNullOrWhiteSpace(obj.FontFamily)? StringTable.GetString057(): obj.FontFamily, (float) Math.Max(1, obj.FontSizePt), style);
-		using var brush=new SolidBrush(ParseColor(obj.TextColor));
+		using var brush=new SolidBrush(ParseColor(obj.TextColor, Color.Black));
 		// The matching RestoreState in the finally block undoes the rotation, clip, translate and
 		// scale, even on the early returns below.
 		contents.ReferenceString();
@@ -42,7 +42,7 @@ internal static class ReportObjectRenderer
 				contents.RotateAround((float)obj.Rotation, x*0.12F, (y+height)*0.12F);
 			if(obj.FillEnabled)
 			{
-				using var fill=new SolidBrush(obj.FillColor==null? Color.Transparent: ParseColor(obj.FillColor));
+				using var fill=new SolidBrush(ParseColor(obj.FillColor, Color.Transparent));
 				contents.SetExtGState(fill.Color.A);
 				contents.FillRectangle(fill, x*0.12F, y*0.12F, width*0.12F, height*0.12F);
 			}
@@ -50,7 +50,7 @@ internal static class ReportObjectRenderer
 			{
 				// Stroke width is in millimetres and goes to points here. For example, 0.3 mm × 72
 				// / 25.4 ≈ 0.85 pt.
-				using var pen=PenFactory.CreatePen(ParseColor(obj.StrokeColor), obj, (float)(obj.StrokeWidth*72D/25.4D));
+				using var pen=PenFactory.CreatePen(ParseColor(obj.StrokeColor, Color.Black), obj, (float)(obj.StrokeWidth*72D/25.4D));
 				contents.SetExtGState(pen.Color.A);
 				using var path=new GraphicsPath(); path.AddRectangle(new RectangleF(x*0.12F, y*0.12F, width*0.12F, height*0.12F));
 				contents.StrokeClosedPath(pen, path);
@@ -88,7 +88,7 @@ internal static class ReportObjectRenderer
 				contents.FillPath(brush,vectorPath);
 				if(obj.TextOutlineWidth>0)
 				{
-					using var outlinePen=new Pen(ParseColor(obj.TextOutlineColor), (float)obj.TextOutlineWidth * 0.12F);
+					using var outlinePen=new Pen(ParseColor(obj.TextOutlineColor, Color.Black), (float)obj.TextOutlineWidth * 0.12F);
 					contents.SetExtGState(outlinePen.Color.A);
 					contents.StrokePathWithWidth(outlinePen,vectorPath);
 				}
@@ -146,12 +146,12 @@ internal static class ReportObjectRenderer
 		} finally { contents.RestoreState(); }
 	}
 
-	static Color ParseColor(string value)
+	static Color ParseColor(string value, Color fallback)
 	{
 		// A plain integer is read as packed ARGB. Eight hex digits are read as AARRGGBB. Anything
-		// else is parsed as an HTML colour. An unset colour falls back to black.
+		// else is parsed as an HTML colour. An unset colour gives the fallback.
 		if(value==null)
-			return Color.Black;
+			return fallback;
 		if(int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int raw))
 			return Color.FromArgb(raw);
 		string hex=value.TrimStart('#');

@@ -141,7 +141,7 @@ internal static class TextRenderer
                 return;
             }
             // The font's line height in device pixels, the units of the box.
-            var fontHeightMM = font.GetHeight(graphics.DpiY);
+            var fontLineHeight = font.GetHeight(graphics.DpiY);
             // A fixed font height keeps glyphs at font height and shifts them inside the box by
             // vertical alignment, instead of stretching to the full height.
             if (reportObject.FixedFontHeight)
@@ -149,13 +149,13 @@ internal static class TextRenderer
                 var verticalAlignment = reportObject.VerticalAlignment;
                 graphics.TranslateTransform(
                     0,
-                    verticalAlignment == StringTable.GetString063() ? height - fontHeightMM :
+                    verticalAlignment == StringTable.GetString063() ? height - fontLineHeight :
                     verticalAlignment == StringTable.GetString064() ||
-                    verticalAlignment == StringTable.GetString065() ? (height - fontHeightMM) / 2 :
+                    verticalAlignment == StringTable.GetString065() ? (height - fontLineHeight) / 2 :
                     0);
             }
             var sx = width / size1.Width;
-            var sy = (reportObject.FixedFontHeight ? fontHeightMM : height) / size1.Height;
+            var sy = (reportObject.FixedFontHeight ? fontLineHeight : height) / size1.Height;
             graphics.ScaleTransform(sx, sy);
             // Translation is divided by sx and sy because it is applied after the scale. Vertical
             // text multiplies X by the length and divides Y by it.

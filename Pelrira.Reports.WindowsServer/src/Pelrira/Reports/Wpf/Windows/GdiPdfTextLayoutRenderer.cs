@@ -37,7 +37,7 @@ internal static class GdiPdfTextLayoutRenderer
       (o.FontUnderline ? FontStyle.Underline : FontStyle.Regular) |
       (o.FontStrikeout ? FontStyle.Strikeout : FontStyle.Regular);
     using var font = new Font(string.IsNullOrWhiteSpace(o.FontFamily) ? "Yu Gothic UI" : o.FontFamily!, (float)Math.Max(1, o.FontSizePt), style);
-    using var brush = new SolidBrush(Parse(o.TextColor));
+    using var brush = new SolidBrush(Parse(o.TextColor, Color.Black));
     // Every early return inside relies on the finally block to restore the PDF state.
     contents.StateSave();
     try
@@ -46,7 +46,7 @@ internal static class GdiPdfTextLayoutRenderer
         contents.Rotate((float)o.Rotation, x * 0.12f, (y + h) * 0.12f);
       if (o.FillEnabled)
       {
-        using var fill = new SolidBrush(o.FillColor == null ? Color.Transparent : Parse(o.FillColor));
+        using var fill = new SolidBrush(Parse(o.FillColor, Color.Transparent));
         // Opacity is set before each fill, stroke and text, since the PDF state carries it
         // forward.
         contents.SetGdiTextOpacity(fill.Color.A);
@@ -55,7 +55,7 @@ internal static class GdiPdfTextLayoutRenderer
       }
       if (o.StrokeWidth > 0)
       {
-        using var pen = GdiPdfPen.Create(Parse(o.StrokeColor), o, (float)(o.StrokeWidth * 72 / 25.4));
+        using var pen = GdiPdfPen.Create(Parse(o.StrokeColor, Color.Black), o, (float)(o.StrokeWidth * 72 / 25.4));
         contents.SetGdiTextOpacity(pen.Color.A);
         using var path = new GraphicsPath();
         path.AddRectangle(new RectangleF(x * 0.12f, y * 0.12f, w * 0.12f, h * 0.12f));
@@ -71,11 +71,11 @@ internal static class GdiPdfTextLayoutRenderer
         using var measure = new Font(font.Name, 50F, font.Style, GraphicsUnit.World);
         var size = g.MeasureString(drawText, measure);
         if (size.Width <= 0 || size.Height <= 0) return;
-        float ptHeight = font.GetHeight(g);
+        float lineHeight = font.GetHeight(g);
         float top = o.FixedFontHeight ? o.VerticalAlignment switch
-        { "Bottom" => h - ptHeight, "Middle" or "Center" => (h - ptHeight) / 2, _ => 0 } : 0;
+        { "Bottom" => h - lineHeight, "Middle" or "Center" => (h - lineHeight) / 2, _ => 0 } : 0;
         float scaleX = w / size.Width;
-        float scaleY = (o.FixedFontHeight ? ptHeight : h) / size.Height;
+        float scaleY = (o.FixedFontHeight ? lineHeight : h) / size.Height;
         // Vertical text folds the per-character stretch into the scales, matching the GDI matrix.
         if (o.TextVertical) { scaleX *= drawText.Length; scaleY /= drawText.Length; }
         using var baselinePath = new GraphicsPath();
@@ -87,7 +87,7 @@ internal static class GdiPdfTextLayoutRenderer
         contents.ScaleTransform(scaleX, scaleY);
         contents.FillGdiGlyphPath(brush, baselinePath);
         if (o.TextOutlineWidth > 0)
-          using (var outline = new Pen(Parse(o.TextOutlineColor), (float)o.TextOutlineWidth * 0.12f))
+          using (var outline = new Pen(Parse(o.TextOutlineColor, Color.Black), (float)o.TextOutlineWidth * 0.12f))
           { contents.SetGdiTextOpacity(outline.Color.A); contents.StrokeGdiGlyphPath(outline, baselinePath); }
         // An invisible search text layer is written after the glyph outlines so stretched text
         // stays searchable.
@@ -139,12 +139,12 @@ internal static class GdiPdfTextLayoutRenderer
     finally { contents.StateLoad(); }
   }
 
-  static Color Parse(string? value)
+  static Color Parse(string? value, Color fallback)
   {
     if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var color))
       return Color.FromArgb(color);
-    // An unset colour falls back to black.
-    if (value == null) return Color.Black;
+    // An unset colour gives the fallback.
+    if (value == null) return fallback;
     var h = value.TrimStart('#');
     if (h.Length == 8 && h.All(Uri.IsHexDigit)) return Color.FromArgb((int)Convert.ToUInt32(h, 16));
     return ColorTranslator.FromHtml(value);
