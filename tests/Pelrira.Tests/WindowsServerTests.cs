@@ -203,6 +203,66 @@ public class WindowsServerTests
         Assert.InRange(InkMm(ElasticText(bold: false, fixedFontHeight: true)).Height, 2.5f, font.GetHeight(25.4f));
     }
 
+    // An App.Pdf object made by name, a method of it called, a field of it read.
+    private static object NewPdf(string type, params object[] args)
+        => Activator.CreateInstance(typeof(GdiPageRenderer).Assembly.GetType("App.Pdf." + type)!, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null)!;
+
+    private static object? Call(object target, string method, params object[] args)
+        => target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, args.Select(a => a.GetType() == typeof(Bitmap) ? typeof(Image) : a.GetType()).ToArray())!.Invoke(target, args);
+
+    private static byte[] Inflated(object stream)
+    {
+        using var zlib = new System.IO.Compression.ZLibStream(new MemoryStream(((MemoryStream)stream).ToArray()), System.IO.Compression.CompressionMode.Decompress);
+        using var result = new MemoryStream();
+        zlib.CopyTo(result);
+        return result.ToArray();
+    }
+
+    // Image samples: a gray image keeps each of its rows, and an indexed image masks the pixels
+    // of its transparent palette entry.
+    [Fact]
+    public void Image_objects_keep_each_row_and_the_transparent_palette_entry()
+    {
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        using var gray = new Bitmap(3, 2);
+        for (int x = 0; x < 3; x++) { gray.SetPixel(x, 0, Color.Black); gray.SetPixel(x, 1, Color.White); }
+        var grayImage = NewPdf("ImageXObject");
+        Call(grayImage, "SetGrayImage", gray);
+        Assert.Equal(new byte[] { 0, 0, 0, 255, 255, 255 }, Inflated(grayImage.GetType().GetField("stream_", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(grayImage)!));
+
+        using var indexed = new Bitmap(2, 1, PixelFormat.Format8bppIndexed);
+        var palette = indexed.Palette;
+        palette.Entries[0] = Color.Black;
+        palette.Entries[1] = Color.FromArgb(0, Color.White);
+        indexed.Palette = palette;
+        var data = indexed.LockBits(new Rectangle(0, 0, 2, 1), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
+        System.Runtime.InteropServices.Marshal.Copy(new byte[] { 0, 1 }, 0, data.Scan0, 2);
+        indexed.UnlockBits(data);
+        var masked = NewPdf("ImageXObject");
+        Call(masked, "SetImageWithAlpha", indexed);
+        Assert.True((bool)masked.GetType().GetProperty("HasAlphaMask")!.GetValue(masked)!);
+        Assert.Equal(new byte[] { 255, 0 }, Inflated(masked.GetType().GetProperty("AlphaMaskStream")!.GetValue(masked)!));
+    }
+
+    // A stream made with a path writes an image's bytes into its file.
+    [Fact]
+    public void A_file_stream_receives_the_image_data()
+    {
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        var path = Path.GetTempFileName();
+        using var bitmap = new Bitmap(4, 4);
+        var image = NewPdf("ImageXObject");
+        Call(image, "SetImage", bitmap);
+        var pixels = ((MemoryStream)image.GetType().GetField("ImageStream", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(image)!).ToArray();
+        var stream = NewPdf("PdfStream", path);
+        Call(image, "WriteTo", stream);
+        ((Stream)stream).Close();
+
+        var file = File.ReadAllBytes(path);
+        File.Delete(path);
+        Assert.Contains(Convert.ToHexString(pixels), Convert.ToHexString(file));
+    }
+
     [Fact]
     public void RectangleObjectRaster_takes_only_rectangles()
         => Assert.Throws<ArgumentException>(() => RectangleObjectRaster.Render(Box(ReportObjectKind.Ellipse)));

@@ -1044,7 +1044,8 @@ namespace Helpers
             alphaMaskDict_ = new PdfDictionary();
             alphaMaskStream_ = new PdfWriter();
             PdfWriter b = new PdfWriter();
-            Bitmap bmpPict = new Bitmap(img);
+            // An indexed image is cloned as it is, so its palette and index bytes are kept.
+            Bitmap bmpPict = img.PixelFormat == PixelFormat.Format8bppIndexed ? (Bitmap)img.Clone() : new Bitmap(img);
             alphaMaskDict_.A(COLORSPACE, DEVICEGRAY);
             alphaMaskDict_.A(BITSPERCOMPONENT, 8);
             alphaMaskDict_.A(FILTER, FLATEDECODE);

@@ -764,7 +764,8 @@ namespace App.Pdf
             alphaMaskDict_ = new PdfDictionary();
             alphaMaskStream_ = new PdfStream();
             PdfStream _stream = new PdfStream();
-            Bitmap bitmap = new Bitmap(image);
+            // An indexed image is cloned as it is, so its palette and index bytes are kept.
+            Bitmap bitmap = image.PixelFormat == PixelFormat.Format8bppIndexed ? (Bitmap)image.Clone() : new Bitmap(image);
             alphaMaskDict_.SetValue(COLORSPACE, DEVICEGRAY);
             // The mask is one 8-bit gray sample per pixel, and its size equals the image size, so
             // it lines up with the RGB data pixel for pixel.
@@ -932,29 +933,29 @@ namespace App.Pdf
                             bitmap.Width, bitmap.Height), ImageLockMode.ReadOnly,
                                                        PixelFormat.Format24bppRgb);
             int width = data.Width;
+            int offset = data.Stride - width * 3;
             unsafe
             {
                 byte* ptrData = (byte*)data.Scan0.ToPointer();
-                // Only the first pixel row is read. That row is then repeated for every row of the
-                // image below.
-                for (int x = 0; x < width; x++)
+                // Every pixel row is read in turn, skipping the row padding after each.
+                for (int y = 0; y < image.Height; y++)
                 {
-                    // The third byte of a 24bpp pixel is red. A red value of 0 writes the black
-                    // byte and any other value writes the white byte.
-                    if (*(ptrData + 2) == 0) _buf.WriteText(bs);
-                    else _buf.WriteText(ws);
-                    ptrData += 3;
+                    for (int x = 0; x < width; x++)
+                    {
+                        // The third byte of a 24bpp pixel is red. A red value of 0 writes the
+                        // black byte and any other value writes the white byte.
+                        if (*(ptrData + 2) == 0) _buf.WriteText(bs);
+                        else _buf.WriteText(ws);
+                        ptrData += 3;
+                    }
+                    ptrData += offset;
                 }
             }
             bitmap.UnlockBits(data);
             bitmap.Dispose();
             bitmap = null;
-            for (int y = 0; y < image.Height; y++)
-            {
-                // Each repeat writes one copy of the first row, so the output holds width*height
-                // samples.
-                _stream.WriteText(_buf.ToString());
-            }
+            // _buf holds all rows, so the output holds width*height samples.
+            _stream.WriteText(_buf.ToString());
             _stream = Compressor.CompressStream(_stream);
             _stream.WriteTo(stream_);
             _stream.Close();
@@ -1104,6 +1105,11 @@ namespace App.Pdf
         public PdfStream(string path)
         {
             stream_ = File.Create(path);
+        }
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            if (stream_ == null) base.Write(buffer, offset, count);
+            else stream_.Write(buffer, offset, count);
         }
         public void WriteText(string text)
         {

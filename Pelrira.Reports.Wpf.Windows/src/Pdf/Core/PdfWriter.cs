@@ -21,6 +21,18 @@ namespace Pdf.Core
             stream_ = File.Create(path);
         }
 
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            if (stream_ == null)
+            {
+                base.Write(buffer, offset, count);
+            }
+            else
+            {
+                stream_.Write(buffer, offset, count);
+            }
+        }
+
         public void WriteText(string text)
         {
             // Code page 932 is Shift-JIS, so characters outside it are replaced rather than
