@@ -474,6 +474,10 @@ public sealed class EngineRenderingTests : IDisposable
             Assert.Equal(2, pdf.NumberOfPages);
             Assert.Contains("Page two", PageText(pdf.GetPage(1)));
             Assert.Contains("Page three", PageText(pdf.GetPage(2)));
+            // Margins that do not fit the page are refused before the saved file is touched.
+            var before = File.ReadAllBytes(path);
+            Assert.ThrowsAny<ArgumentException>(() => document.SavePdf(path, new PrintJobOptions { Margins = new PrintMargins { LeftMm = 150, RightMm = 150 } }));
+            Assert.Equal(before, File.ReadAllBytes(path));
         }
         finally
         {

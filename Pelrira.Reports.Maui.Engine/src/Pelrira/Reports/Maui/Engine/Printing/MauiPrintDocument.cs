@@ -185,13 +185,17 @@ public sealed class MauiPrintDocument
 
         Helpers.ThrowIfNull(printOptions, null);
 
+        // The pages and margins are checked before the file is created, so a refused selection
+        // leaves an existing file as it was.
+        IReadOnlyList<ResolvedReportPage> pages = SelectResolvedPages(printOptions);
+
         Directory.CreateDirectory(
             Path.GetDirectoryName(Path.GetFullPath(path)) ?? StringTable.Text2());
 
         using FileStream stream = File.Create(path);
 
         new SkiaPdfRenderer().Render(
-            SelectResolvedPages(printOptions),
+            pages,
             stream,
             options ?? new PdfRenderOptions());
     }
