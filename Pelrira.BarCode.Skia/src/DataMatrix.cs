@@ -659,9 +659,6 @@ namespace Pelrira.BarCode.Skia
             pX = x;
             pY = y;
             pCode = code;
-            // The pitch is used exactly as given, even if it is fractional, and it is never
-            // derived from an area.
-            pMinLinePitch = minLinePitch;
             pImgFilePath = _imgFilePath;
             if (imgFilePath != null)
             {
@@ -677,6 +674,9 @@ namespace Pelrira.BarCode.Skia
                 pX = 0;
                 pY = 0;
             }
+            // The pitch is given in mm and drawn in pixels at the dpi of this call, even if that
+            // is fractional; it is never derived from an area.
+            pMinLinePitch = cm.CmTo(pG, minLinePitch / 10f);
             MauiGraphics savedG = pG;
             pDrawDelicate();
             if (pImgFilePath != null)

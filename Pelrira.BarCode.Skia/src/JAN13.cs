@@ -1092,8 +1092,7 @@ namespace Pelrira.BarCode.Skia {
 			float topMarginHeight = pTw ? fontSize + 4 : 0;
 			float barsTotalHeight = height + topMarginHeight;
 
-			// This shifts the bars right to leave room for the leading digit, which is drawn at x
-			// - 0.3 * fontSize.
+			// This shifts the bars right to leave room for the leading digit, which is drawn at x.
 			float qzNudge = pKintou ? 0 : fontSize * 0.8f;
 			float startX = x + qzNudge;
 			float endX = x + qzNudge + width + (fontSize * 0.3f);
@@ -1181,7 +1180,7 @@ namespace Pelrira.BarCode.Skia {
 				} else {
 					// Standard text
 					sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
-						x - fontSize * 0.3f, tw, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, c0.ToString());
+						x, tw, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, c0.ToString());
 
 					// C1 text
 					float c1Width = moduleWidth * 42;

@@ -543,7 +543,6 @@ namespace Pelrira.BarCode.Skia
             pX = x;
             pY = y;
             pCode = code;
-            pMinLinePitch = minLinePitch;
             pImgFilePath = _imgFilePath;
 
             if ((imgFilePath != null))
@@ -563,6 +562,8 @@ namespace Pelrira.BarCode.Skia
                 pX = 0;
                 pY = 0;
             }
+            // The pitch is given in mm and drawn in pixels at the dpi of this call.
+            pMinLinePitch = cm.CmTo(pG, minLinePitch / 10f);
 
             MauiGraphics savedG = pG;
             pDrawDelicate();
@@ -604,7 +605,7 @@ namespace Pelrira.BarCode.Skia
             byte[] data;
             if ((pCode != null))
             {
-                data = System.Text.Encoding.GetEncoding(stringEncoding).GetBytes(pCode);
+                data = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(pCode);
             }
             else
             {
@@ -848,7 +849,7 @@ namespace Pelrira.BarCode.Skia
             byte[] data;
             if ((pCode != null))
             {
-                data = System.Text.Encoding.GetEncoding(stringEncoding).GetBytes(pCode);
+                data = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(pCode);
             }
             else
             {
@@ -982,7 +983,7 @@ namespace Pelrira.BarCode.Skia
         {
             // 元の処理を利用して SVG を生成
 
-            byte[] code_buf = System.Text.Encoding.GetEncoding(stringEncoding).GetBytes(code);
+            byte[] code_buf = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(code);
             // This encodes the data once only to learn the module count. GenerateSVG encodes it
             // again with the same settings, so width/count gives back exactly moduleSize.
             bool[][] qrresult = CalQrcode3(code_buf);
@@ -1028,7 +1029,7 @@ namespace Pelrira.BarCode.Skia
                 throw new Exception("ライセンス違反：停止されたライセンスを使用しないでください。");
 
             // 1️⃣ 计算 QRCode
-            byte[] data = System.Text.Encoding.GetEncoding(stringEncoding).GetBytes(code);
+            byte[] data = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(code);
             bool[][] qr = CalQrcode3(data);
 
             // 2️⃣ 等比缩放，确保矩形缩进

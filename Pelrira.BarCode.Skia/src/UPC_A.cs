@@ -1823,7 +1823,7 @@ namespace Pelrira.BarCode.Skia
                     // 通常モード：左グループと右グループで分割
                     // 左グループ最初の文字
                     sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
-                        x - fontSize * 0.3f, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, code.Substring(0, 1));
+                        x, textY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, fgColor, code.Substring(0, 1));
 
                     // 左グループ
                     float leftGroupX = barcodeStartX + (modWidth * 10);

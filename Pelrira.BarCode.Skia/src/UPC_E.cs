@@ -1313,7 +1313,7 @@ namespace Pelrira.BarCode.Skia
         {
           // 左側の 0
           sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "  <text x=\"{0:F2}\" y=\"{1:F2}\" font-family=\"{2}\" font-size=\"{3}\" font-weight=\"{4}\" font-style=\"{5}\" text-decoration=\"{6}\" fill=\"{7}\">{8}</text>\n",
-              x - (fontSize * 0.3f), txtY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColHex, "0");
+              x, txtY, fontFamily, fontSize, fontWeight, fontStyle, textDecoration, foreColHex, "0");
 
           // 中央の 6桁
           float digitsStartX = textStartX + unitW * 3; // Start of first 7 modules

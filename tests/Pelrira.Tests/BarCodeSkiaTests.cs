@@ -176,6 +176,19 @@ public class BarCodeSkiaTests : IDisposable
         }
     }
 
+    // The leading digit of split text stands in the room left of the bars, inside the image.
+    [Theory]
+    [InlineData("JAN13", "490123456789")]
+    [InlineData("UPC_A", "01234567890")]
+    [InlineData("UPC_E", "0123456")]
+    public void SvgLeadingDigitStaysInsideTheImage(string kind, string code)
+    {
+        using var page = White(10, 10);
+        using var canvas = new SKCanvas(page);
+        var svg = XDocument.Parse(Make1D(kind, canvas).WriteSVGToString(code, 0, 0, 333.3f, 80.5f));
+        Assert.All(svg.Descendants().Where(e => e.Name.LocalName == "text"), text => Assert.True(F(text, "x") >= 0));
+    }
+
     [Fact]
     public void Matrix2of5WithAWhiteAdjustmentFillsTheGivenWidth()
     {
@@ -309,6 +322,7 @@ public class BarCodeSkiaTests : IDisposable
     [InlineData("Code128", BarcodeFormat.CODE_128, "FILE-128")]
     [InlineData("JAN13", BarcodeFormat.EAN_13, "4901234567894")]
     [InlineData("QRCode", BarcodeFormat.QR_CODE, "FILE-QR")]
+    [InlineData("DataMatrix", BarcodeFormat.DATA_MATRIX, "FILE-DM")]
     public void ImageFileAndStreamHoldTheSameReadableCode(string kind, BarcodeFormat format, string expected)
     {
         string path = Path.Combine(dir, "code.png");
@@ -328,11 +342,17 @@ public class BarCodeSkiaTests : IDisposable
             barcode.Draw("490123456789", 0, 0, 1200, 300);
             image = (barcode.ImageStream, barcode.ImageBase64);
         }
+        else if (kind == "QRCode")
+        {
+            // DrawDelicate sizes the image from the module pitch in mm; a numeric encoding is a code page.
+            var barcode = new QRCode(path, SKEncodedImageFormat.Png) { StringEncoding = "65001" };
+            barcode.DrawDelicate(expected, 0, 0, 0.5f);
+            image = (barcode.ImageStream, barcode.ImageBase64);
+        }
         else
         {
-            // DrawDelicate sizes the image from the module pitch.
-            var barcode = new QRCode(path, SKEncodedImageFormat.Png);
-            barcode.DrawDelicate(expected, 0, 0, 8);
+            var barcode = new DataMatrix(path, SKEncodedImageFormat.Png);
+            barcode.DrawDelicate(expected, 0, 0, 0.5f);
             image = (barcode.ImageStream, barcode.ImageBase64);
         }
         byte[] file = File.ReadAllBytes(path);
@@ -350,7 +370,7 @@ public class BarCodeSkiaTests : IDisposable
     {
         string path = Path.Combine(dir, "code");
         if (kind == "Code128") new Code128("", SKEncodedImageFormat.Png).WriteSVG("SVG-128", 20, 20, 400, 100, path);
-        else if (kind == "QRCode") new QRCode().WriteSVG("SVG-QR", 20, 20, 8f, path);
+        else if (kind == "QRCode") new QRCode { StringEncoding = "65001" }.WriteSVG("SVG-QR", 20, 20, 8f, path);
         else new DataMatrix().WriteSVG("SVG-DM", 20, 20, 8f, path);
         // The ".svg" extension is added when missing.
         var svg = XDocument.Load(path + ".svg");
