@@ -470,17 +470,7 @@ namespace Pelrira.BarCode.Skia
             byte[] data;
             if ((pCode != null))
             {
-                int encoding;
-                // A numeric StringEncoding such as "65001" is treated as a code page. Anything
-                // else is looked up as an encoding name.
-                if (int.TryParse(stringEncoding, out encoding))
-                {
-                    data = System.Text.Encoding.GetEncoding(encoding).GetBytes(pCode);
-                }
-                else
-                {
-                    data = System.Text.Encoding.GetEncoding(stringEncoding).GetBytes(pCode);
-                }
+                data = TextEncoding().GetBytes(pCode);
             }
             else
             {
@@ -605,7 +595,7 @@ namespace Pelrira.BarCode.Skia
             byte[] data;
             if ((pCode != null))
             {
-                data = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(pCode);
+                data = TextEncoding().GetBytes(pCode);
             }
             else
             {
@@ -849,7 +839,7 @@ namespace Pelrira.BarCode.Skia
             byte[] data;
             if ((pCode != null))
             {
-                data = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(pCode);
+                data = TextEncoding().GetBytes(pCode);
             }
             else
             {
@@ -983,7 +973,7 @@ namespace Pelrira.BarCode.Skia
         {
             // 元の処理を利用して SVG を生成
 
-            byte[] code_buf = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(code);
+            byte[] code_buf = TextEncoding().GetBytes(code);
             // This encodes the data once only to learn the module count. GenerateSVG encodes it
             // again with the same settings, so width/count gives back exactly moduleSize.
             bool[][] qrresult = CalQrcode3(code_buf);
@@ -1029,7 +1019,7 @@ namespace Pelrira.BarCode.Skia
                 throw new Exception("ライセンス違反：停止されたライセンスを使用しないでください。");
 
             // 1️⃣ 计算 QRCode
-            byte[] data = (int.TryParse(stringEncoding, out int codePage) ? System.Text.Encoding.GetEncoding(codePage) : System.Text.Encoding.GetEncoding(stringEncoding)).GetBytes(code);
+            byte[] data = TextEncoding().GetBytes(code);
             bool[][] qr = CalQrcode3(data);
 
             // 2️⃣ 等比缩放，确保矩形缩进
@@ -1080,6 +1070,19 @@ namespace Pelrira.BarCode.Skia
         }
 
 
+
+        /// <summary>
+        /// A numeric StringEncoding such as "65001" is treated as a code page. Anything else is
+        /// looked up as an encoding name.
+        /// </summary>
+        private System.Text.Encoding TextEncoding()
+        {
+            if (int.TryParse(stringEncoding, out int codePage))
+            {
+                return System.Text.Encoding.GetEncoding(codePage);
+            }
+            return System.Text.Encoding.GetEncoding(stringEncoding);
+        }
 
         /// <summary>
         /// calculate qrcode

@@ -923,7 +923,6 @@ namespace App.Pdf
             dict_.SetValue(FILTER, FLATEDECODE);
             stream_ = new PdfStream();
             PdfStream _stream = new PdfStream();
-            PdfStream _buf = new PdfStream();
             byte[] white = new byte[] { 0xff };
             byte[] black = new byte[] { 0x00 };
             string ws = System.Text.Encoding.GetEncoding(932).GetString(white);
@@ -944,8 +943,8 @@ namespace App.Pdf
                     {
                         // The third byte of a 24bpp pixel is red. A red value of 0 writes the
                         // black byte and any other value writes the white byte.
-                        if (*(ptrData + 2) == 0) _buf.WriteText(bs);
-                        else _buf.WriteText(ws);
+                        if (*(ptrData + 2) == 0) _stream.WriteText(bs);
+                        else _stream.WriteText(ws);
                         ptrData += 3;
                     }
                     ptrData += offset;
@@ -954,16 +953,11 @@ namespace App.Pdf
             bitmap.UnlockBits(data);
             bitmap.Dispose();
             bitmap = null;
-            // _buf holds all rows, so the output holds width*height samples.
-            _stream.WriteText(_buf.ToString());
             _stream = Compressor.CompressStream(_stream);
             _stream.WriteTo(stream_);
             _stream.Close();
             _stream.Dispose();
             _stream = null;
-            _buf.Close();
-            _buf.Dispose();
-            _buf = null;
             stream_ .Close();
         }
 
